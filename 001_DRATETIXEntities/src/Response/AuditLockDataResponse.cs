@@ -1,0 +1,10 @@
+namespace DRATETIX.Entities.Response
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    public class AuditLockDataResponse
+    {
+
+    }
+}
