@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DRATETIX.Entities.Request
+{
+    public class UserPreferncesRequest
+    {
+        public List<UserPreferences> UserPreferences { get; set; }
+    }
+}
