@@ -3,7 +3,6 @@ using Autofac;
 using DRATETIX.Portable.CustomControls;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Services;
-using DRATETIX.Portable.Utils;
 using DRATETIX.Portable.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -17,7 +17,7 @@ namespace DRATETIX.Portable.Helpers
     public static class Utilities
     {
         #region StripMilliseconds
-        public static TimeSpan StripMilliseconds(TimeSpan time)
+        public static TimeSpan StripMilliseconds(this TimeSpan time)
         {
             return new System.TimeSpan(time.Days, time.Hours, time.Minutes, time.Seconds);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DRATETIX.Entities;
-using DRATETIX.Portable.Models.ModelConverter;
 using DRATETIX.Portable.ViewModels;
 
 namespace DRATETIX.Portable.Models

@@ -10,7 +10,7 @@ using DRATETIX.Entities;
 using DRATETIX.Entities.Request;
 using DRATETIX.Portable.Extensions;
 using DRATETIX.Portable.Helpers;
-using DRATETIX.Portable.Helpers.Utilities;
+using static DRATETIX.Portable.Helpers.Utilities;
 using DRATETIX.Portable.Interfaces;
 using DRATETIX.Portable.Models;
 using DRATETIX.Portable.Services.Contracts;

@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using DRATETIX.Entities.Request;
 using DRATETIX.Entities;
 using System.Linq;
-using DRATETIX.Portable.Helpers.Utilities;
+using static DRATETIX.Portable.Helpers.Utilities;
 using DRATETIX.Entities.Response;
 
 namespace DRATETIX.Portable.ViewModels

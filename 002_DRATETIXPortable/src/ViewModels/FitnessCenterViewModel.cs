@@ -127,7 +127,6 @@ namespace DRATETIX.Portable.ViewModels
                     StrokeThickness = 2,
                     Color = OxyColor.FromArgb(200, 255, 255, 255),
                     FontSize = 2,
-                    Smooth = false,
                     Fill = OxyColor.FromArgb(200, 255, 255, 255),
                     MarkerType=MarkerType.Circle,
 

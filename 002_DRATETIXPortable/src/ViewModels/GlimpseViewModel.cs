@@ -3,8 +3,6 @@ using Autofac;
 using DRATETIX.Entities.Request;
 using DRATETIX.Entities.Response;
 using DRATETIX.Portable.Common;
-using DRATETIX.Portable.Configurations;
-using DRATETIX.Portable.Enums;
 using DRATETIX.Portable.Extensions;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Models;
@@ -17,7 +15,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using static DRATETIX.Portable.Views.DashboardPage;
 
 namespace DRATETIX.Portable.ViewModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using Autofac;
-using Rg.Plugins.Popup.Extensions;
 using Plugin.Connectivity;
 using DRATETIX.Portable.Services.Contracts;
 using DRATETIX.Portable.Views;

@@ -3,22 +3,18 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using DRATETIXConnect;
 using DRATETIX.Portable.Common;
 using DRATETIX.Portable.Extensions;
 using DRATETIX.Entities.Response;
 using DRATETIX.Entities;
 using Newtonsoft.Json;
-using DRATETIX.Portable.Enums;
 using DRATETIX.Portable.Helpers;
-using DRATETIX.Portable.Helpers.Utilities;
+using static DRATETIX.Portable.Helpers.Utilities;
 using DRATETIX.Entities.Request;
-using DRATETIX.Entities.Response.HomeResponse;
 using DRATETIX.Portable.Services.Contracts;
 using DRATETIX.Portable.Models;
 using DRATETIX;
 using System.Timers;
-using DRATETIX.Portable.Common.Constants;
 using DRATETIX.Portable.Interfaces;
 using DRATETIX.Portable.Views;
 using FFImageLoading.Forms;
@@ -30,7 +26,6 @@ using Autofac;
 using DRATETIX.Portable.CustomControls;
 using Plugin.Connectivity;
 using Rg.Plugins.Popup.Services;
-using DRATETIX.Entities.DALDirectory;
 
 namespace DRATETIX.Portable.ViewModels
 {
@@ -153,7 +148,7 @@ namespace DRATETIX.Portable.ViewModels
                 ChangeCommunity = new BlockingCommand(this, async () =>
                 {
                     StopScan();
-                    // Property managers pick among communities with false, residents with true.
+                    // Property managers pick among communities (true), residents among apartments (false).
                     // Any other user type leaves the value null and goes to the combined community
                     // and apartment page. The same mapping is used when the registered community
                     // no longer exists.
@@ -161,10 +156,10 @@ namespace DRATETIX.Portable.ViewModels
                     switch (App.appData.UserData.UserType)
                     {
                         case UserType.PropertyManager:
-                            isProperty = false;
+                            isProperty = true;
                             break;
                         case UserType.Resident:
-                            isProperty = true;
+                            isProperty = false;
                             break;
                         default:
                             break;
@@ -635,10 +630,10 @@ namespace DRATETIX.Portable.ViewModels
                     switch (App.appData.UserData.UserType)
                     {
                         case UserType.PropertyManager:
-                            isProperty = false;
+                            isProperty = true;
                             break;
                         case UserType.Resident:
-                            isProperty = true;
+                            isProperty = false;
                             break;
                         default:
                             break;
@@ -958,7 +953,7 @@ namespace DRATETIX.Portable.ViewModels
                 if (!CrossConnectivity.Current.IsConnected)
                     return;
 
-                AuthorizeReaderResponse authorizeReaders = await App.ApplicationContainer.Resolve<ICommunitySelectionManager>().GetAuthorizeReader();
+                var authorizeReaders = await App.ApplicationContainer.Resolve<ICommunitySelectionManager>().GetAuthorizeReader();
 
                 // An invalid token in the response ends the method with nothing further done.
                 if (!GenericUtilities<AuthorizeReaderResponse>.IsValidToken(authorizeReaders))

@@ -7,7 +7,6 @@ using DRATETIX.Portable.Extensions;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Interfaces;
 using DRATETIX.Portable.Models;
-using DRATETIX.Portable.Services.Client;
 using DRATETIX.Portable.Services.Contracts;
 using DRATETIX.Portable.Views;
 using System;

@@ -138,15 +138,15 @@ namespace DRATETIX.Portable.ViewModels
         /// empty fields, "Yes" selected for sharing and check-in alerts on. Otherwise the screen's
         /// date, privacy, notify and recurring state is copied from existingVisitor.
         /// </summary>
-        private DRATETIX.Portable.Models.Visitor SetAddEditModel(DRATETIX.Portable.Models.VisitorModel existingVisitor)
+        private DRATETIX.Portable.ViewModels.Visitor SetAddEditModel(DRATETIX.Portable.Models.VisitorModel existingVisitor)
         {
-            DRATETIX.Portable.Models.Visitor newVisitor = new Visitor();
+            DRATETIX.Portable.ViewModels.Visitor newVisitor = new Visitor();
 
             try
             {
                 if (existingVisitor == null)
                 {
-                    newVisitor = new DRATETIX.Portable.Models.Visitor
+                    newVisitor = new DRATETIX.Portable.ViewModels.Visitor
                     {
                         HeaderImageSource = SvgImageSource.FromFile("ic_avatar.svg"),
                         FirstName = "",
@@ -311,7 +311,7 @@ namespace DRATETIX.Portable.ViewModels
         {
             try
             {
-                var visitor = new DRATETIX.Portable.Models.Visitor
+                var visitor = new DRATETIX.Portable.ViewModels.Visitor
                 {
                     HeaderImageSource = SvgImageSource.FromFile("ic_avatar.svg"),
                     FirstName = "",

@@ -171,7 +171,7 @@ namespace DRATETIX.Portable.ViewModels
                 List<string> permissionList = DependencyService.Get<IPermission>().DRATETIXLocationPermission();
                 // If the Android permission is not granted, initialisation stops here. The
                 // location service, community lookup and title are then never set up.
-                DependencyService.Get<IPermission>().ShowPermissionPopup(PermissionRequestCode.RemoteUnlock, permissionList, out hasPermission, this);
+                DependencyService.Get<IPermission>().ShowPermissionPopup(PermissionRequestCode.RemoteUnlock, permissionList, ref hasPermission, this);
                 if (!hasPermission)
                     return;
             }

@@ -12,7 +12,7 @@ using DRATETIX.Entities.Response;
 using DRATETIX.Portable.Common;
 using DRATETIX.Portable.Extensions;
 using DRATETIX.Portable.Helpers;
-using DRATETIX.Portable.Helpers.Utilities;
+using static DRATETIX.Portable.Helpers.Utilities;
 using DRATETIX.Portable.Models;
 using DRATETIX.Portable.Services.Contracts;
 using DRATETIX.Portable.Views;
@@ -189,12 +189,12 @@ namespace DRATETIX.Portable.ViewModels
                         var propertyManagerDetails = App.appData.PropertyManagerDetails;
 
                         var response = await _CommunityRequest.GetCommunityAppartments(propertyManagerDetails.SecurityToken);
-                        if (response.Response && response.QueryResponse != null)
+                        if (response.IsSuccess && response.getApartmentsCommunityResponse != null)
                         {
                             // The result goes both to the bound list and to App.appData so later
                             // searches and ListFromLocal use the fresh data.
-                            CommunityList = App.appData.CommunityList = response.QueryResponse.CommunityList;
-                            ApartmentList = App.appData.ApartmentList = response.QueryResponse.ApartmentList;
+                            CommunityList = App.appData.CommunityList = response.getApartmentsCommunityResponse.CommunityList;
+                            ApartmentList = App.appData.ApartmentList = response.getApartmentsCommunityResponse.ApartmentList;
 
                             // Keeps the stored entry for the property manager's own apartment
                             // (matched by InstId) in step with the latest names from the server.
@@ -207,8 +207,8 @@ namespace DRATETIX.Portable.ViewModels
                                 registeredApartmnet.CommunityName = apartment.CommunityName;
                             }
 
-                            var propertyMgr = response.QueryResponse.PropertyManagerDetails;
-                            if (response.QueryResponse.PropertyManagerDetails != null)
+                            var propertyMgr = response.getApartmentsCommunityResponse.PropertyManagerDetails;
+                            if (response.getApartmentsCommunityResponse.PropertyManagerDetails != null)
                             {
                                 propertyManagerDetails.CardHolderId = propertyMgr.CardHolderId;
                                 propertyManagerDetails.EmailId = propertyMgr.EmailId;

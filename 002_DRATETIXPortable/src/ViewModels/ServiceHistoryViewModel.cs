@@ -7,7 +7,7 @@ using Autofac;
 using DRATETIX.Entities.Response;
 using DRATETIX.Portable.Common;
 using DRATETIX.Portable.Helpers;
-using DRATETIX.Portable.Helpers.Utilities;
+using static DRATETIX.Portable.Helpers.Utilities;
 using DRATETIX.Portable.Models;
 using DRATETIX.Portable.Services.Contracts;
 using DRATETIX.Portable.Views;

@@ -4,7 +4,6 @@ using DRATETIX.Entities.Request;
 using DRATETIX.Portable.Common;
 using DRATETIX.Portable.Extensions;
 using DRATETIX.Portable.Helpers;
-using DRATETIX.Portable.Helpers.Utilities;
 using DRATETIX.Portable.Interfaces;
 using DRATETIX.Portable.Models;
 using DRATETIX.Portable.Services.Contracts;
@@ -417,7 +416,7 @@ namespace DRATETIX.Portable.ViewModels
                         UserDialogs.Instance.ShowLoading("", MaskType.None);
                         var result = await LoginManager.IsLogin(new ValidateUserRequest { EmailId = App.appData.UserData.Email, MobileNumber = App.appData.UserData.UserPhoneNo });
                         UserDialogs.Instance.HideLoading();
-                        if (result.isSuccess)
+                        if (result.IsSuccess)
                         {
                             App.appData.TemporaryPinTime = DateTime.Now;
                             await StorageHelper.Write(App.appData);

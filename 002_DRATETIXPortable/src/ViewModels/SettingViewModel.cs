@@ -1,7 +1,7 @@
 using Acr.UserDialogs;
 using DRATETIX.Entities;
 using DRATETIX.Portable.Helpers;
-using DRATETIX.Portable.Helpers.Utilities;
+using static DRATETIX.Portable.Helpers.Utilities;
 using DRATETIX.Portable.Services.Contracts;
 using DRATETIX.Portable.Views;
 using Autofac;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.ViewModels;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;

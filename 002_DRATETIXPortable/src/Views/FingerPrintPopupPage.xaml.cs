@@ -252,7 +252,7 @@ namespace DRATETIX.Portable.Views
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
-        private async Task Cancel_Clicked(object sender, EventArgs e)
+        private async void Cancel_Clicked(object sender, EventArgs e)
         {
             // Close Pop Up page
             await PopupNavigation.PopAsync();
@@ -263,7 +263,7 @@ namespace DRATETIX.Portable.Views
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
-        private async Task UserPassword_Clicked(object sender, EventArgs e)
+        private async void UserPassword_Clicked(object sender, EventArgs e)
         {
             try
             {

@@ -1,4 +1,3 @@
-using DRATETIX.Entities.ResultModel;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.ViewModels;
 using System;

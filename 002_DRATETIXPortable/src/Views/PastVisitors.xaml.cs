@@ -86,7 +86,7 @@ namespace DRATETIX.Portable.Views
             }
         }
 
-        async Task OnEditMyVisitor(object sender, EventArgs e)
+        async void OnEditMyVisitor(object sender, EventArgs e)
         {
             var mi = sender as MenuItem;
             var visitor = mi.CommandParameter as VisitorModel;
@@ -138,7 +138,7 @@ namespace DRATETIX.Portable.Views
             }
         }
 
-        async Task OnEditSharedVisitor(object sender, EventArgs e)
+        async void OnEditSharedVisitor(object sender, EventArgs e)
         {
             var mi = sender as MenuItem;
             var visitor = mi.CommandParameter as VisitorModel;

@@ -119,7 +119,7 @@ namespace DRATETIX.Portable.Views
             }
         }
 
-        async Task Cancel_Clicked(object sender, EventArgs e)
+        async void Cancel_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -240,7 +240,7 @@ namespace DRATETIX.Portable.Views
         }
 
 
-        async Task OnTapGestureRecognizerTapped(object sender, EventArgs args)
+        async void OnTapGestureRecognizerTapped(object sender, EventArgs args)
         {
             await ForgetPin();
         }

@@ -1,17 +1,9 @@
 using Autofac;
 using AutoMapper;
-using DRATETIX.Common.Constants;
-using DRATETIX.Common.Exceptions;
 using DRATETIX.Entities;
 using DRATETIX.Portable.Common;
-using DRATETIX.Portable.Manager.Contracts;
-using DRATETIX.Portable.ServiceProxies;
-using DRATETIX.Portable.Utilities;
 using DRATETIX.Portable.ViewModels;
-using DRATETIX.Utilities;
 using Xamarin.Forms;
-using DRATETIX.Entities.Resident;
-using DRATETIX.Entities.Error;
 
 namespace DRATETIX.Portable.Views
 {

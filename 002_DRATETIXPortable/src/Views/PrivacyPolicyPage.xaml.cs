@@ -1,5 +1,3 @@
-using DRATETIX.Common.Constants;
-using DRATETIX.Portable.Utilities;
 using DRATETIX.Portable.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 using DRATETIX.Portable.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DRATETIX.Portable.Utilities;
 
 namespace DRATETIX.Portable.Views
 {

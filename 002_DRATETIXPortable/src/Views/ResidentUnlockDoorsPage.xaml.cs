@@ -52,7 +52,7 @@ namespace DRATETIX.Portable.Views
             }
         }
 
-        private async Task MyVisitorsListView_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void MyVisitorsListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             try
             {

@@ -4,8 +4,6 @@ using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Services;
 using DRATETIX.Portable.ViewModels;
 using DRATETIX.Portable.Models;
-using DRATETIX.Portable.Services.Interfaces;
-using DRATETIX.Portable.Services.DependencyServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -131,7 +129,7 @@ namespace DRATETIX.Portable.Views
 
         }
 
-        async Task OnEditMyVisitor(object sender, System.EventArgs e)
+        async void OnEditMyVisitor(object sender, System.EventArgs e)
         {
             try
             {
@@ -185,7 +183,7 @@ namespace DRATETIX.Portable.Views
             }
         }
 
-        async Task OnEditSharedVisitor(object sender, System.EventArgs e)
+        async void OnEditSharedVisitor(object sender, System.EventArgs e)
         {
             try
             {

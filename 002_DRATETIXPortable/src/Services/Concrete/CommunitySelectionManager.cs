@@ -32,7 +32,7 @@ namespace DRATETIX.Portable.Services.Concrete
         /// Never throws. A null reply or an exception becomes IsSuccess false with the generic
         /// message and null Data, and the exception text is dropped.
         /// </summary>
-        public async Task<(bool IsSuccess, string Message, GetApartmentsCommunitiesResponse Data)> GetCommunityAppartments(string securityToken)
+        public async Task<(bool IsSuccess, string Message, GetApartmentsCommunitiesResponse getApartmentsCommunityResponse)> GetCommunityAppartments(string securityToken)
         {
             string url = "GetApartmentsCommunities";
             ServiceResponse<GetApartmentsCommunitiesResponse> response;
@@ -74,7 +74,7 @@ namespace DRATETIX.Portable.Services.Concrete
         /// Same failure mapping as GetCommunityAppartments. The call uses the stored security
         /// token, not a passed-in one.
         /// </summary>
-        public async Task<(bool IsSuccess, string Message, RegisterUserResponse Data)> RegisterNewApartment(RegisterNewApartmentRequest request)
+        public async Task<(bool IsSuccess, string Message, RegisterUserResponse registerUserResponse)> RegisterNewApartment(RegisterNewApartmentRequest request)
         {
             string url = "RegisterNewApartment";
             ServiceResponse<RegisterUserResponse> response;

@@ -22,9 +22,9 @@ namespace DRATETIX.Portable.Services.Concrete
         }
 
         /// <summary>
-        /// Returns (isSuccess, msg, requiredData); requiredData is null whenever the call fails.
+        /// Returns (IsSuccess, Message, validateUserResponse); validateUserResponse is null whenever the call fails.
         /// </summary>
-        public async Task<(bool isSuccess, string msg, ValidateUserResponse requiredData)> IsLogin(ValidateUserRequest validateUserRequest)
+        public async Task<(bool IsSuccess, string Message, ValidateUserResponse validateUserResponse)> IsLogin(ValidateUserRequest validateUserRequest)
         {
             try
             {

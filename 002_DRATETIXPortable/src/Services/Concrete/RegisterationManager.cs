@@ -24,7 +24,7 @@ namespace DRATETIX.Portable.Services.Concrete
             // instance.
             _restClient.BaseUrl = "https://www.appservice.example/DratetixAppApi/api/";
         }
-        public async Task<(bool success, string message, RegisterUserResponse registered)> Register(RegisterUserRequest registerUserequest)
+        public async Task<(bool IsSuccess, string Message, RegisterUserResponse registerUserResponse)> Register(RegisterUserRequest registerUserequest)
         {
             ServiceResponse<RegisterUserResponse> registerUserResponse;
             try

@@ -7,7 +7,6 @@ using DRATETIX.Portable.Services.Contracts;
 using System;
 using System.Threading.Tasks;
 using DRATETIX.Entities;
-using DRATETIX.Entities.Common;
 
 namespace DRATETIX.Portable.Services.Concrete
 {

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DRATETIX.Entities.Request;
-using DRATETIX.Entities.Common;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.ViewModels;
 

@@ -8,7 +8,6 @@ using DRATETIX.Portable.Common;
 using DRATETIX.Portable.Models;
 using DRATETIX.Portable.RestClient;
 using DRATETIX.Portable.Services.Contracts;
-using DRATETIX.Portable.Services.Contracts.UploadFile;
 
 namespace DRATETIX.Portable.Services.Concrete
 {
