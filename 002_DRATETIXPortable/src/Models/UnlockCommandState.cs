@@ -10,6 +10,14 @@ namespace DRATETIX.Portable.Models
         ResetCommand,
         Failed,
         Success,
-        ResetCommandSent
+        ResetCommandSent,
+        // The Android head's names: an unlock starts as None (Initial), resets the sequence
+        // with Seq0, and ends Completed or close.
+        None = RegularCommand,
+        Initial = RegularCommand,
+        Seq0 = ResetCommand,
+        Completed = Success,
+        close = Failed,
+        ServerCmdBLEDisconnected
     }
 }
