@@ -21,7 +21,6 @@ using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Interfaces;
 using DRATETIX.Portable.Models;
 using DRATETIX.Portable.ViewModels;
-using DRATETIX.Portable.Localization;
 using DRATETIX.Portable.Droid.Renderers;
 using DRATETIX.Portable.Droid.Implementations;
 using DRATETIX.Portable.Droid.BleHelper;

@@ -153,5 +153,64 @@ namespace DRATETIX.Portable.Common
             return communities.Where(x => communityLocation.GetCommunityCurrentLocaton(userLat, userLong, x.Latitude, x.Longitude) <= range).ToList();
         }
         #endregion
+
+        #region ScanData
+        /// <summary>
+        /// Reads a reader's advertisement: its AD structures hold the service UUID (type 0x07,
+        /// little-endian) and the manufacturer data (type 0xFF): company (2 bytes), Galdarix flag,
+        /// model (2), flags (bit 0 DPS, bit 1 REX, bit 2 EP ack), security revision, reader id
+        /// (4, big-endian), Tx power (signed), then the lock serial at payload offset 16. Returns
+        /// null when the advertisement carries no manufacturer data.
+        /// </summary>
+        public static ScanRecord ScanData(byte[] advertisement)
+        {
+            if (advertisement == null)
+            {
+                return null;
+            }
+            ScanRecord scanRecord = null;
+            string serviceUuid = null;
+            int index = 0;
+            while (index + 1 < advertisement.Length && advertisement[index] > 0)
+            {
+                int length = advertisement[index];
+                int type = advertisement[index + 1];
+                int start = index + 2;
+                if (start + length - 1 > advertisement.Length)
+                {
+                    break;
+                }
+                if (type == 0x07 && length == 17)
+                {
+                    var uuid = new byte[16];
+                    Array.Copy(advertisement, start, uuid, 0, 16);
+                    Array.Reverse(uuid);
+                    string hex = BitConverter.ToString(uuid).Replace("-", string.Empty);
+                    serviceUuid = string.Format("{0}-{1}-{2}-{3}-{4}", hex.Substring(0, 8), hex.Substring(8, 4), hex.Substring(12, 4), hex.Substring(16, 4), hex.Substring(20));
+                }
+                else if (type == 0xFF && length >= 13)
+                {
+                    byte flags = advertisement[start + 5];
+                    short txPower = (sbyte)advertisement[start + 11];
+                    scanRecord = new ScanRecord
+                    {
+                        GaldarixFlag = advertisement[start + 2],
+                        DPSFlag = (flags & 0x01) != 0,
+                        REXFlag = (flags & 0x02) != 0,
+                        EPAckFlag = (flags & 0x04) != 0,
+                        ReaderId = (advertisement[start + 7] << 24) | (advertisement[start + 8] << 16) | (advertisement[start + 9] << 8) | advertisement[start + 10],
+                        TxPower = txPower,
+                        CalculatedTX = txPower
+                    };
+                }
+                index += length + 1;
+            }
+            if (scanRecord != null)
+            {
+                scanRecord.ServiceUUID = serviceUuid;
+            }
+            return scanRecord;
+        }
+        #endregion
     }
 }

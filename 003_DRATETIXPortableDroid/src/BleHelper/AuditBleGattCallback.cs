@@ -9,10 +9,8 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
-using DRATETIX.Portable.Controls;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Models;
-using DRATETIX.Portable.Util;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 
@@ -561,7 +559,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     case ProfileState.Connected:
                         DroidBleManager.Current.BluetoothGatt = gatt;
-                        Helper.Print("TourBleGattCallback-OnConnectionStateChange", $"gatt connected successfully", type: LogType.INFO);
+                        Helper.Print("TourBleGattCallback-OnConnectionStateChange", $"gatt connected successfully", logtype: LogType.INFO);
                         // A second Connected callback after the session began is dropped. This
                         // keeps one session per callback instance.
                         if (haveConnected)
@@ -610,12 +608,12 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             }
                             else
                             {
-                                Helper.Print("TourBleGattCallback-OnConnectionStateChange", $"GATT is null ******************Starting Scan in*****************", type: LogType.INFO);
+                                Helper.Print("TourBleGattCallback-OnConnectionStateChange", $"GATT is null ******************Starting Scan in*****************", logtype: LogType.INFO);
                             }
                         }
                         break;
                     case ProfileState.Disconnected:
-                        Helper.Print("OnConnectionStateChange", "Gatt disconnected", type: LogType.INFO);
+                        Helper.Print("OnConnectionStateChange", "Gatt disconnected", logtype: LogType.INFO);
                         DroidBleManager.IsConnected = false;
                         break;
                     case ProfileState.Disconnecting:
@@ -756,7 +754,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         /// </summary>
         public override async void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic)
         {
-            Helper.Print("OnCharacteristicChanged", "OnCharacteristicChanged", type: LogType.INFO);
+            Helper.Print("OnCharacteristicChanged", "OnCharacteristicChanged", logtype: LogType.INFO);
             base.OnCharacteristicChanged(gatt, characteristic);
 
             if (characteristic.GetValue() != null)
@@ -766,7 +764,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     case "52052C11-E701-4782-99F5-8CE88DBB1505":
                         String hs = System.BitConverter.ToString(characteristic.GetValue()).Replace("-", "");
-                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - Length - {hs}", type: LogType.INFO);
+                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - Length - {hs}", logtype: LogType.INFO);
                         // A header needs more than 4 bytes: Int16 length at offset 0, encryption
                         // flag at 2, destination at 3. Shorter values keep the last header.
                         if (characteristic.GetValue().Length > 4)
@@ -779,7 +777,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         {
                             if (RxDest != Destination.AuthChallenge)
                             {
-                                Helper.Print("OnCharacteristicChanged", "Lock really meant to say that it is a challenge... changing ", type: LogType.INFO);
+                                Helper.Print("OnCharacteristicChanged", "Lock really meant to say that it is a challenge... changing ", logtype: LogType.INFO);
                                 RxDest = Destination.AuthChallenge;
                             }
                         }
@@ -795,7 +793,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
 
 
 
-                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - Data - {challengeData}", type: LogType.INFO);
+                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - Data - {challengeData}", logtype: LogType.INFO);
 
                         // A chunk whose hex is FAIL, ACED or ACEF is a status word. It is handled
                         // there and not added to the buffer.
@@ -826,7 +824,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         }
                         break;
                     case "52052C11-E701-4782-99F5-8CE88DBB1507":
-                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - CRC - {challengeData}", type: LogType.INFO);
+                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - CRC - {challengeData}", logtype: LogType.INFO);
 
                         // The CRC is checked only when exactly Rxlength bytes have arrived. Fewer
                         // or more bytes fall to the 03 or 04 replies below.
@@ -959,7 +957,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         break;
                     case "52052C11-E701-4782-99F5-8CE88DBB1504":
                         String hs2 = System.BitConverter.ToString(characteristic.GetValue()).Replace("-", "");
-                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - ACK of {hs2}", type: LogType.INFO);
+                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - ACK of {hs2}", logtype: LogType.INFO);
                         Byte[] ackdata = new Byte[characteristic.GetValue().Length];
                         Buffer.BlockCopy(characteristic.GetValue(), 0, ackdata, 0, characteristic.GetValue().Length);
                         Helper.Print("Lock Sent - ACK of " + BitConverter.ToString(ackdata));
@@ -1012,7 +1010,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         /// </summary>
         private bool OnChallengeReceived(String challengeData, BluetoothGatt gatt)
         {
-            Helper.Print("OnChallengeReceived", $"challengeData :{challengeData}", type: LogType.INFO);
+            Helper.Print("OnChallengeReceived", $"challengeData :{challengeData}", logtype: LogType.INFO);
             bool retVal = false;
             switch (challengeData?.ToUpper())
             {
@@ -1031,7 +1029,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 // is closed.
                 case "ACED":
                     retVal = true;
-                    Helper.Print("OnChallengeReceived", "Hurray ******* Door open at:" + DateTime.Now, type: LogType.INFO);
+                    Helper.Print("OnChallengeReceived", "Hurray ******* Door open at:" + DateTime.Now, logtype: LogType.INFO);
                     App.appData.SelectedReaderId = 0;
                     DroidBleManager.IsConnected = false;
                     DisconnectGatt(gatt);
@@ -1088,10 +1086,10 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         // gap lets the disconnect start before Close releases the client.
                         if (gatt != null && IsConnected)
                         {
-                            Helper.Print("TourBleGattCallback-DisconnectGatt", "Calling Gatt Disconnect", type: LogType.INFO);
+                            Helper.Print("TourBleGattCallback-DisconnectGatt", "Calling Gatt Disconnect", logtype: LogType.INFO);
                             gatt?.Disconnect();
                             System.Threading.Thread.Sleep(200);
-                            Helper.Print("TourBleGattCallback-DisconnectGatt", "Calling Gatt Close", type: LogType.INFO);
+                            Helper.Print("TourBleGattCallback-DisconnectGatt", "Calling Gatt Close", logtype: LogType.INFO);
                             gatt?.Close();
                             gatt = null;
                             IsConnected = false;

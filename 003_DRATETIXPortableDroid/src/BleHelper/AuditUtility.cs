@@ -449,7 +449,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         /// Disconnects and closes the GATT link on the main looper after a 20 ms delay, so callers
         /// on any thread can trigger it.
         /// </summary>
-        static void Restart(BluetoothGatt gatt)
+        internal static void Restart(BluetoothGatt gatt)
         {
             try
             {

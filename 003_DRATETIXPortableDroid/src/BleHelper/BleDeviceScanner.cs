@@ -364,7 +364,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             // OfflineUnlockDoor so the tile offers the unlock.
                             ReaderToDisplay = new DoorDetails { Description = readerToBeDisplay.Description, Id = readerToBeDisplay.Id,
                                 Status = (isOfflineReader.HasValue && isOfflineReader.Value && readerToBeDisplay.Status == ActionType.Report) ? ActionType.OfflineUnlockDoor : readerToBeDisplay.Status, IsBluetoothOn = DroidBleManager.Current.IsBlueToothEnabled, RSSI = readerToBeDisplay.RSSI, SerialNumber = readerToBeDisplay.SerialNumber };
-                            DoorDetails.Clear();
+                            DoorDetails = new ConcurrentBag<DoorDetails>();
                         }
                         catch { }
                     });

@@ -6,7 +6,6 @@ using System.Linq;
 using DRATETIX.Portable.Common;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Models;
-using DRATETIX.Portable.Android.Helpers;
 
 namespace DRATETIX.Portable.Droid.BleHelper
 {

@@ -13,7 +13,6 @@ using Android.Widget;
 using Android.Bluetooth;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Droid.AppWidget;
-using DRATETIX.Portable.Forms.PopUpViews;
 
 namespace DRATETIX.Portable.Droid.BleHelper
 {

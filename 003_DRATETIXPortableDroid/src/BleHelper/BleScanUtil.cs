@@ -4,7 +4,6 @@ using DRATETIX.Entities.Request;
 using DRATETIX.Portable.Common;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Models;
-using DRATETIX.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using DRATETIX.Portable.Models;
 using DRATETIX.Portable.Helpers;
 using System.Diagnostics;
 using Android.OS;
-using DRATETIX.Portable.Utils;
 using Java.Util;
 
 namespace DRATETIX.Portable.Droid.BleHelper
@@ -165,7 +164,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     return;
                 }
-                Helpers.Helper.Print(nameof(ReconnectTimerTick), "ReconnectTimerTick called.");
+                Helper.Print(nameof(ReconnectTimerTick), "ReconnectTimerTick called.");
                 Task.Run(() =>
                 {
                     BleScanUtil.Stop(6000);
@@ -177,7 +176,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 if (Gatt != null)
                 {
                     DroidBleManager.IsConnected = true;
-                    Helpers.Helper.Print(nameof(ReconnectTimerTick), "Writting ResetServerCommand");
+                    Helper.Print(nameof(ReconnectTimerTick), "Writting ResetServerCommand");
                     await NoTourUtility.WriteServerCommand(this, dataService, Gatt, syderoLockDetails.ResetServerCommand, syderoLockDetails.TempKey, currentReader, commandState, ReconnectTimer);
                 }
             });
@@ -350,7 +349,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 // subscription chain starts with 1505, the length header characteristic.
                 var txlengthCharacteristic = dataService.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1505".ToLower()));
                 CharactersticRegistration(txlengthCharacteristic, gatt);
-                Helpers.Helper.Print(nameof(OnDescriptorWrite), "txLenChar set characteristic notification started");
+                Helper.Print(nameof(OnDescriptorWrite), "txLenChar set characteristic notification started");
 
             }
             catch (Exception e)
@@ -371,30 +370,30 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 // order 1505, 1506, 1507, 1504. Android handles one GATT descriptor write at a
                 // time, so starting them all together would drop some.
                 case "52052C11-E701-4782-99F5-8CE88DBB1505":
-                    Helpers.Helper.Print(nameof(OnDescriptorWrite), "txLenChar set characteristic notification done..");
+                    Helper.Print(nameof(OnDescriptorWrite), "txLenChar set characteristic notification done..");
                     var txDataCharacteristic = descriptor.Characteristic.Service.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1506".ToLower()));
                     CharactersticRegistration(txDataCharacteristic, gatt);
-                    Helpers.Helper.Print(nameof(OnDescriptorWrite), "txDataChar set characteristic notification started");
+                    Helper.Print(nameof(OnDescriptorWrite), "txDataChar set characteristic notification started");
                     break;
 
                 case "52052C11-E701-4782-99F5-8CE88DBB1506":
-                    Helpers.Helper.Print(nameof(OnDescriptorWrite), "txDataChar txLenChar set characteristic notification done..");
+                    Helper.Print(nameof(OnDescriptorWrite), "txDataChar txLenChar set characteristic notification done..");
                     var txCrcCharacteristic = descriptor.Characteristic.Service.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1507".ToLower()));
                     CharactersticRegistration(txCrcCharacteristic, gatt);
-                    Helpers.Helper.Print(nameof(OnDescriptorWrite), "txCrcChar set characteristic notification started");
+                    Helper.Print(nameof(OnDescriptorWrite), "txCrcChar set characteristic notification started");
                     break;
                 case "52052C11-E701-4782-99F5-8CE88DBB1507":
-                    Helpers.Helper.Print(nameof(OnDescriptorWrite), "txCrcChar txLenChar set characteristic notification done..");
+                    Helper.Print(nameof(OnDescriptorWrite), "txCrcChar txLenChar set characteristic notification done..");
                     var rxAckCharacteristic = descriptor.Characteristic.Service.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1504".ToLower()));
                     CharactersticRegistration(rxAckCharacteristic, gatt);
-                    Helpers.Helper.Print(nameof(OnDescriptorWrite), "rxAckChar set characteristic notification started");
+                    Helper.Print(nameof(OnDescriptorWrite), "rxAckChar set characteristic notification started");
                     if (BleScanUtil.DeviceScanner != null)
                     {
                         BleScanUtil.DeviceScanner.SetDoorUnlockState(currentReader, 0.45d);
                     }
                     break;
                 case "52052C11-E701-4782-99F5-8CE88DBB1504":
-                    Helpers.Helper.Print(nameof(OnDescriptorWrite), "rxAckChar txLenChar set characteristic notification done..");
+                    Helper.Print(nameof(OnDescriptorWrite), "rxAckChar txLenChar set characteristic notification done..");
                     break;
             }
         }
@@ -432,7 +431,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
             {
 
                 case "52052C11-E701-4782-99F5-8CE88DBB1507":
-                    Helpers.Helper.Print(nameof(OnCharacteristicChanged), "Lock Sent - Data - " + challengeData);
+                    Helper.Print(nameof(OnCharacteristicChanged), "Lock Sent - Data - " + challengeData);
                     if (challengeData != null)
                     {
                         if (bytesread == Rxlength)
@@ -441,7 +440,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             {
                                 var characteristicACK = dataService.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508"));
                                 characteristicACK.WriteType = GattWriteType.NoResponse;
-                                characteristicACK.SetValue(Helpers.Helper.StringToByteArray("04"));
+                                characteristicACK.SetValue(Helper.StringToByteArray("04"));
                                 // This waits up to 300 ms, in 10 ms steps, for the previous write
                                 // to complete. The flag is cleared just before writing, and
                                 // OnCharacteristicWrite sets it again, so each write waits for the
@@ -455,7 +454,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             {
                                 var characteristicACK = dataService.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508"));
                                 characteristicACK.WriteType = GattWriteType.NoResponse;
-                                characteristicACK.SetValue(Helpers.Helper.StringToByteArray("03"));
+                                characteristicACK.SetValue(Helper.StringToByteArray("03"));
                                 var written = await IsCharcteristicWritten();
                                 IsWroteCharacteristic = false;
                                 gatt.WriteCharacteristic(characteristicACK);
@@ -468,11 +467,11 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                 // are read as a little-endian 16-bit value and compared with the
                                 // CRC over the bytes received. On a mismatch or an empty buffer,
                                 // 02 is written to the ACK characteristic without a response.
-                                if (RxBuffer == null || rxData.Length < 2 || Helpers.Helper.GenCrc16(RxBuffer, bytesread) != (ushort)BitConverter.ToInt16(rxData, 0))
+                                if (RxBuffer == null || rxData.Length < 2 || Helper.GenCrc16(RxBuffer, bytesread) != (ushort)BitConverter.ToInt16(rxData, 0))
                                 {
                                     var characteristicACK = dataService.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508"));
                                     characteristicACK.WriteType = GattWriteType.NoResponse;
-                                    characteristicACK.SetValue(Helpers.Helper.StringToByteArray("02"));
+                                    characteristicACK.SetValue(Helper.StringToByteArray("02"));
                                     var written = await IsCharcteristicWritten();
                                     IsWroteCharacteristic = false;
                                     gatt.WriteCharacteristic(characteristicACK);
@@ -504,7 +503,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     {
                         if (RxDest != Destination.Authentication)
                         {
-                            Helpers.Helper.Print(nameof(OnCharacteristicChanged), "Lock really meant to say that it is a challenge... changing ");
+                            Helper.Print(nameof(OnCharacteristicChanged), "Lock really meant to say that it is a challenge... changing ");
                             RxDest = Destination.Authentication;
                         }
                     }
@@ -520,7 +519,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 case "52052C11-E701-4782-99F5-8CE88DBB1506":
                     var data1 = characteristic.GetValue();
                     challengeData = BitConverter.ToString(data1).Replace("-", "");
-                    Helpers.Helper.Print(nameof(OnCharacteristicChanged), "Lock Sent - Data - " + challengeData);
+                    Helper.Print(nameof(OnCharacteristicChanged), "Lock Sent - Data - " + challengeData);
 
                     // Status words such as FAIL, ACED and ACEF end handling of this frame, so they
                     // are never copied into the receive buffer or treated as a challenge.
@@ -583,7 +582,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 case "52052C11-E701-4782-99F5-8CE88DBB1504":
                     var data = characteristic.GetValue();
                     var rxackstr = BitConverter.ToString(data).Replace("-", "");
-                    Helpers.Helper.Print(nameof(OnCharacteristicChanged), "Lock Sent - ACK of " + rxackstr);
+                    Helper.Print(nameof(OnCharacteristicChanged), "Lock Sent - ACK of " + rxackstr);
                     break;
 
             }
@@ -628,7 +627,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         /// <param name="gatt">GATT registered.</param>
         private async Task<bool> OnChallengeReceived(string challengeData, BluetoothGatt gatt)
         {
-            Helpers.Helper.Print(nameof(OnChallengeReceived), "challengeData :" + challengeData);
+            Helper.Print(nameof(OnChallengeReceived), "challengeData :" + challengeData);
             var isReturn = false;
             switch (challengeData)
             {
@@ -663,7 +662,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             SequenceReset = false
                         };
                         BleScanUtil.DeviceScanner.ReportOfflineAccess(offlineLockRequest);
-                        Helpers.Helper.Print(nameof(OnChallengeReceived), "Report Offline Access Done");
+                        Helper.Print(nameof(OnChallengeReceived), "Report Offline Access Done");
                     }
                     catch (Exception ex)
                     {
@@ -674,7 +673,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 case "ACED":
                     // Door Opened
                     isReturn = true;
-                    Helpers.Helper.Print(nameof(OnChallengeReceived), "Hurray ******* Door open at:" + DateTime.Now);
+                    Helper.Print(nameof(OnChallengeReceived), "Hurray ******* Door open at:" + DateTime.Now);
                     App.appData.SelectedReaderId = 0;
                     var isOfflineOpenInitial = false;
                     // Arriving from Seq0 means the door opened after a sequence reset, and the
@@ -715,7 +714,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             SequenceReset = isOfflineOpenInitial
                         };
                         BleScanUtil.DeviceScanner.ReportOfflineAccess(offlineLockRequest);
-                        Helpers.Helper.Print(nameof(OnChallengeReceived), "Report Offline Access Done");
+                        Helper.Print(nameof(OnChallengeReceived), "Report Offline Access Done");
                         // The link is kept open for 6 seconds after the report before
                         // disconnecting.
                         await Task.Delay(6000);
@@ -732,7 +731,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 // stands now.
                 case "ACEF":
                     isReturn = true;
-                    Helpers.Helper.Print(nameof(OnChallengeReceived), "Writting unlock seq0 command..");
+                    Helper.Print(nameof(OnChallengeReceived), "Writting unlock seq0 command..");
                     await NoTourUtility.WriteServerCommand(this, dataService, gatt, syderoLockDetails.UnlockServerCommandSeq0, syderoLockDetails.TempKey, currentReader, commandState, ReconnectTimer);
                     break;
             }
@@ -758,10 +757,10 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         {
                             if (gatt != null)
                             {
-                                Helpers.Helper.Print(nameof(NoTourBleGattCallback) + "-" + nameof(DisconnectGatt), "Calling Gatt Disconnect");
+                                Helper.Print(nameof(NoTourBleGattCallback) + "-" + nameof(DisconnectGatt), "Calling Gatt Disconnect");
                                 gatt.Disconnect();
                                 Thread.Sleep(200);
-                                Helpers.Helper.Print(nameof(NoTourBleGattCallback) + "-" + nameof(DisconnectGatt), "Calling Gatt Close");
+                                Helper.Print(nameof(NoTourBleGattCallback) + "-" + nameof(DisconnectGatt), "Calling Gatt Close");
                                 gatt.Close();
                                 // Only the local copy is cleared. The Gatt field still refers to
                                 // the closed object.

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Bluetooth;
 using Java.Util;
-using DRATETIX.Portable.Abstractions;
 using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Models;
 

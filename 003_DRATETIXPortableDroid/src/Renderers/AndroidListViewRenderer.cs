@@ -8,7 +8,7 @@ using Android.Util;
 using Android.Views.Animations;
 using Android.Graphics;
 
-[assembly: ExportRenderer(typeof(DRATETIX.Portable.CustomControls.NoHighlightListView), typeof(DRATETIX.Portable.Droid.Renderers.AndroidListViewRenderer))]
+[assembly: ExportRenderer(typeof(DRATETIX.Portable.Renderers.ListViewRenderer), typeof(DRATETIX.Portable.Droid.Renderers.AndroidListViewRenderer))]
 
 namespace DRATETIX.Portable.Droid.Renderers
 {

@@ -21,7 +21,7 @@ namespace DRATETIX.Portable.Droid.Renderers
     /// Hosts CardContentView in a support CardView, turning padding, corner radius, background
     /// color and shadow size into card properties.
     /// </summary>
-    public class CardViewRenderer : CardView, IVisualElementRenderer
+    public class CardViewRenderer : Android.Support.V7.Widget.CardView, IVisualElementRenderer
     {
         bool init;
 

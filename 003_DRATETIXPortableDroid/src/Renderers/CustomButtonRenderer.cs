@@ -1,6 +1,7 @@
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using DRATETIX.Portable;
+using DRATETIX.Portable.CustomControls;
 using Android.Content;
 using DRATETIX.Portable.Droid.Renderers;
 using Android.Views;

@@ -17,7 +17,7 @@ using FragmentManager = Android.Support.V4.App.FragmentManager;
 using Toolbar = Android.Support.V7.Widget.Toolbar;
 using RelativeLayout = Android.Widget.RelativeLayout;
 
-[assembly: ExportRenderer(typeof(CustomNavigationPage), typeof(CustomNavigationPageRenderer))]
+[assembly: ExportRenderer(typeof(CustomNavigation), typeof(CustomNavigationPageRenderer))]
 
 namespace DRATETIX.Portable.Droid.Renderers
 {

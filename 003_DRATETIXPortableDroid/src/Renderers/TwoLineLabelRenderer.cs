@@ -4,7 +4,7 @@ using DRATETIX.Portable.Droid.Renderers;
 using Xamarin.Forms.Platform.Android;
 using DRATETIX.Portable.CustomControls;
 
-[assembly: ExportRenderer(typeof(UpnpLabel), typeof(TwoLineLabelRenderer))]
+[assembly: ExportRenderer(typeof(DRATETIX.Portable.Renderers.TwoLineLabel), typeof(TwoLineLabelRenderer))]
 
 namespace DRATETIX.Portable.Droid.Renderers
 {

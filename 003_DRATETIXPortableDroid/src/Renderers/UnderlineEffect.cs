@@ -6,8 +6,8 @@ using DRATETIX.Portable.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ResolutionGroupName("DRATETIX.Portable")]
-[assembly: ExportEffect(typeof(UnderlineEffect), nameof(UnderlineEffect))]
+[assembly: ResolutionGroupName(DRATETIX.Portable.CustomControls.UnderlineEffect.EffectNamespace)]
+[assembly: ExportEffect(typeof(DRATETIX.Portable.Droid.Renderers.UnderlineEffect), nameof(DRATETIX.Portable.Droid.Renderers.UnderlineEffect))]
 
 namespace DRATETIX.Portable.Droid.Renderers
 {

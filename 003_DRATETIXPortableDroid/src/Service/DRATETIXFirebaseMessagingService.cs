@@ -146,7 +146,7 @@ namespace DRATETIX.Portable.Droid.Service
                 
                 // Touches Forms UI from the service thread. It only updates the home page when
                 // that page is on top of the stack.
-                var lastPage = Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
+                var lastPage = Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
                 if(lastPage is HomePage)
                 {
                     ((HomeViewModel)((HomePage)lastPage).BindingContext).NotificationCount = App.appData.NotificationCount;

@@ -1,0 +1,567 @@
+// Stands in for Mono.Android's UI namespaces (Android.Views, Android.Widget, Android.Graphics, Android.Text): plain objects holding what is set on them; nothing is drawn.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+
+namespace Android.Graphics
+{
+    public struct Color
+    {
+        readonly int argb;
+
+        public Color(int r, int g, int b, int a)
+        {
+            argb = (a & 0xff) << 24 | (r & 0xff) << 16 | (g & 0xff) << 8 | (b & 0xff);
+        }
+
+        public static Color Transparent => new Color(0, 0, 0, 0);
+
+        public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue, 255);
+
+        public static implicit operator int(Color color) => color.argb;
+    }
+
+    public class Bitmap : Java.Lang.Object
+    {
+        public int Width { get; private set; }
+        public int Height { get; private set; }
+
+        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap { Width = width, Height = height };
+
+        public sealed class Config : Java.Lang.Object
+        {
+            public static Config Argb8888 { get; } = new Config();
+        }
+    }
+
+    public class BitmapFactory : Java.Lang.Object
+    {
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => Bitmap.CreateBitmap(0, 0, Bitmap.Config.Argb8888);
+
+        public class Options : Java.Lang.Object
+        {
+            public bool InJustDecodeBounds { get; set; }
+        }
+    }
+
+    public class Canvas : Java.Lang.Object
+    {
+        public Canvas(Bitmap bitmap)
+        {
+        }
+
+        public bool ClipPath(Path path) => true;
+
+        public void DrawARGB(int a, int r, int g, int b)
+        {
+        }
+
+        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)
+        {
+        }
+
+        public void DrawCircle(float cx, float cy, float radius, Paint paint)
+        {
+        }
+
+        public void Restore()
+        {
+        }
+
+        public int Save() => 1;
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public bool AntiAlias { get; set; }
+        public Color Color { get; set; }
+
+        public void SetStyle(Style style)
+        {
+        }
+
+        public Xfermode SetXfermode(Xfermode xfermode) => xfermode;
+
+        public sealed class Style : Java.Lang.Object
+        {
+            public static Style Fill { get; } = new Style();
+            public static Style Stroke { get; } = new Style();
+        }
+    }
+
+    [Flags]
+    public enum PaintFlags
+    {
+        UnderlineText = 8
+    }
+
+    public class Path : Java.Lang.Object
+    {
+        public void AddRoundRect(RectF rect, float rx, float ry, Direction dir)
+        {
+        }
+
+        public void Close()
+        {
+        }
+
+        public void Reset()
+        {
+        }
+
+        public sealed class Direction : Java.Lang.Object
+        {
+            public static Direction Cw { get; } = new Direction();
+        }
+    }
+
+    public class PorterDuff : Java.Lang.Object
+    {
+        public sealed class Mode : Java.Lang.Object
+        {
+            public static Mode SrcIn { get; } = new Mode();
+        }
+    }
+
+    public class Xfermode : Java.Lang.Object
+    {
+    }
+
+    public class PorterDuffXfermode : Xfermode
+    {
+        public PorterDuffXfermode(PorterDuff.Mode mode)
+        {
+        }
+    }
+
+    public class RectF : Java.Lang.Object
+    {
+        public RectF(float left, float top, float right, float bottom)
+        {
+        }
+    }
+}
+
+namespace Android.Graphics.Drawables
+{
+    public abstract class Drawable : Java.Lang.Object
+    {
+    }
+
+    public class ShapeDrawable : Drawable
+    {
+        public ShapeDrawable(Shapes.Shape s)
+        {
+        }
+
+        public Paint Paint { get; } = new Paint();
+    }
+}
+
+namespace Android.Graphics.Drawables.Shapes
+{
+    public abstract class Shape : Java.Lang.Object
+    {
+    }
+
+    public class RectShape : Shape
+    {
+    }
+}
+
+namespace Android.Text
+{
+    [Flags]
+    public enum InputTypes
+    {
+        ClassText = 1,
+        TextVariationPassword = 128
+    }
+
+    public class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(IEnumerable<char> text)
+        {
+            Text = text;
+        }
+
+        public IEnumerable<char> Text { get; }
+    }
+}
+
+namespace Android.Text.Method
+{
+    public interface IMovementMethod
+    {
+    }
+
+    public class ScrollingMovementMethod : Java.Lang.Object, IMovementMethod
+    {
+        public static IMovementMethod Instance { get; } = new ScrollingMovementMethod();
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    public enum ImeAction
+    {
+        ImeNull = 0,
+        None = 1,
+        Go = 2,
+        Search = 3,
+        Send = 4,
+        Next = 5,
+        Done = 6,
+        Previous = 7
+    }
+}
+
+namespace Android.Views.Animations
+{
+    public static class AnimationUtils
+    {
+    }
+}
+
+namespace Android.Views
+{
+    [Flags]
+    public enum GravityFlags
+    {
+        CenterVertical = 16
+    }
+
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2,
+        Cancel = 3
+    }
+
+    public enum OverScrollMode
+    {
+        Always = 0,
+        IfContentScrolls = 1,
+        Never = 2
+    }
+
+    public enum ScrollbarStyles
+    {
+        InsideOverlay = 0,
+        InsideInset = 16777216
+    }
+
+    [Flags]
+    public enum StatusBarVisibility
+    {
+        Visible = 0
+    }
+
+    public enum ViewStates
+    {
+        Visible = 0,
+        Invisible = 4,
+        Gone = 8
+    }
+
+    [Flags]
+    public enum WindowManagerFlags
+    {
+        TranslucentStatus = 67108864,
+        DrawsSystemBarBackgrounds = -2147483648
+    }
+
+    public interface IContextMenu
+    {
+    }
+
+    public interface IMenuItem
+    {
+        int ItemId { get; }
+    }
+
+    public interface IViewParent
+    {
+        void RequestDisallowInterceptTouchEvent(bool disallowIntercept);
+    }
+
+    public class MotionEvent : Java.Lang.Object
+    {
+        public MotionEventActions Action { get; set; }
+        public MotionEventActions ActionMasked { get; set; }
+    }
+
+    public abstract class LayoutInflater : Java.Lang.Object
+    {
+        public static LayoutInflater From(Context context) => new Inflater(context);
+
+        // No layouts are packed here: an inflated layout is an empty frame.
+        public abstract View Inflate(int resource, ViewGroup root);
+
+        sealed class Inflater : LayoutInflater
+        {
+            readonly Context context;
+
+            internal Inflater(Context context)
+            {
+                this.context = context;
+            }
+
+            public override View Inflate(int resource, ViewGroup root) => new Android.Widget.FrameLayout(context);
+        }
+    }
+
+    public class View : Java.Lang.Object
+    {
+        public View(Context context)
+        {
+            Context = context;
+        }
+
+        public Context Context { get; }
+        public Drawable Background { get; set; }
+        public bool HorizontalScrollBarEnabled { get; set; }
+        public bool VerticalScrollBarEnabled { get; set; }
+        public int MeasuredHeight { get; private set; }
+        public int MeasuredWidth { get; private set; }
+        public OverScrollMode OverScrollMode { get; set; }
+        public IViewParent Parent { get; internal set; }
+        public ScrollbarStyles ScrollBarStyle { get; set; }
+        public StatusBarVisibility SystemUiVisibility { get; set; }
+        public ViewStates Visibility { get; set; }
+
+        public event EventHandler Click;
+
+        public interface IOnLongClickListener
+        {
+            bool OnLongClick(View v);
+        }
+
+        public interface IOnTouchListener
+        {
+            bool OnTouch(View v, MotionEvent e);
+        }
+
+        public virtual void Draw(Android.Graphics.Canvas canvas)
+        {
+        }
+
+        // Nothing is inflated here, so no child view is found.
+        public T FindViewById<T>(int id) where T : View => null;
+
+        protected void InitializeScrollbars(Android.Content.Res.TypedArray a)
+        {
+        }
+
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+        }
+
+        protected virtual void OnCreateContextMenu(IContextMenu menu)
+        {
+        }
+
+        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh)
+        {
+        }
+
+        public void SetBackgroundColor(Color color)
+        {
+        }
+
+        public void SetOnLongClickListener(IOnLongClickListener l)
+        {
+        }
+
+        public void SetOnTouchListener(IOnTouchListener l)
+        {
+        }
+
+        public void SetPadding(int left, int top, int right, int bottom)
+        {
+        }
+    }
+
+    public abstract class ViewGroup : View, IViewParent
+    {
+        protected ViewGroup(Context context) : base(context)
+        {
+        }
+
+        protected virtual void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+        }
+
+        public virtual void OnViewAdded(View child)
+        {
+        }
+
+        public void RemoveAllViews()
+        {
+        }
+
+        public void RequestDisallowInterceptTouchEvent(bool disallowIntercept)
+        {
+        }
+    }
+
+    public abstract class Window : Java.Lang.Object
+    {
+        public abstract View DecorView { get; }
+
+        public abstract void AddFlags(WindowManagerFlags flags);
+
+        public abstract void ClearFlags(WindowManagerFlags flags);
+
+        public abstract void SetStatusBarColor(Color color);
+    }
+
+    internal sealed class PhoneWindow : Window
+    {
+        readonly View decor = new Android.Widget.FrameLayout(Android.App.Application.Context);
+
+        public override View DecorView => decor;
+
+        public override void AddFlags(WindowManagerFlags flags)
+        {
+        }
+
+        public override void ClearFlags(WindowManagerFlags flags)
+        {
+        }
+
+        public override void SetStatusBarColor(Color color)
+        {
+        }
+    }
+}
+
+namespace Android.Widget
+{
+    using Android.Views;
+    using Android.Views.InputMethods;
+
+    public class TextView : View
+    {
+        string text = string.Empty;
+
+        public TextView(Context context) : base(context)
+        {
+        }
+
+        public event EventHandler<EditorActionEventArgs> EditorAction;
+        public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
+
+        public GravityFlags Gravity { get; set; }
+        public ImeAction ImeOptions { get; set; }
+        public Android.Text.InputTypes InputType { get; set; } = Android.Text.InputTypes.ClassText;
+        public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
+        public Android.Graphics.PaintFlags PaintFlags { get; set; }
+        public Android.Content.Res.ColorStateList TextColors { get; } = new Android.Content.Res.ColorStateList();
+
+        public string Text
+        {
+            get => text;
+            set
+            {
+                text = value ?? string.Empty;
+                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(text));
+            }
+        }
+
+        public void SetAllCaps(bool allCaps)
+        {
+        }
+
+        public void SetImeActionLabel(string label, ImeAction actionId)
+        {
+        }
+
+        public void SetMaxLines(int maxLines)
+        {
+        }
+
+        public void SetTextColor(Android.Content.Res.ColorStateList colors)
+        {
+        }
+
+        public void SetTextColor(Color color)
+        {
+        }
+
+        public class EditorActionEventArgs : EventArgs
+        {
+        }
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context)
+        {
+        }
+
+        public void SetSelection(int index)
+        {
+        }
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context)
+        {
+        }
+    }
+
+    public class ImageView : View
+    {
+        public ImageView(Context context) : base(context)
+        {
+        }
+
+        public void SetImageBitmap(Bitmap bm)
+        {
+        }
+    }
+
+    public class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context) : base(context)
+        {
+        }
+    }
+
+    public class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context)
+        {
+        }
+    }
+
+    public class RelativeLayout : ViewGroup
+    {
+        public RelativeLayout(Context context) : base(context)
+        {
+        }
+    }
+
+    public class ListView : ViewGroup
+    {
+        public ListView(Context context) : base(context)
+        {
+        }
+    }
+
+    public class RemoteViews : Java.Lang.Object
+    {
+        public RemoteViews(string packageName, int layoutId)
+        {
+        }
+
+        public void SetOnClickPendingIntent(int viewId, Android.App.PendingIntent pendingIntent)
+        {
+        }
+    }
+}
