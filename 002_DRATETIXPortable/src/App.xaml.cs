@@ -208,9 +208,11 @@ namespace DRATETIX.Portable
         /// </summary>
         private void RegisterAutoMapper()
         {
-                // Mapper.Initialize sets a static configuration; the access-profile Id and Name
-                // come from AccessProfileId and AccessProfileName because the member names differ
-                // between the two types.
+                // Mapper.Initialize sets a static configuration, once per process, so a recreated
+                // activity resets it first; the access-profile Id and Name come from
+                // AccessProfileId and AccessProfileName because the member names differ between
+                // the two types.
+                Mapper.Reset();
                 Mapper.Initialize(cfg => {
                     cfg.CreateMap<DRATETIX.Entities.AccessProfilePermission,DRATETIX.Portable.Models.AccessPermission>()
                         .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.AccessProfileId))

@@ -51,6 +51,7 @@ namespace DRATETIX.Portable.Droid
                 // The tab and toolbar layouts must be assigned before base.OnCreate, because the
                 // base activity reads them while inflating its content.
                 base.OnCreate(bundle);
+                CrossCurrentActivity.Current.Activity = this;
                 // Forms.Init has to run before the renderer plugins initialise and before
                 // LoadApplication, since each relies on Forms being set up.
                 global::Xamarin.Forms.Forms.Init(this, bundle);

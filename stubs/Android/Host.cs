@@ -136,6 +136,9 @@ namespace Android.App
     {
         static readonly object gate = new object();
         static readonly List<Exception> crashes = new List<Exception>();
+        static readonly List<string[]> permissionRequests = new List<string[]>();
+        static readonly List<Intent> startedIntents = new List<Intent>();
+        static readonly List<string> toasts = new List<string>();
 
         // Starts an activity as the launcher does on a fresh start (any activities left from before are finished): creates it on the main thread and runs OnCreate(null), OnStart, OnResume.
         public static TActivity Launch<TActivity>() where TActivity : Activity => (TActivity)Launch(typeof(TActivity));
@@ -208,6 +211,53 @@ namespace Android.App
 
         // Permissions the user has refused; all others are granted.
         public static ICollection<string> DeniedPermissions { get; } = new HashSet<string>();
+
+        // Whether location is switched on in the phone's settings.
+        public static bool LocationEnabled { get; set; } = true;
+
+        // The permissions the app asked the user for, one array per request, in order.
+        public static IReadOnlyList<string[]> PermissionRequests
+        {
+            get { lock (gate) { return permissionRequests.ToArray(); } }
+        }
+
+        internal static void Requested(string[] permissions)
+        {
+            lock (gate)
+            {
+                permissionRequests.Add(permissions);
+            }
+        }
+
+        // The intents the app started for other apps (dialer, mail, viewer, settings), in order.
+        public static IReadOnlyList<Intent> StartedIntents
+        {
+            get { lock (gate) { return startedIntents.ToArray(); } }
+        }
+
+        internal static void Started(Intent intent)
+        {
+            Console.WriteLine("[activity] " + intent.Action + " " + intent.Data);
+            lock (gate)
+            {
+                startedIntents.Add(intent);
+            }
+        }
+
+        // The toasts shown, in order.
+        public static IReadOnlyList<string> Toasts
+        {
+            get { lock (gate) { return toasts.ToArray(); } }
+        }
+
+        internal static void Toasted(string text)
+        {
+            Console.WriteLine("[toast] " + text);
+            lock (gate)
+            {
+                toasts.Add(text);
+            }
+        }
 
         // The fences Play services is watching.
         public static IReadOnlyList<IGeofence> Geofences => GeofencingClient.Watched;

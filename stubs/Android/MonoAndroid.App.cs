@@ -110,6 +110,16 @@ namespace Java.IO
 {
     public class File : Java.Lang.Object
     {
+        public File(string path)
+        {
+            AbsolutePath = System.IO.Path.GetFullPath(path);
+        }
+
+        public File(File dir, string name) : this(System.IO.Path.Combine(dir.AbsolutePath, name))
+        {
+        }
+
+        public string AbsolutePath { get; }
     }
 }
 
@@ -195,6 +205,7 @@ namespace Android.Provider
 {
     public static class Settings
     {
+        public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
     }
 }
 
@@ -267,8 +278,12 @@ namespace Android.OS
         // Settable so a test can play another phone; a Pixel-like phone on Android 8.1 by default.
         public static string Manufacturer { get; set; } = "Google";
 
+        public static string Model { get; set; } = "Pixel 2";
+
         public static class VERSION
         {
+            public static string Release { get; set; } = "8.1.0";
+
             public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.OMr1;
         }
     }
@@ -278,6 +293,10 @@ namespace Android.OS
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 
         public string GetString(string key) => Values.TryGetValue(key, out var v) ? v?.ToString() : null;
+    }
+
+    public interface IBinder
+    {
     }
 
     public sealed class Looper : Java.Lang.Object
@@ -349,6 +368,7 @@ namespace Android.Net
 {
     public abstract class Uri : Java.Lang.Object
     {
+        public static Uri Parse(string uriString) => new StringUri(uriString);
     }
 
     internal sealed class StringUri : Uri
@@ -411,6 +431,15 @@ namespace Android.Media
 
 namespace Android.Locations
 {
+    // A provider is on while the host's location setting is (AndroidHost.LocationEnabled).
+    public class LocationManager : Java.Lang.Object
+    {
+        public const string GpsProvider = "gps";
+        public const string NetworkProvider = "network";
+
+        public bool IsProviderEnabled(string provider) => Android.App.AndroidHost.LocationEnabled;
+    }
+
     public class Location : Java.Lang.Object
     {
         public Location(string provider)
@@ -465,15 +494,39 @@ namespace Android.Content.PM
         public Android.OS.Bundle MetaData { get; set; }
     }
 
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string VersionName { get; set; }
+    }
+
     public abstract class PackageManager : Java.Lang.Object
     {
         public abstract ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags);
+
+        public abstract PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags);
     }
 
     // The application's meta-data come from the manifest beside the app (AndroidManifest.xml) and from [assembly: MetaData] attributes, as the Xamarin.Android build merges them.
     internal sealed class AppPackageManager : PackageManager
     {
         internal static readonly AppPackageManager Instance = new AppPackageManager();
+
+        // The manifest beside the app, or null.
+        internal static XElement Manifest
+        {
+            get
+            {
+                var manifest = Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+                return File.Exists(manifest) ? XDocument.Load(manifest).Root : null;
+            }
+        }
+
+        // The app's version is the manifest's android:versionName.
+        public override PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+        {
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            return new PackageInfo { VersionName = (string)Manifest?.Attribute(android + "versionName") };
+        }
 
         public override ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags)
         {
@@ -482,11 +535,11 @@ namespace Android.Content.PM
             {
                 bundle.Values[attribute.Name] = attribute.Value;
             }
-            var manifest = Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
-            if (File.Exists(manifest))
+            var manifest = Manifest;
+            if (manifest != null)
             {
                 XNamespace android = "http://schemas.android.com/apk/res/android";
-                var application = XDocument.Load(manifest).Root?.Element("application");
+                var application = manifest.Element("application");
                 foreach (var data in application?.Elements("meta-data") ?? Enumerable.Empty<XElement>())
                 {
                     bundle.Values[(string)data.Attribute(android + "name")] = (string)data.Attribute(android + "value");
@@ -528,6 +581,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
+        GrantReadUriPermission = 1,
         NewTask = 268435456,
         ClearTask = 32768
     }
@@ -537,6 +591,8 @@ namespace Android.Content
         public const string AlarmService = "alarm";
         public const string AudioService = "audio";
         public const string BluetoothService = "bluetooth";
+        public const string InputMethodService = "input_method";
+        public const string LocationService = "location";
         public const string NotificationService = "notification";
         public const string VibratorService = "vibrator";
 
@@ -544,6 +600,8 @@ namespace Android.Content
         {
             [AlarmService] = new Android.App.AlarmManager(),
             [AudioService] = new Android.Media.AudioManager(),
+            [InputMethodService] = new Android.Views.InputMethods.InputMethodManager(),
+            [LocationService] = new Android.Locations.LocationManager(),
             [NotificationService] = new Android.App.NotificationManager(),
             [VibratorService] = new Android.OS.SystemVibrator(),
         };
@@ -551,6 +609,9 @@ namespace Android.Content
         static readonly Resources.Theme theme = new Resources.Theme();
 
         public virtual Context ApplicationContext => Android.App.Application.Context;
+
+        // The app's private files folder: the local application-data folder, where PCLStorage's LocalStorage also is, as on a phone.
+        public virtual Java.IO.File FilesDir => new Java.IO.File(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData, System.Environment.SpecialFolderOption.Create));
 
         public virtual PackageManager PackageManager => AppPackageManager.Instance;
 
@@ -580,7 +641,18 @@ namespace Android.Content
             }
         }
 
-        public virtual void StartActivity(Intent intent) => MainThread.Post(() => Android.App.Activities.Start(intent));
+        // An activity of the app is created; any other intent (an action for another app) is only recorded, as no other app is here.
+        public virtual void StartActivity(Intent intent)
+        {
+            if (intent.Component != null && typeof(Android.App.Activity).IsAssignableFrom(intent.Component))
+            {
+                MainThread.Post(() => Android.App.Activities.Start(intent));
+            }
+            else
+            {
+                Android.App.AndroidHost.Started(intent);
+            }
+        }
 
         public virtual void SendBroadcast(Intent intent) => Broadcasts.Send(intent);
 
@@ -602,9 +674,21 @@ namespace Android.Content
         {
         }
 
+        public const string ActionDial = "android.intent.action.DIAL";
+        public const string ActionSendto = "android.intent.action.SENDTO";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+
         public Intent(string action)
         {
             Action = action;
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
         }
 
         public Intent(Context packageContext, Type type)
@@ -616,7 +700,18 @@ namespace Android.Content
 
         public string Action { get; set; }
 
+        public Android.Net.Uri Data { get; private set; }
+
+        public string Type { get; private set; }
+
         public ActivityFlags Flags { get; private set; }
+
+        public Intent SetDataAndType(Android.Net.Uri data, string type)
+        {
+            Data = data;
+            Type = type;
+            return this;
+        }
 
         public Intent SetAction(string action)
         {
@@ -834,6 +929,7 @@ namespace Android.App
         // The user answers at once: what is granted stays granted, what was refused stays refused.
         public void RequestPermissions(string[] permissions, int requestCode)
         {
+            Android.App.AndroidHost.Requested(permissions);
             var results = permissions.Select(p => CheckSelfPermission(p)).ToArray();
             MainThread.Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
         }
@@ -868,7 +964,7 @@ namespace Android.App
             get { lock (stack) { return stack.LastOrDefault(a => !a.IsFinishing); } }
         }
 
-        internal static string PackageName => (app?.GetName().Name ?? "app").ToLowerInvariant();
+        internal static string PackageName => (string)AppPackageManager.Manifest?.Attribute("package") ?? (app?.GetName().Name ?? "app").ToLowerInvariant();
 
         // The app's own assemblies: the one its launcher is in and those it references that are not the framework's.
         internal static IEnumerable<Assembly> AppAssemblies() => AppDomain.CurrentDomain.GetAssemblies()

@@ -216,6 +216,17 @@ namespace Android.Views.InputMethods
         Done = 6,
         Previous = 7
     }
+
+    public enum HideSoftInputFlags
+    {
+        None = 0
+    }
+
+    // No keyboard is shown here, so there is none to hide.
+    public class InputMethodManager : Java.Lang.Object
+    {
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => false;
+    }
 }
 
 namespace Android.Views.Animations
@@ -333,7 +344,15 @@ namespace Android.Views
         public StatusBarVisibility SystemUiVisibility { get; set; }
         public ViewStates Visibility { get; set; }
 
+        // The one window's token.
+        public Android.OS.IBinder WindowToken => WindowBinder.Instance;
+
         public event EventHandler Click;
+
+        sealed class WindowBinder : Java.Lang.Object, Android.OS.IBinder
+        {
+            internal static readonly WindowBinder Instance = new WindowBinder();
+        }
 
         public interface IOnLongClickListener
         {
@@ -443,6 +462,27 @@ namespace Android.Widget
 {
     using Android.Views;
     using Android.Views.InputMethods;
+
+    public enum ToastLength
+    {
+        Short = 0,
+        Long = 1
+    }
+
+    // A toast is printed and recorded (AndroidHost.Toasts).
+    public class Toast : Java.Lang.Object
+    {
+        readonly string text;
+
+        Toast(string text)
+        {
+            this.text = text;
+        }
+
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
+
+        public void Show() => Android.App.AndroidHost.Toasted(text);
+    }
 
     public class TextView : View
     {

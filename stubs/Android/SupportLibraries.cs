@@ -1,4 +1,4 @@
-// Stands in for the Android support libraries (Xamarin.Android.Support v4, v7 AppCompat/CardView, Design): action modes, notifications built with NotificationCompat, and fingerprint answered from AndroidHost.
+// Stands in for the Android support libraries (Xamarin.Android.Support v4, v7 AppCompat/CardView, Design): action modes, notifications built with NotificationCompat, the FileProvider, and fingerprint answered from AndroidHost.
 using System;
 using Android.App;
 using Android.Content;
@@ -8,6 +8,20 @@ namespace Android.Support.V4.Content
 {
     public static class ContextCompat
     {
+    }
+
+    // The app's provider shares the files under its files folder (xml/file_paths: files-path "files", path "."), as content URIs.
+    public class FileProvider : Java.Lang.Object
+    {
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
+        {
+            var root = context.FilesDir.AbsolutePath.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            if (!file.AbsolutePath.StartsWith(root, StringComparison.Ordinal))
+            {
+                throw new ArgumentException("Failed to find configured root that contains " + file.AbsolutePath);
+            }
+            return Android.Net.Uri.Parse("content://" + authority + "/files/" + file.AbsolutePath.Substring(root.Length).Replace(System.IO.Path.DirectorySeparatorChar, '/'));
+        }
     }
 }
 

@@ -37,6 +37,8 @@ namespace DRATETIX.Tests
             Directory.CreateDirectory(Storage);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Storage);
             Environment.SetEnvironmentVariable("HOME", Storage);
+            // The head keeps audit files in the personal folder, which exists on a phone.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
         }
 
         public static State State => DRATETIX.Api.Backend.State;

@@ -19,6 +19,7 @@ using Xamarin.Forms;
 using Android.Util;
 using Android.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DRATETIX.Portable.Droid.BleHelper.BleDeviceScanner))]
 namespace DRATETIX.Portable.Droid.BleHelper
 {
     /// <summary>
@@ -93,7 +94,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         }
         static BleDeviceScanner()
         {
-            if (bluetoothReceiver != null)
+            if (bluetoothReceiver == null)
             {
                 bluetoothReceiver = new BluetoothStatusReceiver();
             }

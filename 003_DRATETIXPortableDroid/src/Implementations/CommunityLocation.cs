@@ -3,6 +3,7 @@ using System.Linq;
 using Android.Locations;
 using DRATETIX.Portable.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DRATETIX.Portable.Droid.Implementations.CommunityLocation))]
 namespace DRATETIX.Portable.Droid.Implementations
 {
     public class CommunityLocation : ICommunityLocation

@@ -8,6 +8,7 @@ using Android.Util;
 using DRATETIX.Portable.Droid.Implementations.FingerPritnAuth;
 using DRATETIX.Portable.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DRATETIX.Portable.Droid.Implementations.FingerPrintInfo))]
 namespace DRATETIX.Portable.Droid.Implementations
 {
     public class FingerPrintInfo : IFingerPrintInfo

@@ -3,6 +3,7 @@ using DRATETIX.Entities;
 using DRATETIX.Portable.Droid.Implementations;
 using DRATETIX.Portable.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DRATETIX.Portable.Droid.Implementations.GeofenceEntryExitActions))]
 namespace DRATETIX.Portable.Droid.Implementations
 {
     public class GeofenceEntryExitActions : IGeoFenceEntryExit

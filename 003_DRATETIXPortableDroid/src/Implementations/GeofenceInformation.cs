@@ -8,6 +8,7 @@ using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Interfaces;
 using DRATETIX.Portable.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DRATETIX.Portable.Droid.Implementations.GeofenceInformation))]
 namespace DRATETIX.Portable.Droid.Implementations
 {
     /// <summary>

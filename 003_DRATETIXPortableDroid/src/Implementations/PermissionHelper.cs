@@ -13,6 +13,7 @@ using DRATETIX.Portable.Helpers;
 using DRATETIX.Portable.Interfaces;
 using DRATETIX.Portable.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DRATETIX.Portable.Droid.Implementations.PermissionHelper))]
 namespace DRATETIX.Portable.Droid.Implementations
 {
     public class PermissionHelper : IPermission
