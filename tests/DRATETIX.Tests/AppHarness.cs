@@ -7,7 +7,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using DRATETIX.Api;
+using DRATETIX.Portable;
 using DRATETIX.Portable.Droid;
+using DRATETIX.Portable.ViewModels;
+using DRATETIX.Portable.Views;
 using Xamarin.Forms;
 
 // The app keeps static state, so tests run one at a time.
@@ -99,6 +102,37 @@ namespace DRATETIX.Tests
                 return popup;
             var main = Xamarin.Forms.Application.Current?.MainPage;
             return (Page)(main as NavigationPage)?.CurrentPage ?? main;
+        }
+
+        /// <summary>
+        /// Signs a seeded user in as a new user does (J1 to J3, and J5 where the user has several
+        /// apartments or communities, picking the one named) and returns once HomePage shows.
+        /// </summary>
+        public HomePage SignIn(string email, string mobile, string pin = "1234", string pick = null)
+        {
+            if (!(Page is LoginPage))
+                Launch();
+            var login = (LoginViewModel)Page.BindingContext;
+            Do(() => { login.Email = email; login.PhoneNo = mobile; });
+            Do(() => login.ContinueClicked.Execute(null));
+            var setPin = (SetPinViewModel)WaitForPage<SetPinPage>().BindingContext;
+            string tempPin = State.UserByEmail(email).TempPin;
+            Do(() => { setPin.TempPinText = tempPin; setPin.NewPinText = pin; setPin.ConfirmPinText = pin; });
+            Do(() => setPin.ContinueBtnClicked.Execute(null));
+            var coach = (CoachMarkViewModel)WaitForPage<CoachMarksPage>().BindingContext;
+            WaitFor(() => App.appData.ApartmentList != null || App.appData.CommunityList != null);
+            Do(() => coach.SkipClicked.Execute(null));
+            WaitFor(() => PageNow() is HomePage || PageNow() is SelectCommunitiesPage);
+            if (Page is SelectCommunitiesPage select)
+            {
+                var vm = (SelectCommunityViewModel)select.BindingContext;
+                WaitFor(() => vm.CommunityList?.Count > 0 || vm.ApartmentList?.Count > 0);
+                if (vm.IsCommunity)
+                    Do(() => vm.SelectCommunity.Execute(vm.CommunityList.First(x => pick == null || x.CommunityAddress == pick)));
+                else
+                    Do(() => vm.SelectApartment.Execute(vm.ApartmentList.First(x => pick == null || x.ApartmentName == pick)));
+            }
+            return WaitForPage<HomePage>();
         }
 
         /// <summary>The messages dialogs showed since the given count.</summary>
