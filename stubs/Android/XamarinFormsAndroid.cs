@@ -281,9 +281,30 @@ namespace Xamarin.Forms.Platform.Android
             page.SendAppearing();
         }
 
-        static void Enable(Page page)
+        readonly HashSet<TabbedPage> watchedTabs = new HashSet<TabbedPage>();
+
+        void Enable(Page page)
         {
             page.IsPlatformEnabled = true;
+            if (page is TabbedPage tabs && watchedTabs.Add(tabs))
+            {
+                // Picking a tab shows its page, as the tab bar does.
+                tabs.PropertyChanging += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(TabbedPage.CurrentPage) && tabs.CurrentPage != null)
+                    {
+                        tabs.CurrentPage.SendDisappearing();
+                    }
+                };
+                tabs.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(TabbedPage.CurrentPage) && tabs.CurrentPage != null)
+                    {
+                        Enable(tabs.CurrentPage);
+                        tabs.CurrentPage.SendAppearing();
+                    }
+                };
+            }
             if (page is IPageContainer<Page> container && container.CurrentPage != null)
             {
                 Enable(container.CurrentPage);

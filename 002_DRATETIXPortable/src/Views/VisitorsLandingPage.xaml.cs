@@ -41,12 +41,9 @@ namespace DRATETIX.Portable.Views
             base.OnAppearing();
             try
             {
-                // Skips the first appearance on non-iOS platforms and reloads on every later one;
-                // on iOS it loads every time.
-                if (first == false || Device.RuntimePlatform == Device.iOS)
-                {
-                    await onAppearing();
-                }
+                // Loads on every appearance, the first one included, so the lists fill when the
+                // page first shows.
+                await onAppearing();
             }
             catch (Exception ex)
             {
