@@ -486,6 +486,11 @@ namespace Android.Bluetooth
         // The phone reads a characteristic; return its value.
         protected virtual byte[] OnRead(string characteristicUuid) => new byte[0];
 
+        // The phone has switched on notifications or indications on a characteristic (wrote its 0x2902 descriptor).
+        protected virtual void OnSubscribed(string characteristicUuid)
+        {
+        }
+
         // Whether the phone has switched on notifications or indications on a characteristic (its 0x2902 descriptor).
         protected bool IsSubscribed(string characteristicUuid)
         {
@@ -518,6 +523,10 @@ namespace Android.Bluetooth
             lock (cccds)
             {
                 cccds[characteristicUuid] = value;
+            }
+            if (value.Length > 0 && value[0] != 0)
+            {
+                OnSubscribed(characteristicUuid);
             }
         }
 
