@@ -986,17 +986,17 @@ namespace DRATETIX.Api
         }
 
         /// <summary>
-        /// The 96-byte security token: AES-128-CBC (zero IV, no padding) under the lock's SiteKey of
-        /// Duid(16) | TempKey(16) | counter(8) | cardholder id(4) | serial(8) | zeros, so the lock can recover the TempKey.
+        /// The 96-byte security token: AES-256-CBC (zero IV, no padding) under the lock's SiteKey of
+        /// Duid(16) | TempKey(32) | counter(8) | cardholder id(4) | zeros, so the lock can recover the TempKey
+        /// (the layout the app's BleUtilities.GenerateSecurityToken makes for a manager).
         /// </summary>
         private static string SecurityToken(ReaderRecord reader, byte[] duid, int cardHolderId)
         {
             var plain = new byte[96];
             duid.CopyTo(plain, 0);
             Convert.FromHexString(reader.TempKey).CopyTo(plain, 16);
-            BigEndian(reader.Counter, 8).CopyTo(plain, 32);
-            BigEndian(cardHolderId, 4).CopyTo(plain, 40);
-            SerialBytes(reader.SerialNumber).CopyTo(plain, 44);
+            BigEndian(reader.Counter, 8).CopyTo(plain, 48);
+            BigEndian(cardHolderId, 4).CopyTo(plain, 56);
             using var aes = Aes.Create();
             aes.Key = Convert.FromHexString(reader.SiteKey);
             return Hex(aes.EncryptCbc(plain, new byte[16], PaddingMode.None));
@@ -1005,9 +1005,9 @@ namespace DRATETIX.Api
         /// <summary>Hands out a fresh TempKey and moves the lock's key counter on.</summary>
         private static void NextKey(ReaderRecord reader, int increment)
         {
-            reader.SiteKey ??= State.RandomHex(16);
+            reader.SiteKey ??= State.RandomHex(32);
             reader.Counter += Math.Max(1, increment);
-            reader.TempKey = State.RandomHex(16);
+            reader.TempKey = State.RandomHex(32);
         }
 
         private static object OfflineLockInfo(Call c)

@@ -86,7 +86,7 @@ namespace DRATETIX.Api
         public string BLEOfflineGuid { get; set; }
         public bool NCBLEIntentRequired { get; set; }
         public List<int> AssignedCardHolderIds { get; set; } = new List<int>();
-        /// <summary>Offline locks: the lock's site key (hex, 16 bytes) and whether it guards an apartment.</summary>
+        /// <summary>Offline locks: the lock's site key (hex, 32 bytes: the app reads a key under 60 characters as base64) and whether it guards an apartment.</summary>
         public string SiteKey { get; set; }
         public bool IsResidential { get; set; }
         /// <summary>Offline locks: the last temp key handed out, the key counter, and whether a tour was acknowledged.</summary>
