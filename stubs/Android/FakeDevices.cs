@@ -138,11 +138,13 @@ namespace Android.Bluetooth
         const string GeneralService = "52052c11-e701-4782-99f2-8ce88dbb1500";
         const string AuditControl = "52052c11-e701-4782-99f7-8ce88dbb1502";
         const byte OperatorServer = 0x01, LockMonitoring = 0x05, ServerCommand = 0x07, AuthChallenge = 0x0A;
+        const int ProcessingMillis = 250;
 
         readonly byte[] serial;
         readonly byte[] siteKey;
         readonly byte revision;
         readonly List<byte> inbound = new List<byte>();
+        readonly List<KeyValuePair<string, byte[]>> outbox = new List<KeyValuePair<string, byte[]>>();
         int inboundLength;
         byte[] challenge, duid, tempKey;
         string mode;
@@ -189,6 +191,7 @@ namespace Android.Bluetooth
                     random.GetBytes(challenge);
                 }
                 Send(AuthChallenge, 0, challenge);
+                Flush();
             }
         }
 
@@ -207,8 +210,8 @@ namespace Android.Bluetooth
                     var message = inbound.Take(inboundLength).ToArray();
                     if (message.Length < inboundLength || Galdarix.Crc16(message) != (value[0] | (value[1] << 8)))
                     {
-                        Notify(TxAck, new byte[] { 0x02 });
-                        return;
+                        Out(TxAck, new byte[] { 0x02 });
+                        break;
                     }
                     Received(message);
                     break;
@@ -229,6 +232,7 @@ namespace Android.Bluetooth
                     }
                     break;
             }
+            Flush();
         }
 
         // The audit control characteristic: bytes 8-11 hold the time of the newest audit still to be read, 0 when none.
@@ -318,19 +322,39 @@ namespace Android.Bluetooth
         void Acknowledge()
         {
             Acknowledged++;
-            Notify(TxAck, new byte[] { 0x01 });
+            Out(TxAck, new byte[] { 0x01 });
         }
 
         // A lock frame: header (length LE16, encrypted flag, destination) on 1505, the data in 20-byte notifications on 1506, the CRC on 1507.
         void Send(byte destination, byte encrypted, byte[] data)
         {
-            Notify(TxLength, new byte[] { (byte)data.Length, (byte)(data.Length >> 8), encrypted, destination, 0 });
+            Out(TxLength, new byte[] { (byte)data.Length, (byte)(data.Length >> 8), encrypted, destination, 0 });
             for (int i = 0; i < data.Length; i += 20)
             {
-                Notify(TxData, data.Skip(i).Take(20).ToArray());
+                Out(TxData, data.Skip(i).Take(20).ToArray());
             }
             var crc = Galdarix.Crc16(data);
-            Notify(TxCrc, new byte[] { (byte)crc, (byte)(crc >> 8) });
+            Out(TxCrc, new byte[] { (byte)crc, (byte)(crc >> 8) });
+        }
+
+        void Out(string characteristicUuid, byte[] value) => outbox.Add(new KeyValuePair<string, byte[]>(characteristicUuid, value));
+
+        // The lock answers once it has processed what it got (a lock takes a while to store a record), in the order it answered.
+        void Flush()
+        {
+            if (outbox.Count == 0)
+            {
+                return;
+            }
+            var answer = outbox.ToArray();
+            outbox.Clear();
+            System.Threading.Tasks.Task.Delay(ProcessingMillis).ContinueWith(_ =>
+            {
+                foreach (var notification in answer)
+                {
+                    Notify(notification.Key, notification.Value);
+                }
+            });
         }
     }
 }
