@@ -440,7 +440,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     if (!CrossConnectivity.Current.IsConnected) return;
                     SyderoLockTourAcknowledgmentRequest acknowledgmentRequest = new SyderoLockTourAcknowledgmentRequest()
                     {
-                        InstId = App.appData.UserData.CommunityId,
+                        InstId = readerDetail.CompanyID,
                         LockSerialNumber = readerDetail.SerialNumber
                     };
                     offlineLockManager.SyderoLockTourAcknowledgment(acknowledgmentRequest);

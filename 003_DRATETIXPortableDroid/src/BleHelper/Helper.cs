@@ -76,7 +76,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         {
                             var storedData = await DRATETIX.Portable.Helpers.StorageHelper.Read<DRATETIX.Portable.Models.AppProperties>("");
                             return storedData;
-                        }).Result;
+                        }).Result ?? App.appData;
                     }
                     if (App.appData == null || App.appData.IsRegistered == false || App.appData.IsValidated == false)
                     {
