@@ -136,36 +136,19 @@ namespace DRATETIX.Tests
         }
 
         /// <summary>
-        /// Signs in as the property manager, picks community 1001, puts its offline lock in range and opens
+        /// Signs in as the property manager, picks Harbor Point (1001), puts its offline lock in range and opens
         /// Configure Lock from Home; returns the page's view model once it lists the lock (door).
         /// </summary>
         AuditTourViewModel LocksInRange(AppHarness app)
         {
             var reader = AppHarness.State.Readers.Single(r => r.ReaderId == 9003);
             door = new OfflineLock(reader.SerialNumber, reader.ReaderDesignator, reader.SiteKey, reader.ReaderId);
-            app.Launch();
-            SignIn(app, "paula@harbor.example", "5550100003");
-            var select = (SelectCommunityViewModel)app.WaitForPage<SelectCommunitiesPage>().BindingContext;
-            app.WaitFor(() => select.CommunityList != null);
-            app.Do(() => select.SelectCommunity.Execute(select.CommunityList.Single(c => c.CommunityID == 1001)));
-            var home = (HomeViewModel)app.WaitForPage<HomePage>().BindingContext;
+            var home = (HomeViewModel)app.SignIn("paula@harbor.example", "5550100003", pick: "Harbor Point").BindingContext;
             AndroidHost.PutInRange(door);
             app.Do(() => home.AuditTourButtonCommand.Execute(null));
             var locks = (AuditTourViewModel)app.WaitForPage<AuditTourPage>().BindingContext;
             app.WaitFor(() => locks.NoTourDoors.Count > 0, 20000);
             return locks;
-        }
-
-        static void SignIn(AppHarness app, string email, string mobile)
-        {
-            var login = (LoginViewModel)app.Page.BindingContext;
-            app.Do(() => { login.Email = email; login.PhoneNo = mobile; login.ContinueClicked.Execute(null); });
-            var setPin = (SetPinViewModel)app.WaitForPage<SetPinPage>().BindingContext;
-            var pin = AppHarness.State.SentEmails.Last(e => e.To == email).TempPin;
-            app.Do(() => { setPin.TempPinText = pin; setPin.NewPinText = "2468"; setPin.ConfirmPinText = "2468"; setPin.ContinueBtnClicked.Execute(null); });
-            var coach = (CoachMarkViewModel)app.WaitForPage<CoachMarksPage>().BindingContext;
-            app.WaitFor(() => App.appData.CommunityList != null);
-            app.Do(() => coach.SkipClicked.Execute(null));
         }
 
         /// <summary>
