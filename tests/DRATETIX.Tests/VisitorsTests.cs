@@ -13,10 +13,26 @@ namespace DRATETIX.Tests
 {
     public class VisitorsTests
     {
-        static TabbedPage OpenVisitors(AppHarness app, HomePage home)
+        /// <summary>
+        /// Alice in apartment A-101, which Carol (cardholder 3005) shares. The app is started first:
+        /// AppHarness.SignIn goes on from a sign-in page left on screen by an earlier test.
+        /// </summary>
+        static HomePage SignInAlice(AppHarness app)
+        {
+            app.Launch();
+            return app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+        }
+
+        /// <summary>The MY VISITORS tile.</summary>
+        static ManagePeopleViewModel ManagePeople(AppHarness app, HomePage home)
         {
             app.Do(() => ((HomeViewModel)home.BindingContext).ManagePeoplePageCommand.Execute(null));
-            var people = (ManagePeopleViewModel)app.WaitForPage<ManagePeoplePage>().BindingContext;
+            return (ManagePeopleViewModel)app.WaitForPage<ManagePeoplePage>().BindingContext;
+        }
+
+        static TabbedPage OpenVisitors(AppHarness app, HomePage home)
+        {
+            var people = ManagePeople(app, home);
             app.Do(() => people.FirstHeaderCommmand.Execute(null));
             return app.WaitForPage<TabbedPage>();
         }
@@ -80,20 +96,19 @@ namespace DRATETIX.Tests
 
         static FriendsFamilyViewModel OpenFriends(AppHarness app, HomePage home)
         {
-            app.Do(() => ((HomeViewModel)home.BindingContext).ManagePeoplePageCommand.Execute(null));
-            var people = (ManagePeopleViewModel)app.WaitForPage<ManagePeoplePage>().BindingContext;
+            var people = ManagePeople(app, home);
             app.Do(() => people.SecondHeaderCommand.Execute(null));
             return (FriendsFamilyViewModel)app.WaitForPage<FriendsFamilyPage>().BindingContext;
         }
 
         static AddFriendsFamilyViewModel NewFriend(AppHarness app, HomePage home)
         {
-            app.Do(() => ((HomeViewModel)home.BindingContext).ManagePeoplePageCommand.Execute(null));
-            var people = (ManagePeopleViewModel)app.WaitForPage<ManagePeoplePage>().BindingContext;
+            var people = ManagePeople(app, home);
             app.Do(() => people.SecondAddCommand.Execute(null));
             return (AddFriendsFamilyViewModel)app.WaitForPage<AddFriendsFamilyPage>().BindingContext;
         }
 
+        /// <summary>A guest as the backend keeps one that a member of the apartment added.</summary>
         static GuestInformation Stored(int addedBy, string first, bool isPrivate, int fromDays, int toDays, GuestType type = GuestType.Visitor)
         {
             var guest = new GuestInformation
@@ -114,7 +129,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var home = app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+                var home = SignInAlice(app);
                 Stored(3001, "Mine", true, 1, 2);
                 Stored(3001, "Ours", false, 1, 2);
                 Stored(3005, "Carols", false, 1, 2);
@@ -144,7 +159,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var tabs = OpenVisitors(app, app.SignIn("alice@harbor.example", "5550100001", pick: "A-101"));
+                var tabs = OpenVisitors(app, SignInAlice(app));
                 var vm = NewVisitors(app, tabs, "Dana", "Eli");
                 var arrival = DateTime.Today.AddDays(1).AddHours(10);
                 Schedule(app, vm, arrival, arrival.AddDays(2));
@@ -175,7 +190,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var tabs = OpenVisitors(app, app.SignIn("alice@harbor.example", "5550100001", pick: "A-101"));
+                var tabs = OpenVisitors(app, SignInAlice(app));
                 var vm = NewVisitors(app, tabs, "");
                 var row = vm.Visitors[0];
                 app.Do(() => { row.LastName = ""; row.MobileNumber = ""; });
@@ -212,7 +227,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var tabs = OpenVisitors(app, app.SignIn("alice@harbor.example", "5550100001", pick: "A-101"));
+                var tabs = OpenVisitors(app, SignInAlice(app));
                 var vm = NewVisitors(app, tabs, "Hal");
                 var arrival = DateTime.Today.AddDays(1).AddHours(10);
                 Schedule(app, vm, arrival, arrival.AddHours(2));
@@ -222,8 +237,6 @@ namespace DRATETIX.Tests
 
                 Assert.NotNull(app.WaitForPage<DRATETIX.Portable.LoginPage>());
                 Assert.Empty(AppHarness.State.Guests);
-                // AppHarness.SignIn goes on from a LoginPage left on screen instead of starting the app: leave a fresh start.
-                app.Launch();
             }
         }
 
@@ -232,7 +245,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var home = app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+                var home = SignInAlice(app);
                 var guest = Stored(3001, "Ivy", true, 1, 2);
                 var tabs = OpenVisitors(app, home);
                 var upcoming = (VisitorsLandingViewModel)tabs.Children[0].BindingContext;
@@ -259,7 +272,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var home = app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+                var home = SignInAlice(app);
                 Stored(3001, "Jo", true, -3, -2);
                 var tabs = OpenVisitors(app, home);
                 app.Do(() => tabs.CurrentPage = tabs.Children[1]);
@@ -290,7 +303,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var home = app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+                var home = SignInAlice(app);
                 Stored(3001, "Kim", true, 1, 2);
                 Stored(3001, "Lou", true, 1, 2);
                 var tabs = OpenVisitors(app, home);
@@ -316,7 +329,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var home = app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+                var home = SignInAlice(app);
                 Stored(3001, "Max", true, 1, 2);
                 Stored(3001, "Ned", false, 1, 2);
                 Stored(3001, "Ola", false, 1, 2);
@@ -355,7 +368,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var home = app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+                var home = SignInAlice(app);
                 Stored(3001, "Fay", false, 0, 0, GuestType.FF);
                 Stored(3005, "Finn", false, 0, 0, GuestType.FF);
                 Stored(3001, "Vic", false, 1, 2);
@@ -373,7 +386,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var home = app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+                var home = SignInAlice(app);
                 var add = NewFriend(app, home);
                 app.Do(() => { add.FirstName = "Gus"; add.LastName = "Friend"; add.Mobile = "5550108888"; add.EmailId = "gus@mail.com"; });
                 int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
@@ -403,7 +416,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var home = app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+                var home = SignInAlice(app);
                 var add = NewFriend(app, home);
                 app.Do(() => add.Save.Execute(null));
                 Assert.Equal(("Please enter first name.", "Please enter last name.", "Please enter a mobile number."),
@@ -431,7 +444,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                var home = app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
+                var home = SignInAlice(app);
                 Stored(3001, "Ida", false, 0, 0, GuestType.FF);
                 var vm = OpenFriends(app, home);
                 Assert.True(app.WaitFor(() => vm.ObservablGuestList?.Count == 1));
