@@ -72,11 +72,12 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     if (App.appData == null)
                     {
-                        App.appData = Task.Run(async () =>
+                        // Set only while still null, so a sign-in made during the read is kept.
+                        System.Threading.Interlocked.CompareExchange(ref App.appData, Task.Run(async () =>
                         {
                             var storedData = await DRATETIX.Portable.Helpers.StorageHelper.Read<DRATETIX.Portable.Models.AppProperties>("");
                             return storedData;
-                        }).Result;
+                        }).Result, null);
                     }
                     if (App.appData == null || App.appData.IsRegistered == false || App.appData.IsValidated == false)
                     {
