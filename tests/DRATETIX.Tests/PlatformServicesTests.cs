@@ -43,7 +43,10 @@ namespace DRATETIX.Tests
             };
             Directory.CreateDirectory(Path.Combine(app.Storage, "DRATETIX"));
             File.WriteAllText(Path.Combine(app.Storage, "DRATETIX", "T"), JsonConvert.SerializeObject(settings));
-            return app.Launch();
+            var page = app.Launch();
+            // Home loads the readers on its first appearance; the tests start once it has.
+            app.WaitFor(() => App.BLEReaderDetails?.Count > 0);
+            return page;
         }
 
         [Fact]
