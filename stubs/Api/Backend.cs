@@ -808,12 +808,10 @@ namespace DRATETIX.Api
             return Ok(data);
         }
 
-        /// <summary>The communities a companyId names (a community or an enterprise id) within the token's reach; 0 means all of them.</summary>
+        /// <summary>The communities a companyId names (a community or an enterprise id) within the token's reach.</summary>
         private static List<CommunityRecord> CompanyCommunities(Call c, Session s, string companyId)
         {
             int.TryParse(companyId, out var id);
-            if (id == 0)
-                return s.Communities;
             var list = s.Communities.Where(x => x.CommunityId == id || x.EnterpriseId == id).ToList();
             if (list.Count == 0)
                 throw new Refusal("You are not authorized for this company.");
@@ -847,10 +845,7 @@ namespace DRATETIX.Api
             var req = c.Read<AddStaffVendorRequest>();
             if (string.IsNullOrWhiteSpace(req.FirstName) || string.IsNullOrWhiteSpace(req.LastName) || string.IsNullOrWhiteSpace(req.EmailId))
                 throw new Refusal("Please enter the first name, last name and email address.");
-            if (req.InstId == 0)
-                req.InstId = s.Communities.FirstOrDefault()?.CommunityId ?? 0;
-            else
-                CompanyCommunities(c, s, req.InstId.ToString());
+            CompanyCommunities(c, s, req.InstId.ToString());
             req.StaffVendorId = c.S.NextId();
             c.S.StaffVendors.Add(new StaffVendorRecord { Id = req.StaffVendorId, UserId = s.User.UserId, Request = req, TimeUtc = DateTime.UtcNow });
             return Done($"{req.Category} saved.");

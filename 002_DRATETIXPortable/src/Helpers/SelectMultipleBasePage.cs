@@ -136,7 +136,12 @@ namespace DRATETIX.Portable.Helpers
         async void Button_Clicked(object sender, EventArgs e)
         {
             manageVisitorModel?.SetSelectedRecurringDays();
-            await PopupNavigation.PopAsync();
+            // The staff and vendor form shows this page modally and reads the selection when it
+            // appears again; the visitor form shows it as a popup.
+            if (Application.Current.MainPage.Navigation.ModalStack.Contains(this))
+                await Application.Current.MainPage.Navigation.PopModalAsync();
+            else
+                await PopupNavigation.PopAsync();
         }
         public class WrappedSelection<T1> : INotifyPropertyChanged
         {

@@ -292,8 +292,8 @@ namespace DRATETIX.Portable.ViewModels
             }
         }
 
-        private List<string> selectedTitle;
-        public List<string> SelectedTitle
+        private string selectedTitle;
+        public string SelectedTitle
         {
             get
             {

@@ -171,6 +171,12 @@ namespace DRATETIX.Portable.Services.Concrete
                     App.appData.UserData.AppLatestVersion = residentUser.AppLatestVersion;
                     App.appData.UserData.CurrentAppVersion = deviceInfo.AppVersion;
                     App.appData.UserData.UserName = $"{App.appData.UserData.FirstName} {App.appData.UserData.LastName}";
+                    App.appData.UserData.CompanyId = residentUser.ParentInstID;
+                }
+                // A property manager's company is the parent institution of the manager's card.
+                if (response.Data?.PropertyManager != null && App.appData.UserData != null)
+                {
+                    App.appData.UserData.CompanyId = response.Data.PropertyManager.ParentInstID;
                 }
 
                 // A null community list is cached as null, and it is read later by

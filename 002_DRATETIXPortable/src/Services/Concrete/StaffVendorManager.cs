@@ -46,12 +46,12 @@ namespace DRATETIX.Portable.Services.Concrete
             {
                 FirstName = vendorStaffViewModel.FirstName,
                 LastName = vendorStaffViewModel.LastName,
-                PrimaryNumber = vendorStaffViewModel.PrimaryNumber,
+                PrimaryNumber = vendorStaffViewModel.PrimaryWorkNumber,
                 MobileNumber = vendorStaffViewModel.MobileNumber,
                 EmailId = vendorStaffViewModel.EmailAddress,
                 VehicleNumber = vendorStaffViewModel.VehicalCredentialNumber,
                 Department = vendorStaffViewModel.Department,
-                Title = vendorStaffViewModel.Title,
+                Title = vendorStaffViewModel.SelectedTitle,
                 CardId = vendorStaffViewModel.CardId
             };
 
