@@ -40,6 +40,8 @@ namespace DRATETIX.Tests
             Directory.CreateDirectory(Storage);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Storage);
             Environment.SetEnvironmentVariable("HOME", Storage);
+            // A new process starts with the tutorial unseen.
+            App.CoachStatus = false;
             // The head keeps audit files in the personal folder, which exists on a phone.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
         }
