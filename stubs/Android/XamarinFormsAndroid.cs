@@ -141,7 +141,8 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage here.");
+        // The app's files folder, where UriImageSource keeps its image cache.
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AndroidIsolatedStorageFile();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("[open] " + uri);
 
@@ -159,6 +160,23 @@ namespace Xamarin.Forms.Platform.Android
             }
             global::Android.OS.MainThread.Post(Tick, (long)interval.TotalMilliseconds);
         }
+    }
+
+    internal sealed class AndroidIsolatedStorageFile : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(global::Android.App.Application.Context.FilesDir.AbsolutePath, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     // Animation frames every 16 ms on the main thread while animations run.

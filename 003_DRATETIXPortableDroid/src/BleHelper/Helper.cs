@@ -72,11 +72,13 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     if (App.appData == null)
                     {
-                        App.appData = Task.Run(async () =>
+                        var stored = Task.Run(async () =>
                         {
                             var storedData = await DRATETIX.Portable.Helpers.StorageHelper.Read<DRATETIX.Portable.Models.AppProperties>("");
                             return storedData;
                         }).Result;
+                        // Sign-in may have set the settings while they were read.
+                        App.appData = App.appData ?? stored;
                     }
                     if (App.appData == null || App.appData.IsRegistered == false || App.appData.IsValidated == false)
                     {
