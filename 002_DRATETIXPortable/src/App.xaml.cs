@@ -1,6 +1,7 @@
 using System;
 using Xamarin.Forms;
 using DRATETIX.Portable.Views;
+using DRATETIX.Portable.CustomControls;
 using Autofac;
 using AutoMapper;
 using DRATETIX.Portable.Interfaces;
@@ -102,11 +103,11 @@ namespace DRATETIX.Portable
             // never read when appData is null.
             if (appData == null || appData.IsValidated == false)
             {
-                MainPage = new NavigationPage(new LoginPage());
+                MainPage = new CustomNavigation(new LoginPage());
             }
             else if(appData.IsRegistered == false)
             {
-                MainPage = new NavigationPage(new SetPinPage());
+                MainPage = new CustomNavigation(new SetPinPage());
             }
             else if(appData.IsCommuniytyOrApartmentRegistered == false)
             {
@@ -130,9 +131,9 @@ namespace DRATETIX.Portable
                 // Only Invitee and ClientAdmin users pick from a community list; every other user
                 // type goes to the community/apartment page instead.
                 if (IsInvitee == null)
-                    MainPage = new NavigationPage(new CommunityAppartmentPage()){ BarTextColor = Color.White };
+                    MainPage = new CustomNavigation(new CommunityAppartmentPage()){ BarTextColor = Color.White };
                 else
-                    MainPage = new NavigationPage(new SelectCommunitiesPage(Convert.ToBoolean(IsInvitee))) { BarTextColor = Color.White };
+                    MainPage = new CustomNavigation(new SelectCommunitiesPage(Convert.ToBoolean(IsInvitee))) { BarTextColor = Color.White };
             }
             else
             { 
@@ -140,7 +141,7 @@ namespace DRATETIX.Portable
                 // paths they stay null until something else assigns them.
                 BLEReaderDetails = Task.Run(async () => await StorageHelper.Read<List<BLEReaderDetails>>("BLEReaderDetails")).Result;
                 NotificationHistoryList = Task.Run(async () => await StorageHelper.Read<List<NotificationHistory>>("NotificationHistoryDetails")).Result;
-                MainPage = new NavigationPage(new HomePage());
+                MainPage = new CustomNavigation(new HomePage());
             }
 
 

@@ -268,6 +268,9 @@ namespace Android.App
         // Delivers a push message, as Firebase does, to the app's FirebaseMessagingService; returns when OnMessageReceived has returned.
         public static void DeliverPush(IDictionary<string, string> data) => Firebase.Messaging.FirebaseMessagingService.Deliver(data);
 
+        // Firebase issues the app a new registration token (FirebaseInstanceIdService.OnTokenRefresh).
+        public static void RefreshPushToken() => Firebase.Iid.FirebaseInstanceIdService.Refresh();
+
         // Fingerprint: whether the phone has a sensor with an enrolled finger (false by default), and what the next touch gives (true match, false no match, null no touch).
         public static bool FingerprintHardware { get; set; }
 

@@ -940,8 +940,8 @@ namespace Android.App
         {
         }
 
-        // Nothing is inflated here, so no view is found.
-        public T FindViewById<T>(int id) where T : Android.Views.View => null;
+        // A view of the activity's content.
+        public T FindViewById<T>(int id) where T : Android.Views.View => window.DecorView.FindViewById<T>(id);
 
         public void Finish()
         {

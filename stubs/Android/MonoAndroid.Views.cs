@@ -1,6 +1,7 @@
 // Stands in for Mono.Android's UI namespaces (Android.Views, Android.Widget, Android.Graphics, Android.Text): plain objects holding what is set on them; nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -309,11 +310,12 @@ namespace Android.Views
     {
         public static LayoutInflater From(Context context) => new Inflater(context);
 
-        // No layouts are packed here: an inflated layout is an empty frame.
+        // Builds the views of the app's layout (Resources/layout beside the app, named by the app's Resource.Layout id), with the ids of its Resource.Id; with a root the views are added to it and the root is returned. A layout not found is an empty frame.
         public abstract View Inflate(int resource, ViewGroup root);
 
         sealed class Inflater : LayoutInflater
         {
+            static readonly System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
             readonly Context context;
 
             internal Inflater(Context context)
@@ -321,7 +323,48 @@ namespace Android.Views
                 this.context = context;
             }
 
-            public override View Inflate(int resource, ViewGroup root) => new Android.Widget.FrameLayout(context);
+            public override View Inflate(int resource, ViewGroup root)
+            {
+                var name = Ids("Layout").FirstOrDefault(f => f.Value == resource).Key;
+                var dir = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "layout");
+                var file = name == null || !System.IO.Directory.Exists(dir) ? null
+                    : System.IO.Directory.GetFiles(dir, "*.xml").FirstOrDefault(f => string.Equals(System.IO.Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
+                var view = file == null ? new Android.Widget.FrameLayout(context) : Create(System.Xml.Linq.XDocument.Load(file).Root, Ids("Id"));
+                if (root == null)
+                {
+                    return view;
+                }
+                root.AddView(view);
+                return root;
+            }
+
+            View Create(System.Xml.Linq.XElement element, Dictionary<string, int> ids)
+            {
+                string tag = element.Name.LocalName;
+                var type = typeof(View).Assembly.GetTypes().FirstOrDefault(t => typeof(View).IsAssignableFrom(t) && !t.IsAbstract
+                    && (string.Equals(t.FullName, tag, StringComparison.OrdinalIgnoreCase) || t.FullName == "Android.Widget." + tag || t.FullName == "Android.Views." + tag));
+                var view = (View)Activator.CreateInstance(type ?? typeof(Android.Widget.FrameLayout), context);
+                string id = ((string)element.Attribute(android + "id"))?.Split('/').Last();
+                if (id != null && ids.TryGetValue(id, out int value))
+                {
+                    view.Id = value;
+                }
+                foreach (var child in element.Elements())
+                {
+                    ((ViewGroup)view).AddView(Create(child, ids));
+                }
+                return view;
+            }
+
+            // The app's generated ids of one kind (Layout, Id), by name.
+            static Dictionary<string, int> Ids(string kind) => Android.App.Activities.AppTypes()
+                .Where(t => t.Name == "Resource" && t.Assembly != typeof(View).Assembly)
+                .Select(t => t.GetNestedType(kind))
+                .Where(t => t != null)
+                .SelectMany(t => t.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+                .Where(f => f.FieldType == typeof(int))
+                .GroupBy(f => f.Name)
+                .ToDictionary(g => g.Key, g => (int)g.First().GetValue(null));
         }
     }
 
@@ -333,6 +376,7 @@ namespace Android.Views
         }
 
         public Context Context { get; }
+        public int Id { get; set; }
         public Drawable Background { get; set; }
         public bool HorizontalScrollBarEnabled { get; set; }
         public bool VerticalScrollBarEnabled { get; set; }
@@ -368,8 +412,17 @@ namespace Android.Views
         {
         }
 
-        // Nothing is inflated here, so no child view is found.
-        public T FindViewById<T>(int id) where T : View => null;
+        // This view or the first of its descendants with the id.
+        public T FindViewById<T>(int id) where T : View => Find(id) as T;
+
+        internal virtual View Find(int id) => Id == id ? this : null;
+
+        // A tap: runs the click handlers.
+        public bool PerformClick()
+        {
+            Click?.Invoke(this, EventArgs.Empty);
+            return Click != null;
+        }
 
         protected void InitializeScrollbars(Android.Content.Res.TypedArray a)
         {
@@ -406,6 +459,8 @@ namespace Android.Views
 
     public abstract class ViewGroup : View, IViewParent
     {
+        readonly List<View> children = new List<View>();
+
         protected ViewGroup(Context context) : base(context)
         {
         }
@@ -418,9 +473,19 @@ namespace Android.Views
         {
         }
 
-        public void RemoveAllViews()
+        public void AddView(View child)
         {
+            children.Add(child);
+            child.Parent = this;
+            OnViewAdded(child);
         }
+
+        public void RemoveAllViews() => children.Clear();
+
+        internal override View Find(int id) => base.Find(id) ?? children.Select(c => c.Find(id)).FirstOrDefault(v => v != null);
+
+        // A layout pass, as Android runs one after the view tree changes.
+        internal void LayoutPass() => OnLayout(true, 0, 0, MeasuredWidth, MeasuredHeight);
 
         public void RequestDisallowInterceptTouchEvent(bool disallowIntercept)
         {

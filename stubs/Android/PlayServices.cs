@@ -340,7 +340,7 @@ namespace Firebase.Iid
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
 
         // This install's registration token.
-        public string Token { get; } = Guid.NewGuid().ToString("N");
+        public string Token { get; internal set; } = Guid.NewGuid().ToString("N");
 
         public string GetToken(string authorizedEntity, string scope) => Token;
     }
@@ -349,6 +349,14 @@ namespace Firebase.Iid
     {
         public virtual void OnTokenRefresh()
         {
+        }
+
+        // Firebase issues a new token and tells the app's instance-id service.
+        internal static void Refresh()
+        {
+            FirebaseInstanceId.Instance.Token = Guid.NewGuid().ToString("N");
+            var type = Activities.AppTypes().Single(t => typeof(FirebaseInstanceIdService).IsAssignableFrom(t) && !t.IsAbstract);
+            ((FirebaseInstanceIdService)Activator.CreateInstance(type)).OnTokenRefresh();
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Forms' Android platform (Xamarin.Forms.Platform.Android, 3.x/4.x with the support libraries): Forms.Init installs the platform services, the activity shows the app's pages (Appearing/Disappearing, alerts), renderers are registered, not run.
+// Stands in for Xamarin.Forms' Android platform (Xamarin.Forms.Platform.Android, 3.x/4.x with the support libraries): Forms.Init installs the platform services, the activity shows the app's pages (Appearing/Disappearing, alerts), renderers are registered; only a navigation page's renderer runs (its toolbar, layout passes).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -220,13 +220,17 @@ namespace Xamarin.Forms.Platform.Android
     }
 
     // What the platform does with the app's pages without drawing them: they are platform-enabled, and the page on screen gets Appearing, the one leaving Disappearing.
+    // A navigation page with a registered renderer gets it as the activity's content, with a layout pass whenever its current page changes.
     internal sealed class PageHost
     {
         readonly HashSet<NavigationPage> watched = new HashSet<NavigationPage>();
+        readonly AViewGroup content;
         Page main;
+        IVisualElementRenderer renderer;
 
-        internal PageHost(Application application)
+        internal PageHost(Application application, global::Android.App.Activity activity)
         {
+            content = (AViewGroup)activity.Window.DecorView;
             main = application.MainPage;
             application.PropertyChanging += (s, e) =>
             {
@@ -260,6 +264,17 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             }
             Enable(page);
+            if (page == main && page is NavigationPage shown && renderer?.Element != shown)
+            {
+                content.RemoveAllViews();
+                renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(shown);
+                if (renderer != null)
+                {
+                    renderer.SetElement(shown);
+                    content.AddView(renderer.View);
+                }
+                LayOut();
+            }
             if (page is NavigationPage navigation && watched.Add(navigation))
             {
                 navigation.PropertyChanging += (s, e) =>
@@ -275,11 +290,17 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         Enable(navigation.CurrentPage);
                         navigation.CurrentPage.SendAppearing();
+                        if (navigation == main)
+                        {
+                            LayOut();
+                        }
                     }
                 };
             }
             page.SendAppearing();
         }
+
+        void LayOut() => global::Android.OS.MainThread.Post(() => (renderer?.View as AViewGroup)?.LayoutPass());
 
         static void Enable(Page page)
         {
@@ -306,7 +327,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             this.application = application ?? throw new ArgumentNullException(nameof(application));
             Application.Current = application;
-            pages = new PageHost(application);
+            pages = new PageHost(application, this);
         }
 
         protected override void OnStart()
@@ -539,8 +560,18 @@ namespace Xamarin.Forms.Platform.Android
 
 namespace Xamarin.Forms.Platform.Android.AppCompat
 {
+    // Its toolbar is the activity's ToolbarResource layout.
     public class NavigationPageRenderer : VisualElementRenderer<NavigationPage>
     {
+        protected override void OnElementChanged(ElementChangedEventArgs<NavigationPage> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement != null && FormsAppCompatActivity.ToolbarResource != 0)
+            {
+                RemoveAllViews();
+                global::Android.Views.LayoutInflater.From(Context).Inflate(FormsAppCompatActivity.ToolbarResource, this);
+            }
+        }
     }
 
     public abstract class ViewRenderer<TView, TControl> : Xamarin.Forms.Platform.Android.ViewRenderer<TView, TControl> where TView : View where TControl : global::Android.Views.View

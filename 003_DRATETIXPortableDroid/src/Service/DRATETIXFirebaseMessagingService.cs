@@ -91,9 +91,9 @@ namespace DRATETIX.Portable.Droid.Service
                     Badge = message.Data.ContainsKey("badge") ? message.Data["badge"] : string.Empty;
                     Sound = message.Data.ContainsKey("sound") ? message.Data["sound"] : string.Empty;
                     Community = message.Data.ContainsKey("Pin") ? message.Data["Pin"] : string.Empty;
-                    // Flat-key messages need a numeric badge of 20 or more. A non-numeric badge
-                    // throws in Convert and the message is dropped.
-                    if (string.IsNullOrEmpty(Badge) || Convert.ToInt64(Badge) < 20)
+                    // Flat-key messages need a numeric badge from the first notification type
+                    // (17) on. A non-numeric badge throws in Convert and the message is dropped.
+                    if (string.IsNullOrEmpty(Badge) || Convert.ToInt64(Badge) < (int)NotificationType.Vistor)
                         return;
 
                 }
