@@ -31,11 +31,9 @@ namespace DRATETIX.Tests
 
         static T View<T>(int id) where T : Android.Views.View => AndroidHost.CurrentActivity.FindViewById<T>(id);
 
-        // Starts this app as a fresh process would (SignIn would otherwise go on with a sign-in page a former
-        // test left, and a former test's help page leaves App.CoachStatus set) and signs Alice in.
+        // Starts this app (SignIn would otherwise go on with a sign-in page a former test left) and signs Alice in.
         static HomePage SignIn(AppHarness app)
         {
-            App.CoachStatus = false;
             app.Launch();
             return app.SignIn(Email, Mobile, pick: "A-101");
         }
