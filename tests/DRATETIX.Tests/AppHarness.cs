@@ -112,8 +112,7 @@ namespace DRATETIX.Tests
         /// </summary>
         public HomePage SignIn(string email, string mobile, string pin = "1234", string pick = null)
         {
-            if (!(Page is LoginPage))
-                Launch();
+            Launch();
             var login = (LoginViewModel)Page.BindingContext;
             Do(() => { login.Email = email; login.PhoneNo = mobile; });
             Do(() => login.ContinueClicked.Execute(null));
