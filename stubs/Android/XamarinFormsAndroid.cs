@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Forms' Android platform (Xamarin.Forms.Platform.Android, 3.x/4.x with the support libraries): Forms.Init installs the platform services, the activity shows the app's pages (Appearing/Disappearing, alerts), renderers are registered, not run.
+// Stands in for Xamarin.Forms' Android platform (Xamarin.Forms.Platform.Android, 3.x/4.x with the support libraries): Forms.Init installs the platform services, the activity shows the app's pages (Appearing/Disappearing, alerts), renderers are registered; only a navigation page's renderer runs (its toolbar, layout passes).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -141,7 +141,8 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage here.");
+        // The app's files folder, where UriImageSource keeps its image cache.
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AndroidIsolatedStorageFile();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("[open] " + uri);
 
@@ -159,6 +160,23 @@ namespace Xamarin.Forms.Platform.Android
             }
             global::Android.OS.MainThread.Post(Tick, (long)interval.TotalMilliseconds);
         }
+    }
+
+    internal sealed class AndroidIsolatedStorageFile : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(global::Android.App.Application.Context.FilesDir.AbsolutePath, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     // Animation frames every 16 ms on the main thread while animations run.
@@ -220,13 +238,17 @@ namespace Xamarin.Forms.Platform.Android
     }
 
     // What the platform does with the app's pages without drawing them: they are platform-enabled, and the page on screen gets Appearing, the one leaving Disappearing.
+    // A navigation page with a registered renderer gets it as the activity's content, with a layout pass whenever its current page changes.
     internal sealed class PageHost
     {
         readonly HashSet<NavigationPage> watched = new HashSet<NavigationPage>();
+        readonly AViewGroup content;
         Page main;
+        IVisualElementRenderer renderer;
 
-        internal PageHost(Application application)
+        internal PageHost(Application application, global::Android.App.Activity activity)
         {
+            content = (AViewGroup)activity.Window.DecorView;
             main = application.MainPage;
             application.PropertyChanging += (s, e) =>
             {
@@ -260,6 +282,17 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             }
             Enable(page);
+            if (page == main && page is NavigationPage shown && renderer?.Element != shown)
+            {
+                content.RemoveAllViews();
+                renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(shown);
+                if (renderer != null)
+                {
+                    renderer.SetElement(shown);
+                    content.AddView(renderer.View);
+                }
+                LayOut();
+            }
             if (page is NavigationPage navigation && watched.Add(navigation))
             {
                 navigation.PropertyChanging += (s, e) =>
@@ -275,11 +308,17 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         Enable(navigation.CurrentPage);
                         navigation.CurrentPage.SendAppearing();
+                        if (navigation == main)
+                        {
+                            LayOut();
+                        }
                     }
                 };
             }
             page.SendAppearing();
         }
+
+        void LayOut() => global::Android.OS.MainThread.Post(() => (renderer?.View as AViewGroup)?.LayoutPass());
 
         readonly HashSet<TabbedPage> watchedTabs = new HashSet<TabbedPage>();
 
@@ -327,7 +366,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             this.application = application ?? throw new ArgumentNullException(nameof(application));
             Application.Current = application;
-            pages = new PageHost(application);
+            pages = new PageHost(application, this);
         }
 
         protected override void OnStart()
@@ -560,8 +599,18 @@ namespace Xamarin.Forms.Platform.Android
 
 namespace Xamarin.Forms.Platform.Android.AppCompat
 {
+    // Its toolbar is the activity's ToolbarResource layout.
     public class NavigationPageRenderer : VisualElementRenderer<NavigationPage>
     {
+        protected override void OnElementChanged(ElementChangedEventArgs<NavigationPage> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement != null && FormsAppCompatActivity.ToolbarResource != 0)
+            {
+                RemoveAllViews();
+                global::Android.Views.LayoutInflater.From(Context).Inflate(FormsAppCompatActivity.ToolbarResource, this);
+            }
+        }
     }
 
     public abstract class ViewRenderer<TView, TControl> : Xamarin.Forms.Platform.Android.ViewRenderer<TView, TControl> where TView : View where TControl : global::Android.Views.View

@@ -40,6 +40,8 @@ namespace DRATETIX.Tests
             Directory.CreateDirectory(Storage);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Storage);
             Environment.SetEnvironmentVariable("HOME", Storage);
+            // A new process starts with the tutorial unseen.
+            App.CoachStatus = false;
             // The head keeps audit files in the personal folder, which exists on a phone.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
         }
@@ -110,8 +112,7 @@ namespace DRATETIX.Tests
         /// </summary>
         public HomePage SignIn(string email, string mobile, string pin = "1234", string pick = null)
         {
-            if (!(Page is LoginPage))
-                Launch();
+            Launch();
             var login = (LoginViewModel)Page.BindingContext;
             Do(() => { login.Email = email; login.PhoneNo = mobile; });
             Do(() => login.ContinueClicked.Execute(null));
