@@ -13,15 +13,8 @@ namespace DRATETIX.Tests
 {
     public class VisitorsTests
     {
-        /// <summary>
-        /// Alice in apartment A-101, which Carol (cardholder 3005) shares. The app is started first:
-        /// AppHarness.SignIn goes on from a sign-in page left on screen by an earlier test.
-        /// </summary>
-        static HomePage SignInAlice(AppHarness app)
-        {
-            app.Launch();
-            return app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
-        }
+        /// <summary>Alice (cardholder 3001) in apartment A-101, which Carol (cardholder 3005) shares.</summary>
+        static HomePage SignInAlice(AppHarness app) => app.SignIn("alice@harbor.example", "5550100001", pick: "A-101");
 
         /// <summary>The MY VISITORS tile.</summary>
         static ManagePeopleViewModel ManagePeople(AppHarness app, HomePage home)
