@@ -140,7 +140,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         // A fresh time byte is stored on the reader entry for each call before it
                         // is used in the payload.
                         bLEReaderDetails.TimeBytes = CardEncryption.GetTimeByte(false);
-                        retByte = CardEncryption.GetGattCharacteristicData(bLEReaderDetails.TimeBytes, App.appData.VirtualCard, validKey.BleKey, rssi, bLEReaderDetails.NotificationFlag, false);
+                        retByte = CardEncryption.GetGattCharacteristicData(bLEReaderDetails.TimeBytes, App.appData.VirtualCard, validKey.BleKey, rssi, DoorAction.DoorCredential, false);
                     }
                     else
                     {
