@@ -23,6 +23,11 @@ namespace DRATETIX.Tests
 
         static HomeViewModel Home(AppHarness app)
         {
+            // From the start, as a new process: SignIn would reuse a sign-in page left by an earlier
+            // test, and a tutorial opened from Help & Support leaves App.CoachStatus set, which stops
+            // the tutorial after sign-in from loading the apartments.
+            App.CoachStatus = false;
+            app.Launch();
             var home = app.SignIn("alice@harbor.example", "5550100001", "1234", "A-101");
             var vm = (HomeViewModel)home.BindingContext;
             Assert.True(app.WaitFor(() => App.BLEReaderDetails?.Any(r => r.ReaderId == 9003) == true));
@@ -139,14 +144,17 @@ namespace DRATETIX.Tests
             using (var app = new AppHarness())
             {
                 Home(app);
+                var before = app.Page;
                 var reader = new OnlineReader(9001, AppHarness.State.BleKey(9001), AliceCard);
-                AndroidHost.PutInRange(reader);
                 try
                 {
                     app.Do(() => Application.Context.SendBroadcast(new Intent(Application.Context, typeof(AppWidget)).SetAction("DoorClickTag")));
+                    Assert.True(app.WaitFor(() => ((NavigationPage)Xamarin.Forms.Application.Current.MainPage).CurrentPage is HomePage page && page != before));
+                    AndroidHost.WaitIdle();
 
+                    // The resident reaches the door within 15 s of the tap.
+                    AndroidHost.PutInRange(reader);
                     Assert.True(app.WaitFor(() => reader.OpenedFor.Count > 0));
-                    Assert.IsType<HomePage>(app.Page);
                 }
                 finally
                 {
@@ -268,7 +276,7 @@ namespace DRATETIX.Tests
         }
 
         [Fact]
-        public void RemoteUnlockRefusesAWrongPinAndAsksForLocationWhenItIsOff()
+        public void RemoteUnlockRefusesAWrongPinAndListsNoDoorsFarFromTheCommunity()
         {
             using (var app = new AppHarness())
             {
@@ -282,18 +290,18 @@ namespace DRATETIX.Tests
                     Assert.True(app.WaitFor(() => pin.ErrorMessage == "Please enter a valid PIN."));
                     Assert.False(Unlatched(9001));
 
+                    // Location off is PlatformServicesTests' case; here the fix is 15 km away, in Oak Gardens.
                     app.Do(() => Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync());
                     app.Do(() => App.Current.MainPage.Navigation.PopAsync());
-                    AndroidHost.LocationEnabled = false;
-                    int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+                    AndroidHost.Position = new Location("gps") { Latitude = 37.8716, Longitude = -122.2727 };
                     app.Do(() => home.ResidentUnlockDoorsCommand.Execute(null));
+                    var doors = (ResidentUnlockDoorsViewModel)app.WaitForPage<ResidentUnlockDoorsPage>().BindingContext;
 
-                    Assert.True(app.WaitFor(() => AppHarness.ShownSince(shown).Contains("Please turn on location to use this service!")));
+                    Assert.False(app.WaitFor(() => doors.ResidentUnlockDoors?.Any() == true, 4000));
                 }
                 finally
                 {
                     AndroidHost.Position = null;
-                    AndroidHost.LocationEnabled = true;
                 }
             }
         }
