@@ -40,7 +40,8 @@ namespace DRATETIX.Tests
             Directory.CreateDirectory(Storage);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Storage);
             Environment.SetEnvironmentVariable("HOME", Storage);
-            // A new process starts with the tutorial unseen.
+            // A new process starts with no settings in memory and the tutorial unseen.
+            App.appData = null;
             App.CoachStatus = false;
             // The head keeps audit files in the personal folder, which exists on a phone.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
@@ -142,6 +143,8 @@ namespace DRATETIX.Tests
         public void Dispose()
         {
             AndroidHost.WaitIdle();
+            // Work the app left running off the main thread ends before the next test's setting.
+            Thread.Sleep(300);
             Backend.Dispose();
         }
     }

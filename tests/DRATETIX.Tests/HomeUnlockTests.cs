@@ -211,6 +211,8 @@ namespace DRATETIX.Tests
             using (var app = new AppHarness())
             {
                 Home(app);
+                // The reader lists of the pick and of home's first appearance have both come back.
+                System.Threading.Thread.Sleep(1000);
                 AppHarness.State.Revoke(App.appData.SecurityToken);
                 int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
                 App.appData.WhiteListUpdateDate = System.DateTime.Now.AddHours(-25);
