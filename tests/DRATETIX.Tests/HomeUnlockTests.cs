@@ -23,11 +23,6 @@ namespace DRATETIX.Tests
 
         static HomeViewModel Home(AppHarness app)
         {
-            // From the start, as a new process: SignIn would reuse a sign-in page left by an earlier
-            // test, and a tutorial opened from Help & Support leaves App.CoachStatus set, which stops
-            // the tutorial after sign-in from loading the apartments.
-            App.CoachStatus = false;
-            app.Launch();
             var home = app.SignIn("alice@harbor.example", "5550100001", "1234", "A-101");
             var vm = (HomeViewModel)home.BindingContext;
             Assert.True(app.WaitFor(() => App.BLEReaderDetails?.Any(r => r.ReaderId == 9003) == true));

@@ -44,7 +44,10 @@ namespace DRATETIX.Tests
             SignIn(app);
             app.Launch();
             Assert.True(app.WaitFor(() => !string.IsNullOrEmpty(App.appData.DeviceRegistrationId)));
-            return app.WaitForPage<HomePage>();
+            var home = app.WaitForPage<HomePage>();
+            // The reader list home asks for on appearing has come back.
+            Thread.Sleep(1000);
+            return home;
         }
 
         static void Push(string badge, string title = "Visitor arrived", string alert = "Your visitor Dan is at the gate.", string pin = null)

@@ -20,13 +20,10 @@ namespace DRATETIX.Tests
         const string Bob = "bob@oak.example";
 
         /// <summary>
-        /// Signs Bob in with PIN 1234. A new process starts with App.CoachStatus false; an earlier
-        /// test in this process (the user guide) may have left it true, which stops the tutorial
-        /// from loading his apartment.
+        /// Signs Bob in with PIN 1234.
         /// </summary>
         static HomePage SignInBob(AppHarness app)
         {
-            App.CoachStatus = false;
             return app.SignIn(Bob, "5550100002");
         }
 

@@ -20,10 +20,6 @@ namespace DRATETIX.Tests
     {
         static AddRequestServiceViewModel OpenRequestForm(AppHarness app)
         {
-            // As a new process starts: SignIn reuses a LoginPage left by an earlier test (as the
-            // lost-token test leaves one), and a coach opened from Help (an earlier test) stays set.
-            App.CoachStatus = false;
-            app.Launch();
             var home = app.SignIn("bob@oak.example", "5550100002");
             // Home starts the door scan on a worker thread, and the tile stops it; a user taps once Home has settled.
             System.Threading.Thread.Sleep(300);

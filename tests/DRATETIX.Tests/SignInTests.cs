@@ -17,16 +17,6 @@ namespace DRATETIX.Tests
     /// </summary>
     public class SignInTests
     {
-        /// <summary>
-        /// A new install in a new process: the help page's guide sets App.CoachStatus for the rest
-        /// of a process, which makes the tutorial skip its load, and tests share one process.
-        /// </summary>
-        static AppHarness Fresh()
-        {
-            App.CoachStatus = false;
-            return new AppHarness();
-        }
-
         /// <summary>J1 as the user does it: fields, Continue; returns the PIN page's view model.</summary>
         static SetPinViewModel Validate(AppHarness app, string email, string mobile)
         {
@@ -73,7 +63,7 @@ namespace DRATETIX.Tests
         [Fact]
         public void ANewResidentSignsInSetsAPinAndTheTutorialTakesHimHome()
         {
-            using (var app = Fresh())
+            using (var app = new AppHarness())
             {
                 var setPin = Validate(app, "bob@oak.example", "5550100002");
                 Assert.True(App.appData.IsValidated);
@@ -100,7 +90,7 @@ namespace DRATETIX.Tests
         [Fact]
         public void SignInChecksEmailMobileAndTermsAndShowsTheServersRefusal()
         {
-            using (var app = Fresh())
+            using (var app = new AppHarness())
             {
                 var login = (LoginViewModel)app.Launch().BindingContext;
                 app.Do(() => { login.Email = "alice@harbor"; login.PhoneNo = "5550100001"; });
@@ -129,7 +119,7 @@ namespace DRATETIX.Tests
         [Fact]
         public void SetPinChecksTheNewPinAndLocksEntryAfterThreeWrongTemporaryPins()
         {
-            using (var app = Fresh())
+            using (var app = new AppHarness())
             {
                 var setPin = Validate(app, "bob@oak.example", "5550100002");
                 string tempPin = AppHarness.State.UserByEmail("bob@oak.example").TempPin;
@@ -175,7 +165,7 @@ namespace DRATETIX.Tests
         [Fact]
         public void StartOverReturnsToSignInAndResendMailsANewTemporaryPin()
         {
-            using (var app = Fresh())
+            using (var app = new AppHarness())
             {
                 var setPin = Validate(app, "bob@oak.example", "5550100002");
                 app.Do(() => setPin.StartOverClicked.Execute(null));
@@ -209,7 +199,7 @@ namespace DRATETIX.Tests
         [Fact]
         public void AResidentWithTwoApartmentsPicksOneSearchesAndSwitches()
         {
-            using (var app = Fresh())
+            using (var app = new AppHarness())
             {
                 var coach = SetPin(app, Validate(app, "alice@harbor.example", "5550100001"), "alice@harbor.example");
                 app.Do(() => coach.SkipClicked.Execute(null));
@@ -251,7 +241,7 @@ namespace DRATETIX.Tests
         [Fact]
         public void APropertyManagerPicksACommunityFromTheRefreshedList()
         {
-            using (var app = Fresh())
+            using (var app = new AppHarness())
             {
                 var coach = SetPin(app, Validate(app, "paula@harbor.example", "5550100003"), "paula@harbor.example");
                 Assert.Equal(UserType.PropertyManager, App.appData.UserData.UserType);
@@ -281,7 +271,7 @@ namespace DRATETIX.Tests
         [Fact]
         public void AnEmployeeChoosesTheApartmentViewAndIsTakenHome()
         {
-            using (var app = Fresh())
+            using (var app = new AppHarness())
             {
                 AppHarness.State.UserByEmail("bob@oak.example").UserType = UserType.A_Employee_User;
                 var coach = SetPin(app, Validate(app, "bob@oak.example", "5550100002"), "bob@oak.example");
