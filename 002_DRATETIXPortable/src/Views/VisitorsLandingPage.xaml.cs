@@ -23,16 +23,10 @@ namespace DRATETIX.Portable.Views
         /// </summary>
         VisitorsLandingViewModel vm;
         public static AppProperties appData;
-        /// <summary>
-        /// Static, so it is shared by every instance of this page; the constructor sets it to true
-        /// and OnAppearing clears it after the first appearance.
-        /// </summary>
-        public static bool first;
         public VisitorsLandingPage()
         {
             InitializeComponent();
             vm = new VisitorsLandingViewModel(this, true);
-            first = true;
             BindingContext = vm;
             Title = ConstantMessages.Visitor;
         }
@@ -49,8 +43,6 @@ namespace DRATETIX.Portable.Views
             {
                 LogWriter.WriteLog(LogType.Error, "OnAppearing", "Error while loading upcoming visitors", ex);
             }
-            // Cleared even when loading throws, so the next appearance always reloads.
-            first = false;
         }
 
         async Task onAppearing()
