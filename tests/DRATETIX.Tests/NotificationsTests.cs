@@ -38,13 +38,11 @@ namespace DRATETIX.Tests
             return app.SignIn(Email, Mobile, pick: "A-101");
         }
 
-        // Signs in, then starts the app again as the user does next time: the start registers the device's push token.
-        static HomePage SignedInAndRestarted(AppHarness app)
+        // Signs in and stays: setting the PIN registers the device's push token.
+        static HomePage SignedInAndRegistered(AppHarness app)
         {
-            SignIn(app);
-            app.Launch();
+            var home = SignIn(app);
             Assert.True(app.WaitFor(() => !string.IsNullOrEmpty(App.appData.DeviceRegistrationId)));
-            var home = app.WaitForPage<HomePage>();
             // The reader list home asks for on appearing has come back.
             Thread.Sleep(1000);
             return home;
@@ -83,11 +81,11 @@ namespace DRATETIX.Tests
         }
 
         [Fact]
-        public void TheDeviceTokenReachesTheBackendAtTheNextStartAndWhenFirebaseRenewsIt()
+        public void TheDeviceTokenReachesTheBackendAtSignInAndWhenFirebaseRenewsIt()
         {
             using (var app = new AppHarness())
             {
-                SignedInAndRestarted(app);
+                SignedInAndRegistered(app);
                 Assert.True(app.WaitFor(() => AppHarness.State.DeviceRegistrations.Any(d => d.UserId == AliceId && d.RegistrationId == Firebase.Iid.FirebaseInstanceId.Instance.Token)));
 
                 AndroidHost.RefreshPushToken();
@@ -103,7 +101,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                SignedInAndRestarted(app);
+                SignedInAndRegistered(app);
                 int shown = AndroidHost.Notifications.Count;
 
                 Push(((int)NotificationType.Vistor).ToString());
@@ -120,7 +118,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                SignedInAndRestarted(app);
+                SignedInAndRegistered(app);
                 int shown = AndroidHost.Notifications.Count;
 
                 Push(((int)MessageCode.SiteAnnouncement).ToString(), "Fire drill", "Drill at noon.");
@@ -136,7 +134,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                SignedInAndRestarted(app);
+                SignedInAndRegistered(app);
                 string code = ((int)MessageCode.ActivateKeyBoxDoor).ToString();
 
                 var recent = DateTime.Now.AddHours(-1);
@@ -157,7 +155,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                SignedInAndRestarted(app);
+                SignedInAndRegistered(app);
 
                 Push(((int)MessageCode.NewPinReceived).ToString(), pin: "4321");
 

@@ -189,8 +189,6 @@ namespace DRATETIX.Portable.ViewModels
                     if (result.Item3 == null) return;
                     if (result.Item1)
                     {                        
-                        var device = Xamarin.Forms.DependencyService.Get<IDeviceInfo>();
-                        device?.RegisterDeviceRegistrationId();
                         // A fresh session is stored before the PIN page opens, with 3 attempts
                         // remaining and the temporary PIN time started now.
                         App.appData = new AppProperties

@@ -269,6 +269,8 @@ namespace DRATETIX.Portable.ViewModels
                                     App.appData.UserData.ResidentType =
                                     ((DRATETIX.Entities.User)result.registerUserResponse.CardholderDetails).ResidentType;
                                     await StorageHelper.Write(App.appData);
+                                    var device = DependencyService.Get<IDeviceInfo>();
+                                    device?.RegisterDeviceRegistrationId();
                                     #endregion
 
                                     await Application.Current.MainPage.Navigation.PushAsync(new CoachMarksPage());
