@@ -56,14 +56,17 @@ namespace DRATETIX.Tests
             {
                 var locks = LocksInRange(app);
                 var time = Unlocked(door, 3001);
+                // The lock's last record is an event with no cardholder beside it.
+                var last = DateTime.UtcNow.AddMinutes(-1);
+                door.Audits.Add(new KeyValuePair<string, DateTime>("05030000", last));
 
                 var progress = Confirm(app, () => locks.AuditCommand.Execute(locks.NoTourDoors[0]));
 
                 Assert.True(app.WaitFor(() => progress.TxtTitle == "Successful", 30000));
                 var audit = AppHarness.State.Audits.Single();
                 Assert.Equal(Serial, audit.LockSerial);
-                var e = audit.Events.Single();
-                Assert.Equal(("05020000", "00000BB9", time), (e.LockEvent, e.EventValue, e.EventTime));
+                Assert.Equal(new[] { ("05020000", "00000BB9", time), ("05030000", null, last.ToString("yyyyMMddHHmmss")) },
+                    audit.Events.Select(e => (e.LockEvent, e.EventValue, e.EventTime)));
                 Assert.Empty(door.Audits);
             }
         }

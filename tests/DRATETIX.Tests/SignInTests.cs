@@ -273,8 +273,7 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                AppHarness.State.UserByEmail("bob@oak.example").UserType = UserType.A_Employee_User;
-                var coach = SetPin(app, Validate(app, "bob@oak.example", "5550100002"), "bob@oak.example");
+                var coach = SetPin(app, Validate(app, "erin@oak.example", "5550100005"), "erin@oak.example");
                 app.Do(() => coach.SkipClicked.Execute(null));
                 Assert.NotNull(app.WaitForPage<CommunityAppartmentPage>());
                 Assert.IsType<CommunityAppartmentPage>(app.Launch());
@@ -282,8 +281,10 @@ namespace DRATETIX.Tests
                 var choose = (CommunityAppartmentViewModel)app.Page.BindingContext;
                 app.Do(() => choose.ApartmentCommand.Execute(null));
                 Assert.NotNull(app.WaitForPage<HomePage>());
-                Assert.Equal(3003, TokenCardHolder());
+                Assert.Equal(3006, TokenCardHolder());
                 Assert.Equal(701, App.appData.UserData.ApartmentId);
+                Assert.Equal(2001, App.appData.UserData.CommunityId);
+                Assert.Equal("Oak Gardens(O-12)", App.appData.UserData.UserAddress);
                 Assert.IsType<HomePage>(app.Launch());
                 ChangeCommunity(app);
                 Assert.NotNull(app.WaitForPage<CommunityAppartmentPage>());

@@ -418,6 +418,10 @@ namespace DRATETIX.Tests
                 app.Do(() => add.Save.Execute(null));
                 Assert.Equal(("Please enter a valid mobile number.", "Please enter a valid email address."), (add.MobileValidationMessage, add.EmailValidationMessage));
                 Assert.Empty(AppHarness.State.Guests);
+                app.Do(() => add.EmailId = "hugo@mail");
+                Assert.Equal("Please enter a valid email address.", add.EmailValidationMessage);
+                app.Do(() => add.EmailId = "hugo@mail.com");
+                Assert.Equal(string.Empty, add.EmailValidationMessage);
 
                 for (int i = 0; i < 10; i++)
                     Stored(3005, "Friend" + i, false, 0, 0, GuestType.FF);

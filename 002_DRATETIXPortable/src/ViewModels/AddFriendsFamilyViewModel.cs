@@ -397,9 +397,9 @@ namespace DRATETIX.Portable.ViewModels
             get { return emailId; }
             set
             {
-                // The message is kept or cleared as the user types; the full check happens in
-                // IsValidate.
-                if (!string.IsNullOrWhiteSpace(emailId) && IsValidateEmail(value.Trim()))
+                // The message is kept while the value is invalid and cleared once it is valid;
+                // the full check happens in IsValidate.
+                if (!string.IsNullOrWhiteSpace(emailId) && !IsValidateEmail(value.Trim()))
                 {
                     EmailValidationMessage = emailValidationMessage;
                 }

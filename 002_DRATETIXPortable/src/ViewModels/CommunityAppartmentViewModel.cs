@@ -210,12 +210,12 @@ namespace DRATETIX.Portable.ViewModels
                         user.ExternalNumber = carDetails.ExternalNumber;
                         user.CardId = carDetails.CardId;
                     }
-                    user.CommunityId = selectedRegisterApartment.CommunityId;
-                    user.CommunityName = selectedRegisterApartment.CommunityName;
+                    user.CommunityId = selectedApartment.CommunityId;
+                    user.CommunityName = selectedApartment.CommunityName;
                     user.ApartmentId = selectedRegisterApartment.ApartmentId;
-                    user.ApartmentName = selectedRegisterApartment.ApartmentName;
+                    user.ApartmentName = selectedApartment.ApartmentName;
                     user.IsPropertyManager = false;
-                    user.UserAddress = $"{selectedRegisterApartment.CommunityName}({selectedRegisterApartment.ApartmentName})";
+                    user.UserAddress = $"{selectedApartment.CommunityName}({selectedApartment.ApartmentName})";
                     App.appData.UserData = user;
 
                     App.appData.IsCommuniytyOrApartmentRegistered = true;

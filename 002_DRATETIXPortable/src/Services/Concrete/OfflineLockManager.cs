@@ -341,7 +341,7 @@ namespace DRATETIX.Portable.Services.Concrete
                 // Audits are paired by time. An entry whose time equals the pending event's time
                 // becomes that event's value. Otherwise the pending event is sent without a value
                 // and a new one starts. For entries (t1,A),(t1,B),(t2,C) the result is {t1,A,B}
-                // and {t2,C} is left pending.
+                // and {t2,C}.
                 if (auditsList != null)
                 {
                     for (int i = 0; i <= auditsList.Count - 1; i++)
@@ -388,8 +388,11 @@ namespace DRATETIX.Portable.Services.Concrete
                     }
                 }
 
-                // The last pending event is never added to the list, so the final unpaired audit
-                // is not sent. A null or empty list still posts an empty event list.
+                if (lockEventData != null)
+                {
+                    auditLockDataRequest.LockEventDataList.Add(lockEventData);
+                }
+                // A null or empty list still posts an empty event list.
                 var pushAuditLockDataResponse = await restClient.PostAsync<AuditLockDataRequest, ServiceResponse<bool>>("AuditLockData", auditLockDataRequest, App.appData.SecurityToken);
                 return (pushAuditLockDataResponse != null && pushAuditLockDataResponse.IsSuccess);
             }
