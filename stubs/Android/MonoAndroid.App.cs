@@ -552,6 +552,14 @@ namespace Android.Content.PM
 
 namespace Android.Content.Res
 {
+    // The app's assets: the head's Assets/ folder, copied beside the build as the APK carries it.
+    public class AssetManager : Java.Lang.Object
+    {
+        internal static readonly AssetManager Instance = new AssetManager();
+
+        public Stream Open(string fileName) => File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
+    }
+
     public class ColorStateList : Java.Lang.Object
     {
     }
@@ -609,6 +617,8 @@ namespace Android.Content
         static readonly Resources.Theme theme = new Resources.Theme();
 
         public virtual Context ApplicationContext => Android.App.Application.Context;
+
+        public virtual AssetManager Assets => AssetManager.Instance;
 
         // The app's private files folder: the local application-data folder, where PCLStorage's LocalStorage also is, as on a phone.
         public virtual Java.IO.File FilesDir => new Java.IO.File(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData, System.Environment.SpecialFolderOption.Create));

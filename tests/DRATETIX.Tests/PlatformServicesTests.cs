@@ -95,6 +95,7 @@ namespace DRATETIX.Tests
                 Assert.Equal("mailto:help@harbor-living.example", intents[1].Data.ToString());
                 Assert.Equal("content://com.galdarix.DRATETIX.Portable.fileprovider/files/GaldarixResident_Android_QuickReferenceUserGuide.pdf", intents[2].Data.ToString());
                 Assert.Equal("application/pdf", intents[2].Type);
+                Assert.StartsWith("%PDF-", File.ReadAllText(Path.Combine(app.Storage, "GaldarixResident_Android_QuickReferenceUserGuide.pdf")));
             }
         }
 

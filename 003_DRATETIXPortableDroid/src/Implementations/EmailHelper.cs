@@ -15,8 +15,8 @@ namespace DRATETIX.Portable.Droid.Implementations
     public class EmailHelper : ISendEmail
     {
         /// <summary>
-        /// The Android user guide, kept in the app's files folder and shared through the
-        /// FileProvider of xml/file_paths.
+        /// The Android user guide, shipped in Assets/, copied to the app's files folder and shared
+        /// through the FileProvider of xml/file_paths.
         /// </summary>
         private const string UserGuideFileName = "GaldarixResident_Android_QuickReferenceUserGuide.pdf";
 
@@ -42,6 +42,14 @@ namespace DRATETIX.Portable.Droid.Implementations
             {
                 Context context = Application.Context;
                 Java.IO.File file = new Java.IO.File(context.FilesDir, UserGuideFileName);
+                if (!System.IO.File.Exists(file.AbsolutePath))
+                {
+                    using (var asset = context.Assets.Open(UserGuideFileName))
+                    using (var output = System.IO.File.Create(file.AbsolutePath))
+                    {
+                        asset.CopyTo(output);
+                    }
+                }
                 Android.Net.Uri uri = FileProvider.GetUriForFile(context, context.PackageName + ".fileprovider", file);
                 Intent intent = new Intent(Intent.ActionView);
                 intent.SetDataAndType(uri, "application/pdf");
