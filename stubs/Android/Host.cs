@@ -209,7 +209,7 @@ namespace Android.App
         // Where the phone is; null means no location fix.
         public static Location Position { get; set; }
 
-        // Permissions the user has refused; all others are granted.
+        // Permissions the user refuses when the app asks; the others he allows. A new install (a clean local storage folder) starts with no runtime permission granted.
         public static ICollection<string> DeniedPermissions { get; } = new HashSet<string>();
 
         // Whether location is switched on in the phone's settings.
@@ -278,6 +278,12 @@ namespace Android.App
 
         // The notifications shown in the shade (posted and not cancelled), in order.
         public static IReadOnlyList<Notification> Notifications => NotificationManager.Shown;
+
+        // The user puts the app's widget on the home screen; the launcher binds it and the app's provider gets APPWIDGET_UPDATE.
+        public static void PlaceWidget() => Appwidget.AppWidgetManager.Place();
+
+        // The user taps a view of the placed widget: the launcher sends the PendingIntent the app set for that view; false when there is none.
+        public static bool TapWidget(int viewId) => Appwidget.AppWidgetManager.Tap(viewId);
 
         // What the user picks in an action sheet (Page.DisplayActionSheet); null = dismissed.
         public static string ActionSheetChoice { get; set; }

@@ -621,11 +621,41 @@ namespace Android.Content
 
         public virtual Resources.Theme Theme => theme;
 
+        // The manifest's runtime (dangerous) permissions: a new install (a clean local storage folder) has none until the user allows them; the others are granted at install.
+        static readonly string[] runtimePermissions = { Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.Camera, Android.Manifest.Permission.ReadPhoneState, Android.Manifest.Permission.WriteExternalStorage };
+        static readonly Dictionary<string, HashSet<string>> grants = new Dictionary<string, HashSet<string>>();
+
         public virtual Permission CheckSelfPermission(string permission)
         {
-            lock (Android.App.AndroidHost.DeniedPermissions)
+            lock (grants)
             {
-                return Android.App.AndroidHost.DeniedPermissions.Contains(permission) ? Permission.Denied : Permission.Granted;
+                return !runtimePermissions.Contains(permission) || Grants.Contains(permission) ? Permission.Granted : Permission.Denied;
+            }
+        }
+
+        // The user's answer to a request: all but AndroidHost.DeniedPermissions are allowed, and stay granted for the install.
+        internal Permission Ask(string permission)
+        {
+            lock (grants)
+            {
+                if (!Android.App.AndroidHost.DeniedPermissions.Contains(permission))
+                {
+                    Grants.Add(permission);
+                }
+                return CheckSelfPermission(permission);
+            }
+        }
+
+        static HashSet<string> Grants
+        {
+            get
+            {
+                string install = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+                if (!grants.TryGetValue(install, out var granted))
+                {
+                    grants[install] = granted = new HashSet<string>();
+                }
+                return granted;
             }
         }
 
@@ -926,11 +956,11 @@ namespace Android.App
         {
         }
 
-        // The user answers at once: what is granted stays granted, what was refused stays refused.
+        // The user answers at once, allowing all but AndroidHost.DeniedPermissions; the result reaches the activity on the main thread.
         public void RequestPermissions(string[] permissions, int requestCode)
         {
             Android.App.AndroidHost.Requested(permissions);
-            var results = permissions.Select(p => CheckSelfPermission(p)).ToArray();
+            var results = permissions.Select(p => Ask(p)).ToArray();
             MainThread.Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
         }
 
@@ -1195,8 +1225,31 @@ namespace Android.Appwidget
 
         internal static readonly AppWidgetManager Instance = new AppWidgetManager();
 
+        static Android.Widget.RemoteViews shown;
+
+        // The placed widget shows these views.
         public void UpdateAppWidget(ComponentName provider, Android.Widget.RemoteViews views)
         {
+            shown = views;
+        }
+
+        // The launcher binds a new widget of the app's provider and sends it APPWIDGET_UPDATE with its id.
+        internal static void Place()
+        {
+            var provider = Android.App.Activities.AppTypes().Single(t => typeof(AppWidgetProvider).IsAssignableFrom(t) && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null);
+            Android.App.Application.Context.SendBroadcast(new Intent(Android.App.Application.Context, provider).SetAction(ActionAppwidgetUpdate).PutExtra(ExtraAppwidgetIds, new[] { 1 }));
+        }
+
+        // A tap on a view of the placed widget sends the PendingIntent the app set for it; false when it has none.
+        internal static bool Tap(int viewId)
+        {
+            var views = shown;
+            if (views == null || !views.Clicks.TryGetValue(viewId, out var pendingIntent))
+            {
+                return false;
+            }
+            pendingIntent.Send();
+            return true;
         }
     }
 

@@ -659,14 +659,18 @@ namespace Android.Widget
         }
     }
 
+    // Keeps the PendingIntent each view sends when tapped.
     public class RemoteViews : Java.Lang.Object
     {
+        internal readonly Dictionary<int, Android.App.PendingIntent> Clicks = new Dictionary<int, Android.App.PendingIntent>();
+
         public RemoteViews(string packageName, int layoutId)
         {
         }
 
         public void SetOnClickPendingIntent(int viewId, Android.App.PendingIntent pendingIntent)
         {
+            Clicks[viewId] = pendingIntent;
         }
     }
 }

@@ -1,14 +1,12 @@
 using System.Linq;
 using Android.App;
 using Android.Bluetooth;
-using Android.Content;
 using Android.Locations;
-using DRATETIX.Portable.Droid.AppWidget;
+using DRATETIX.Portable.Droid;
 using DRATETIX.Portable;
 using DRATETIX.Portable.ViewModels;
 using DRATETIX.Portable.Views;
 using Xamarin.Forms;
-using Application = Android.App.Application;
 using Xunit;
 
 namespace DRATETIX.Tests
@@ -143,7 +141,8 @@ namespace DRATETIX.Tests
                 var reader = new OnlineReader(9001, AppHarness.State.BleKey(9001), AliceCard);
                 try
                 {
-                    app.Do(() => Application.Context.SendBroadcast(new Intent(Application.Context, typeof(AppWidget)).SetAction("DoorClickTag")));
+                    app.Do(() => AndroidHost.PlaceWidget());
+                    Assert.True(AndroidHost.TapWidget(Resource.Id.widgetText));
                     Assert.True(app.WaitFor(() => ((NavigationPage)Xamarin.Forms.Application.Current.MainPage).CurrentPage is HomePage page && page != before));
                     AndroidHost.WaitIdle();
 

@@ -171,8 +171,6 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                // Some permission is still to be asked for, so the home page's request gets a reply.
-                AndroidHost.DeniedPermissions.Add(Android.Manifest.Permission.WriteExternalStorage);
                 try
                 {
                     var before = AndroidHost.Geofences.ToArray();
@@ -186,7 +184,6 @@ namespace DRATETIX.Tests
                 }
                 finally
                 {
-                    AndroidHost.DeniedPermissions.Remove(Android.Manifest.Permission.WriteExternalStorage);
                     AndroidHost.Position = null;
                 }
             }

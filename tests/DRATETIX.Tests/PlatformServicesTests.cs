@@ -54,23 +54,15 @@ namespace DRATETIX.Tests
         {
             using (var app = new AppHarness())
             {
-                AndroidHost.DeniedPermissions.Add(Android.Manifest.Permission.WriteExternalStorage);
-                try
-                {
-                    int asked = AndroidHost.PermissionRequests.Count;
+                int asked = AndroidHost.PermissionRequests.Count;
 
-                    Assert.IsType<HomePage>(StartAsRegisteredResident(app));
+                Assert.IsType<HomePage>(StartAsRegisteredResident(app));
 
-                    Assert.NotNull(App.DeviceScanner);
-                    Assert.Contains(AndroidHost.PermissionRequests.Skip(asked), p => p.SequenceEqual(new[] { Android.Manifest.Permission.WriteExternalStorage }));
-                    var stored = JsonConvert.DeserializeObject<AppProperties>(File.ReadAllText(Path.Combine(app.Storage, "DRATETIX", "T")));
-                    Assert.Equal("1.0", stored.DeviceInfo.AppVersion);
-                    Assert.Equal("Google", stored.DeviceInfo.Manufacturer);
-                }
-                finally
-                {
-                    AndroidHost.DeniedPermissions.Remove(Android.Manifest.Permission.WriteExternalStorage);
-                }
+                Assert.NotNull(App.DeviceScanner);
+                Assert.Contains(AndroidHost.PermissionRequests.Skip(asked), p => p.SequenceEqual(new[] { Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.WriteExternalStorage }));
+                var stored = JsonConvert.DeserializeObject<AppProperties>(File.ReadAllText(Path.Combine(app.Storage, "DRATETIX", "T")));
+                Assert.Equal("1.0", stored.DeviceInfo.AppVersion);
+                Assert.Equal("Google", stored.DeviceInfo.Manufacturer);
             }
         }
 
@@ -86,6 +78,8 @@ namespace DRATETIX.Tests
                 int started = AndroidHost.StartedIntents.Count;
 
                 app.Do(() => help.PlaceCall.Execute(null));
+                // The dialer opens once the phone prompt is answered.
+                Assert.True(app.WaitFor(() => AndroidHost.StartedIntents.Count > started));
                 app.Do(() => help.SendEmail.Execute(null));
                 app.Do(() => help.NavigateToCoach.Execute(null));
 

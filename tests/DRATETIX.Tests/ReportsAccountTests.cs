@@ -146,6 +146,7 @@ namespace DRATETIX.Tests
 
                 app.Do(() => help.PlaceCall.Execute(null));
 
+                Assert.True(app.WaitFor(() => AndroidHost.StartedIntents.Count > started));
                 Assert.Equal("tel:5550209000", AndroidHost.StartedIntents.Skip(started).Single(i => i.Action == Intent.ActionDial).Data.ToString());
             }
         }
@@ -199,6 +200,8 @@ namespace DRATETIX.Tests
                     ((Button)((StackLayout)vm.multiPage.Content).Children.Last()).SendClicked();
                 });
                 Assert.Equal("Main Entrance Only", vm.AssignedAccessPermission);
+                app.Do(() => vm.TakePictureFromCamera.Execute(null));
+                // The first tap only asks for the camera; once it is allowed, the user taps again.
                 app.Do(() => vm.TakePictureFromCamera.Execute(null));
                 Assert.True(app.WaitFor(() => vm.IsImageCapture));
                 int shown = UserDialogs.Shown.Count;

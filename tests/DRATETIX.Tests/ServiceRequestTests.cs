@@ -35,6 +35,8 @@ namespace DRATETIX.Tests
             for (int i = 0; i < photos; i++)
             {
                 app.Do(() => form.ImageCaptureCommand.Execute(null));
+                // The first photo is taken once the camera prompt is answered.
+                Assert.True(app.WaitFor(() => i == 0 ? form.FirstImageVisible : form.SecondImageVisible));
             }
             app.Do(() => { form.Subject = subject; form.Request = description; });
             app.Do(() => form.SaveCommand.Execute(null));
@@ -181,6 +183,7 @@ namespace DRATETIX.Tests
             {
                 var form = OpenRequestForm(app);
                 app.Do(() => form.ImageCaptureCommand.Execute(null));
+                Assert.True(app.WaitFor(() => form.FirstImageVisible));
                 app.Do(() => form.ImageCaptureCommand.Execute(null));
                 Assert.True(form.SecondImageVisible);
                 Assert.False(form.CanAddImage);
