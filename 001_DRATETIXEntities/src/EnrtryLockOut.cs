@@ -20,8 +20,8 @@ namespace DRATETIX.Entities
     public static class EnrtryLockOut
     {
         /// <summary>
-        /// Lookups are exact and case-sensitive: "050C " and "050D " include a trailing space, so
-        /// an unpadded "050C" finds no entry. The dictionary is a mutable static, and any change to
+        /// Lookups are exact and case-sensitive: "050C" and "050D" are listed both with and without
+        /// a trailing space. The dictionary is a mutable static, and any change to
         /// it is seen by every caller. In Desig, %1 is a placeholder meant to be replaced before
         /// the text is shown. For the state records that share a Desig, LockoutValue 1 and 0 tell
         /// the two states apart; for example, "0707" and "0708" both read "%1 Deadbolt".
@@ -38,6 +38,8 @@ namespace DRATETIX.Entities
             {"050B", new AuditEvent(){LockoutValue=12, LockoutCode="LOCKOUT_UNDEFINED_CARD", EventType=AuditType.Entry }},
             {"050C ", new AuditEvent(){LockoutValue=1, LockoutCode="LOCKOUT_DISABLED_READER", EventType=AuditType.Entry }},
             {"050D ", new AuditEvent(){LockoutValue=1, LockoutCode="LOCKOUT_DISABLED_READER", EventType=AuditType.Entry }},
+            {"050C", new AuditEvent(){LockoutValue=1, LockoutCode="LOCKOUT_DISABLED_READER", EventType=AuditType.Entry }},
+            {"050D", new AuditEvent(){LockoutValue=1, LockoutCode="LOCKOUT_DISABLED_READER", EventType=AuditType.Entry }},
             {"0504", new AuditEvent(){LockoutValue=53, LockoutCode="LOCKOUT_DOOR_UNLOCKED", EventType=AuditType.Entry }},
             {"0505", new AuditEvent(){LockoutValue=54, LockoutCode="LOCKOUT_DOOR_LOCKED", EventType=AuditType.Entry }},
             {"0701", new AuditEvent(){LockoutValue=1, LockoutCode="HIST_REC_TYPE_STATE", EventType=AuditType.Event , Desig="%1 Door Position"}},
