@@ -34,12 +34,16 @@ namespace DRATETIX.Portable.CustomControls
         }
 
         /// <summary>
-        /// The property below uses a backing field, so bindings to DoneCommandProperty never reach
+        /// The property below reads and writes DoneCommandProperty, so bindings to it reach
         /// it.
         /// </summary>
         public static readonly BindableProperty DoneCommandProperty =
             BindableProperty.Create(nameof(DoneCommand), typeof(ICommand), typeof(CustomEntry), null, BindingMode.OneWay);
-        public ICommand DoneCommand { get; set; }
+        public ICommand DoneCommand
+        {
+            get => (ICommand)GetValue(DoneCommandProperty);
+            set => SetValue(DoneCommandProperty, value);
+        }
 
         /// <summary>
         /// Must stay equal to the name registered for ReturnKeyTypeProperty.
