@@ -143,19 +143,18 @@ namespace DRATETIX.Portable.CustomControls
                 }
                 // The entry starts with font size 10, and no binding here changes it.
                 var entry = new ExtendedEntry() { HorizontalTextAlignment = TextAlignment.Center, Text = string.Empty, Placeholder = string.Empty, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, FontSize =10 };
-                // These bindings have no explicit source, so they resolve against the entry's
-                // BindingContext, which is inherited from this control; they only track this
-                // control's properties while the BindingContext is the control itself.
-                entry.SetBinding(Entry.TextProperty, EntryTextPropertyName);
+                // These bindings use this control as their explicit source, so they track this
+                // control's properties whatever the BindingContext is.
+                entry.SetBinding(Entry.TextProperty, new Binding(EntryTextPropertyName, source: this));
                 // The bound label text appears as the entry's placeholder, not as a separate
                 // label.
-                entry.SetBinding(Entry.PlaceholderProperty, LabelTextPropertyName);
-                entry.SetBinding(Entry.IsPasswordProperty, IsPasswordPropertyName);
-                entry.SetBinding(ExtendedEntry.FontNameProperty, FontNamePropertyName);
+                entry.SetBinding(Entry.PlaceholderProperty, new Binding(LabelTextPropertyName, source: this));
+                entry.SetBinding(Entry.IsPasswordProperty, new Binding(IsPasswordPropertyName, source: this));
+                entry.SetBinding(ExtendedEntry.FontNameProperty, new Binding(FontNamePropertyName, source: this));
                 // Background colour is bound by the inherited property's own name, so the entry
                 // follows whatever background this control is given.
-                entry.SetBinding(VisualElement.BackgroundColorProperty, VisualElement.BackgroundColorProperty.PropertyName);
-                entry.SetBinding(Entry.TextColorProperty, TextColorPropertyName);
+                entry.SetBinding(VisualElement.BackgroundColorProperty, new Binding(VisualElement.BackgroundColorProperty.PropertyName, source: this));
+                entry.SetBinding(Entry.TextColorProperty, new Binding(TextColorPropertyName, source: this));
                 Children.Add(entry);
             }
             catch (Exception e)
