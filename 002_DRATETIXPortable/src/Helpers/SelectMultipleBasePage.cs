@@ -121,10 +121,10 @@ namespace DRATETIX.Portable.Helpers
             if (mainList.ItemsSource != null)
             {
                 mainList.BeginRefresh();
-                // This matches the item's type name, not its Name property, so every row matches
-                // or none does. A null Text, which can happen when the bar is cleared, would throw
-                // here.
-                mainList.ItemsSource = WrappedItems.FindAll(x => x.Item.GetType().Name.ToLower().Contains(searchBar.Text.ToLower()));
+                // This matches the item's Name property. A null Text, which can happen when the bar
+                // is cleared, is treated as empty.
+                var text = (searchBar.Text ?? string.Empty).ToLower();
+                mainList.ItemsSource = WrappedItems.FindAll(x => Convert.ToString(x.Item.GetType().GetRuntimeProperty("Name").GetValue(x.Item)).ToLower().Contains(text));
                 mainList.EndRefresh();
             }
         }
