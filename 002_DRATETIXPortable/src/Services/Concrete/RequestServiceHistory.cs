@@ -201,16 +201,20 @@ namespace DRATETIX.Portable.Services.Concrete
                         var serviceHistoryExList = new List<RequestServiceEx>();
                         foreach (var item in data.Data.RequestServiceList)
                         {
-                            serviceHistoryExList.Add(new RequestServiceEx()
+                            if (item.ServiceRequestStatus != "Deleted")
                             {
-                                Title = item.Title,
-                                DateTime = item.DateTime,
-                                RequestId = item.RequestId,
-                                Description = item.Description,
-                                ImageUrl = item.ImageUrl,
-                                RaisedBy = item.RaisedBy,
-                                IsToUpdate = false
-                            });
+                                serviceHistoryExList.Add(new RequestServiceEx()
+                                {
+                                    Title = item.Title,
+                                    DateTime = item.DateTime,
+                                    RequestId = item.RequestId,
+                                    Description = item.Description,
+                                    ImageUrl = item.ImageUrl,
+                                    RaisedBy = item.RaisedBy,
+                                    IsToUpdate = false,
+                                    ServiceRequestStatus = item.ServiceRequestStatus
+                                });
+                            }
                         }
 
                         // Returned items are appended without a check for duplicates, so this
@@ -222,16 +226,20 @@ namespace DRATETIX.Portable.Services.Concrete
                         var serviceHistoryExList = new List<RequestServiceEx>();
                         foreach (var item in data.Data.RequestServiceList)
                         {
-                            serviceHistoryExList.Add(new RequestServiceEx()
+                            if (item.ServiceRequestStatus != "Deleted")
                             {
-                                Title = item.Title,
-                                DateTime = item.DateTime,
-                                RequestId = item.RequestId,
-                                Description = item.Description,
-                                ImageUrl = item.ImageUrl,
-                                RaisedBy = item.RaisedBy,
-                                IsToUpdate = false
-                            });
+                                serviceHistoryExList.Add(new RequestServiceEx()
+                                {
+                                    Title = item.Title,
+                                    DateTime = item.DateTime,
+                                    RequestId = item.RequestId,
+                                    Description = item.Description,
+                                    ImageUrl = item.ImageUrl,
+                                    RaisedBy = item.RaisedBy,
+                                    IsToUpdate = false,
+                                    ServiceRequestStatus = item.ServiceRequestStatus
+                                });
+                            }
                         }
 
                         App.appData.ServiceHistoryList = serviceHistoryExList;
