@@ -280,7 +280,7 @@ namespace DRATETIX.Portable.ViewModels
                 MobileValidationMessage = mnValidationMessage;
                 IsValid = false;
             }
-            else if (!Regex.Match(Mobile, @"\d{10}").Success)
+            else if (!Regex.Match(Mobile, @"^\d{10}$").Success)
             {
                 MobileValidationMessage = "Please enter a valid mobile number.";
                 IsValid = false;
@@ -300,7 +300,7 @@ namespace DRATETIX.Portable.ViewModels
         }
         public bool IsValidateEmail(string email)
         {
-            var regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+            var regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
             return regex.Match(email).Success;
         }
         #endregion
