@@ -52,8 +52,7 @@ namespace DRATETIX.Portable.ViewModels
                     UserDialogs.Instance.ShowLoading(ConstantMessages.Loading, MaskType.Black);
                     if (apartmentKeyReportsDetails != null && apartmentKeyReportsDetails.IsSuccess)
                     {
-                        // An empty or missing key list leaves the previous list in place instead
-                        // of clearing it.
+                        // An empty or missing key list clears the previous list.
                         if (apartmentKeyReportsDetails.IsSuccess && apartmentKeyReportsDetails.Data != null && apartmentKeyReportsDetails.Data.ApartmentKeysList.Count > 0)
                         {
                             ObservableCollection<ApartmentKeys> apartmentKeyList = new ObservableCollection<ApartmentKeys>();
@@ -70,6 +69,10 @@ namespace DRATETIX.Portable.ViewModels
                             // A new collection is assigned so the binding is notified through
                             // SetProperty.
                             ApartmentKeyReportsList = apartmentKeyList;
+                        }
+                        else
+                        {
+                            ApartmentKeyReportsList = new ObservableCollection<ApartmentKeys>();
                         }
                     }
                     UserDialogs.Instance.HideLoading();
