@@ -72,7 +72,7 @@ namespace DRATETIX.Portable.ViewModels
                     {
                         if (bleScanner.ReaderChangedDelegate != null)
                         {
-                            bleScanner.OnReaderChange += bleScanner.ReaderChangedDelegate;
+                            bleScanner.OnReaderChange -= bleScanner.ReaderChangedDelegate;
                         }
                         // DeviceScanner may be null here, hence the conditional call; the scanner
                         // field may come from DependencyService instead.
@@ -86,7 +86,7 @@ namespace DRATETIX.Portable.ViewModels
                     {
                         if (bleScanner.ReaderChangedDelegate != null)
                         {
-                            bleScanner.OnReaderChange += bleScanner.ReaderChangedDelegate;
+                            bleScanner.OnReaderChange -= bleScanner.ReaderChangedDelegate;
                         }
                         App.DeviceScanner?.Disconnect();
                         // The short delay gives the disconnect 50 ms before the page is popped.
@@ -530,7 +530,10 @@ namespace DRATETIX.Portable.ViewModels
                     // the disappearing handler can detach the exact instance attached here.
                     bleScanner.ReaderChangedDelegate = new SetReaderToDisplay(BleScanner_OnReaderChange);
                     bleScanner.OnReaderChange += bleScanner.ReaderChangedDelegate;
-                    App.DeviceScanner.BleModule = bleModule;
+                    if (App.DeviceScanner != null)
+                    {
+                        App.DeviceScanner.BleModule = bleModule;
+                    }
                 }
                 if (bleScanner != null && !isConnected)
                 {
