@@ -281,6 +281,14 @@ namespace DRATETIX.Portable.ViewModels
                                     await ((Page)Application.Current.MainPage).Navigation.PushAsync(new AuditTourProgress(BleModule.Auditing, noTourDoor, bleScanner, response.Data));
                                 });
                             }
+                            else
+                            {
+                                touringIsInProgress = false;
+                                Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    UserDialogs.Instance.HideLoading();
+                                });
+                            }
                         }
                         catch (Exception ex)
                         {
