@@ -282,6 +282,7 @@ namespace DRATETIX.Portable.ViewModels
                 else
                 {
                     ConfirmPINError = result.Message;
+                    ConfirmPINErrorHeight = -1;
                 }
             }
             catch (Exception ex)
