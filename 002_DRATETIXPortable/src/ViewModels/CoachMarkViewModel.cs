@@ -243,8 +243,11 @@ namespace DRATETIX.Portable.ViewModels
             if (!App.CoachStatus)
             {
                 var (status, _, resp) = await _CommunityRequest.RegisterNewApartment(apartmentModel);
-                // If the registration fails, nothing is stored, but the code still continues to
-                // the reader check and HomePage.
+                // If the registration fails, nothing is stored and the user stays on the tutorial.
+                if (!status || resp == null)
+                {
+                    return;
+                }
                 if (status && resp != null)
                 {
                     var userInfo = App.appData.UserData;
