@@ -102,16 +102,16 @@ namespace DRATETIX.Portable.ViewModels
                     return;
                 }
 
-                // An empty list returns here and leaves the list, count and visibility as they
-                // were. The "no records" branch below is reached only when entries exist but none
-                // has the Guest type.
-                if (guestlist == null || guestlist.Data.GuestDetailsList.Count == 0)
+                // A failed call with an empty list returns here and leaves the list, count and
+                // visibility as they were. An empty successful list reaches the "no records"
+                // branch below.
+                if (guestlist == null || (guestlist.Data.GuestDetailsList.Count == 0 && !guestlist.IsSuccess))
                 {
                     UserDialogs.Instance.HideLoading();
                     return;
                 }
 
-                if (guestlist.IsSuccess && guestlist.Data?.GuestDetailsList.Count > 0)//if guest list is greater than 0 
+                if (guestlist.IsSuccess && guestlist.Data?.GuestDetailsList != null)//if guest list was returned 
                 {
                     // Only Guest-type entries are kept, so the count shown counts those alone and
                     // not every entry returned.
@@ -216,6 +216,7 @@ namespace DRATETIX.Portable.ViewModels
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 LogWriter.WriteLog(LogType.Error, nameof(DeleteGuestAsync), "Error while deleting guest", ex);
             }
         }
