@@ -131,6 +131,8 @@ namespace DRATETIX.Portable.ViewModels
                     // App, so other pages see the same trimmed list. A null response at any level
                     // leaves it null, and the count check below then skips all binding.
                     App.GlimpseReaderDetails = glmspData?.Data?.GlimpseDataList?.Take(3).ToList();
+                    FGlimpseVisible = SGlimpseVisible = TGlimpseVisible = false;
+                    FGlimpsedata = SGlimpsedata = TGlimpsedata = null;
                     if (App.GlimpseReaderDetails?.Count > 0)
                     {
                         // The slots are filled in order, first, second, third, matching the order
