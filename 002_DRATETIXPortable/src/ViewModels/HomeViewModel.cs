@@ -657,6 +657,7 @@ namespace DRATETIX.Portable.ViewModels
                     // The home page is removed only after the picker has been pushed, so the stack
                     // is never left empty during the swap.
                     Application.Current.MainPage.Navigation.RemovePage(CurrentPage);
+                    return;
                 }
 
                 // Sets the tile's starting state before any scan result arrives: the Bluetooth-off
