@@ -184,9 +184,17 @@ namespace DRATETIX.Portable.ViewModels
                         UserDialogs.Instance.ShowLoading(string.Empty);
                     });
                     var result = await LoginManager.IsLogin(new ValidateUserRequest { EmailId = email, MobileNumber = phoneNo });
-                    // A missing response returns early and skips the HideLoading call below, so
-                    // the loading dialog stays on screen.
-                    if (result.Item3 == null) return;
+                    // A missing response shows an error, hides the loading dialog and returns early.
+                    if (result.Item3 == null)
+                    {
+                        ErrorText = string.IsNullOrEmpty(result.Item2) ? ConstantMessages.ExceptionMsg : result.Item2;
+                        ErrorHeight = -1;
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            UserDialogs.Instance.HideLoading();
+                        });
+                        return;
+                    }
                     if (result.Item1)
                     {                        
                         // A fresh session is stored before the PIN page opens, with 3 attempts
@@ -230,8 +238,13 @@ namespace DRATETIX.Portable.ViewModels
             }
             catch (Exception ex)
             {
+                LogWriter.WriteLog(LogType.Error, "Continue", ex.Message);
                 ErrorText = ConstantMessages.ExceptionMsg;
                 ErrorHeight = -1;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    UserDialogs.Instance.HideLoading();
+                });
             }
             
         }
