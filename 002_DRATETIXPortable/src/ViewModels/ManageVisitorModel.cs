@@ -390,10 +390,9 @@ namespace DRATETIX.Portable.ViewModels
             }
             else
             {
-                // An unset departure time opens the picker at the arrival time. When departure is
-                // not after arrival, neither branch runs, and the previous dateTimeControl
-                // (possibly null) is pushed.
-                if (EndDateTime == DateTime.MinValue)
+                // An unset departure time, or one that is not after arrival, opens the picker at
+                // the arrival time.
+                if (EndDateTime == DateTime.MinValue || EndDateTime <= StartDateTime)
                 {
                     dateTimeControl = new DateTimeControl(System.Convert.ToString(StartDateTime), this, true, IsPastVisitor);
                 }
@@ -726,10 +725,10 @@ namespace DRATETIX.Portable.ViewModels
 
         public string SaveButtonText { get { return saveButtonText; } set { SetProperty(ref saveButtonText, value); } }
         /// <summary>
-        /// Returns true when the input is valid, even though the flag is named isError. Each
-        /// field's check overwrites IsShowValidation, so a row's final flag reflects only the last
-        /// check that ran. An invalid mobile number breaks out of the loop, and later rows are not
-        /// validated. Note that \d{10} matches any run of 10 digits anywhere in the text.
+        /// Returns true when the input is valid, even though the flag is named isError. A row's
+        /// IsShowValidation stays set while any of its fields fails. An invalid mobile number
+        /// breaks out of the loop, and later rows are not validated. A mobile number is exactly
+        /// 10 digits.
         /// </summary>
         private bool IsValidate()
         {
@@ -758,7 +757,7 @@ namespace DRATETIX.Portable.ViewModels
                 else
                 {
                     item.IsLastNameRequired = false;
-                    item.IsShowValidation = false;
+                    item.IsShowValidation = item.IsFirstNameRequired;
                 }
                 if (string.IsNullOrWhiteSpace(item.MobileNumber))
                 {
@@ -769,7 +768,7 @@ namespace DRATETIX.Portable.ViewModels
                 }
                 else
                 {
-                    if (!Regex.Match(item.MobileNumber, @"\d{10}").Success)
+                    if (!Regex.Match(item.MobileNumber.Trim(), @"^\d{10}$").Success)
                     {
                         item.MobileValidationMessage = "Please enter a valid mobile number.";
                         item.IsMobileNumberRequired = true;
@@ -780,7 +779,7 @@ namespace DRATETIX.Portable.ViewModels
                     else
                     {
                         item.IsMobileNumberRequired = false;
-                        item.IsShowValidation = false;
+                        item.IsShowValidation = item.IsFirstNameRequired || item.IsLastNameRequired;
                     }
                 }
             }
