@@ -65,9 +65,12 @@ namespace DRATETIX.Portable.ViewModels
                 });
 
                 ServiceResponse<NotificationHistoryResponse> notificationHistory = await NotificationManager.GetNotificationList(null);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    UserDialogs.Instance.HideLoading();
+                });
 
-                // These early returns happen after the loading dialog is shown and before it is
-                // hidden.
+                // The loading dialog is hidden before these early returns.
                 if (notificationHistory == null || !notificationHistory.IsSuccess)
                     return;
                 if (!DRATETIX.Portable.Helpers.Utilities.GenericUtilities<NotificationHistoryResponse>.IsValidToken(notificationHistory))
@@ -119,7 +122,7 @@ namespace DRATETIX.Portable.ViewModels
                         }
                         else if (DateTime.Now >= EndDate)
                         {
-                            NotificationList = new ObservableCollection<NotificationHistory>(NotificationList.OrderByDescending(x => x.NotificationDate).ToList().Where(s => DateTime.Parse(s.NotificationDate) < StartDate).ToList());
+                            NotificationList = new ObservableCollection<NotificationHistory>(NotificationList.OrderByDescending(x => x.NotificationDate).ToList().Where(s => DateTime.Parse(s.NotificationDate) >= StartDate.AddDays(-30)).ToList());
                         }
                         // The count shown is after trimming.
                         InfoText = "Notifications ( " + notificationList.Count + " )";
