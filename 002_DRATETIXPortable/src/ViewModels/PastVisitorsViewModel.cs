@@ -52,9 +52,13 @@ namespace DRATETIX.Portable.ViewModels
                     Application.Current.MainPage.DisplayAlert(ConstantMessages.GaldarixResident, ConstantMessages.NetworkError, ConstantMessages.Ok);
                     return;
                 }
-                // Blocks the constructor until the list call finishes; Task.Run moves the call off
-                // the current thread before Result waits on it.
-                var response = Task.Run(async () => await this.visitorManager.GetVisitorsList()).Result;
+                // Loads the list without blocking the constructor; the lists are set on the main
+                // thread once the call finishes.
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    try
+                    {
+                var response = await this.visitorManager.GetVisitorsList();
 
                 var pastVisitors = new List<GuestInformation>();
 
@@ -117,6 +121,12 @@ namespace DRATETIX.Portable.ViewModels
                 MyVisitorsCount = string.Format("My Visitors ({0})", MyVisitors.Count.ToString());
                 SharedVisitors = sharedVisitorList;
                 SharedVisitorsCount = string.Format("Shared Visitors ({0})", SharedVisitors.Count.ToString());
+                    }
+                    catch (Exception ex)
+                    {
+                        LogWriter.WriteLog(LogType.Error, "PastVisitorsViewModel", "Error while loading PastVisitor page", ex);
+                    }
+                });
             }
             catch (Exception ex)
             {
