@@ -53,7 +53,7 @@ namespace DRATETIX.Portable.ViewModels
                         ApartmentNo = item.ApartmentId.ToString(),
                         MobileNo = string.IsNullOrWhiteSpace(item.MobileNumber) ? string.Empty : item.MobileNumber,
                         EmailID = string.IsNullOrWhiteSpace(item.EmailId) ? string.Empty : item.EmailId,
-                        ImageUrl = string.IsNullOrWhiteSpace(item.ProfileImageUrl) ? ImageSource.FromResource("profile.png") : ImageSource.FromUri(new Uri(item.ProfileImageUrl.Replace("https", "http"))),
+                        ImageUrl = string.IsNullOrWhiteSpace(item.ProfileImageUrl) ? ImageSource.FromResource("profile.png") : ImageSource.FromUri(new Uri(item.ProfileImageUrl)),
                         MoveIn = "Move in: " + Convert.ToDateTime(item.MoveInDate).ToString("MMM dd,yyyy"),
                         MoveOut = "Move Out: " + Convert.ToDateTime(item.MoveOutDate).ToString("MMM dd,yyyy"),
                         FriendsFamilyCount = "Friends & Family (" + item.FriendsAndFamily.ToString() + ")",
