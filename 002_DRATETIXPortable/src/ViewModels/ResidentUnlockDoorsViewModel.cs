@@ -100,14 +100,18 @@ namespace DRATETIX.Portable.ViewModels
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    // The loading dialog is hidden either when the first location fix arrives or
-                    // inside GetRemoteDoors for non-geofenced users.
+                    // The loading dialog is hidden when the first location fix arrives, when the
+                    // location prompt is opened, or inside GetRemoteDoors for non-geofenced users.
                     UserDialogs.Instance.ShowLoading(ConstantMessages.Loading, MaskType.Black);
                 });
                 // With geofencing on but location access denied, the user is sent to the location
                 // prompt and no doors are loaded.
                 if (!DependencyService.Get<IDeviceInfo>().CheckLocationAccess() && IsGeofence)
                 {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        UserDialogs.Instance.HideLoading();
+                    });
                     Utilities.OpenLocationPopUp();
                 }
                 else if (App.appData != null && IsGeofence)
