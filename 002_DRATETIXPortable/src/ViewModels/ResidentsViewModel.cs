@@ -50,7 +50,7 @@ namespace DRATETIX.Portable.ViewModels
                         Id = item.CardHolderId,
                         UserName = item.FirstName + " " + item.LastName,
                         MobileNo = item.MobileNumber,
-                        ImageUrl = string.IsNullOrWhiteSpace(item.ProfileImageUrl) ? (ImageSource)"ic_avatar_placeholder.png" : ImageSource.FromUri(new Uri(item.ProfileImageUrl.Replace("https", "http"))),
+                        ImageUrl = string.IsNullOrWhiteSpace(item.ProfileImageUrl) ? (ImageSource)"ic_avatar_placeholder.png" : ImageSource.FromUri(new Uri(item.ProfileImageUrl)),
                         ApartmentName = item.ApartmentName
                     };
                     lstResident.Add(resident);
