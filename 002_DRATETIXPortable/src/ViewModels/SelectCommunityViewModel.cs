@@ -199,7 +199,7 @@ namespace DRATETIX.Portable.ViewModels
                             // Keeps the stored entry for the property manager's own apartment
                             // (matched by InstId) in step with the latest names from the server.
                             var apartment = App.appData.ApartmentList.FirstOrDefault(x => x.ApartmentId == propertyManagerDetails.InstId);
-                            var registeredApartmnet = App.appData.RegisterApartments.FirstOrDefault(x => x.ApartmentId == propertyManagerDetails.InstId);
+                            var registeredApartmnet = App.appData.RegisterApartments?.FirstOrDefault(x => x.ApartmentId == propertyManagerDetails.InstId);
                             if (apartment != null && registeredApartmnet != null)
                             {
                                 registeredApartmnet.ApartmentName = apartment.ApartmentName;
@@ -303,9 +303,9 @@ namespace DRATETIX.Portable.ViewModels
                     {
                         return;
                     }
-                    // Re-selecting the current community only drops any apartment choice and skips
-                    // rebuilding the user from the property manager record.
-                    if (userData.CommunityId == selectedCommunity.CommunityID)
+                    // Re-selecting the current community as property manager only drops any
+                    // apartment choice and skips rebuilding the user from the property manager record.
+                    if (userData.CommunityId == selectedCommunity.CommunityID && userData.IsPropertyManager)
                     {
                         userData.ApartmentName = string.Empty;
                         userData.ApartmentId = 0;
@@ -325,8 +325,9 @@ namespace DRATETIX.Portable.ViewModels
                         await Application.Current.MainPage.Navigation.PushAsync(new HomePage());
                         return;
                     }
-                    // A different community: the user record is rebuilt from the property
-                    // manager's card and identity data, and the apartment fields are cleared.
+                    // A different community, or the current one left from a resident apartment: the
+                    // user record is rebuilt from the property manager's card and identity data, and
+                    // the apartment fields are cleared.
                     userData.EnterpriseId = propertyManagerDetails.EnterpriseId;
                     userData.ExternalNumber = propertyManagerDetails.ExternalNumber;
                     userData.CardId = propertyManagerDetails.CardId;
@@ -516,6 +517,7 @@ namespace DRATETIX.Portable.ViewModels
                                 {
                                     if (!GenericUtilities<AuthorizeReaderResponse>.IsValidToken(await communityRequest.GetAuthorizeReader()))
                                     {
+                                        UserDialogs.Instance.HideLoading();
                                         return;
                                     }
                                 }
@@ -532,6 +534,7 @@ namespace DRATETIX.Portable.ViewModels
                             // details stop the switch.
                             if (registeredApartmnet == null || registeredApartmnet.CardholderDetails == null)
                             {
+                                UserDialogs.Instance.HideLoading();
                                 return;
                             }
                             var cardholderInfo = registeredApartmnet.CardholderDetails;
@@ -574,13 +577,14 @@ namespace DRATETIX.Portable.ViewModels
                             {
                                 if (!GenericUtilities<AuthorizeReaderResponse>.IsValidToken(await communityRequest.GetAuthorizeReader()))
                                 {
+                                    UserDialogs.Instance.HideLoading();
                                     return;
                                 }
                             }
                             await Application.Current.MainPage.Navigation.PushAsync(new HomePage());
                         }
                     }
-                    // Early returns after a failed authorization skip this HideLoading.
+                    // Early returns hide the loading overlay themselves before leaving.
                     UserDialogs.Instance.HideLoading();
                 });
             }
