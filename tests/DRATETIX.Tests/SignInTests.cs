@@ -155,10 +155,29 @@ namespace DRATETIX.Tests
                 Assert.False(setPin.EntryEnabled);
                 Assert.False(AppHarness.State.UserByEmail("bob@oak.example").IsRegistered);
 
-                // Fifteen minutes on, entry opens again with three attempts.
-                app.Run(() => App.appData.TemporaryPinTime = DateTime.Now.AddMinutes(-16));
+                // Sixteen minutes on, when the lock's own time has passed, entry opens again with three attempts.
+                app.Run(() =>
+                {
+                    App.appData.TemporaryPinTime = DateTime.Now.AddMinutes(-16);
+                    App.appData.AccountLock = App.appData.AccountLock.AddMinutes(-16);
+                });
                 Until(app, () => setPin.EntryEnabled);
                 Assert.Equal(3, App.appData.AttemptsRemaing);
+
+                // Attempts used up later than fifteen minutes after the temporary PIN lock entry all the same.
+                for (int left = 2; left > 0; left--)
+                {
+                    EnterPins(app, setPin, wrong, "1234", "1234");
+                    app.Do(() => setPin.ContinueBtnClicked.Execute(null));
+                    Until(app, () => App.appData.AttemptsRemaing == left);
+                }
+                EnterPins(app, setPin, wrong, "1234", "1234");
+                app.Run(() => setPin.ContinueBtnClicked.Execute(null));
+                Until(app, () => App.appData.AttemptsRemaing == 0);
+                Assert.False(app.WaitFor(() => setPin.EntryEnabled, 1000));
+                Assert.Equal(0, App.appData.AttemptsRemaing);
+                app.Run(() => App.appData.AccountLock = App.appData.AccountLock.AddMinutes(-16));
+                Until(app, () => setPin.EntryEnabled);
             }
         }
 

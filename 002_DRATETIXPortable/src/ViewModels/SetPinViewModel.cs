@@ -55,12 +55,11 @@ namespace DRATETIX.Portable.ViewModels
                 {
                     TimeTracking(ConstantMessages.ValidPINMsg);
                     var timePassed = App.appData.TemporaryPinTime.Subtract(DateTime.Now);
-                    // Only the Minutes component is kept, so seconds are dropped and any span of
-                    // an hour or more wraps; 1 h 5 min left gives a new time 5 minutes from now.
-                    App.appData.TemporaryPinTime = DateTime.Now.AddMinutes(timePassed.Minutes);
+                    // Whole minutes are kept, so seconds are dropped.
+                    App.appData.TemporaryPinTime = DateTime.Now.AddMinutes((int)timePassed.TotalMinutes);
                     Task.Run(async () => { await StorageHelper.Write(App.appData); });
                 }
-                else if (IsAccountLock && App.appData.AttemptsRemaing == 0 && App.appData.ResendClickCount != 0)
+                else if (IsAccountLock && App.appData.AttemptsRemaing == 0)
                 {
                     TimeTracking(ConstantMessages.AccountLockMsg);
                     EntryEnabled = false;
@@ -141,14 +140,16 @@ namespace DRATETIX.Portable.ViewModels
         public ICommand ResendClicked { get; protected set; }
         public ICommand StartOverClicked { get; protected set; }
         /// <summary>
-        /// True while 0 to 15 whole minutes have passed since TemporaryPinTime, using only the
-        /// Minutes component; at 70 minutes Minutes is 10, so it is true again.
+        /// True while 0 to 15 whole minutes have passed since TemporaryPinTime, or while the
+        /// attempts are used up and the stored AccountLock time has not passed.
         /// </summary>
         public bool IsAccountLock
         {
             get
             {
-                int minutes = DateTime.Now.Subtract(App.appData.TemporaryPinTime).Minutes;
+                if (App.appData.AttemptsRemaing == 0 && App.appData.AccountLock > DateTime.Now)
+                    return true;
+                int minutes = (int)DateTime.Now.Subtract(App.appData.TemporaryPinTime).TotalMinutes;
                 return minutes + 0 >= 0 && minutes <= 15;
             }
         }
@@ -164,7 +165,7 @@ namespace DRATETIX.Portable.ViewModels
         private void EnableRegisterButton()
         {
             // The button is only enabled once the temporary PIN has at least 6 characters and both
-            // new PIN fields at least 4; while any field is empty the previous state is kept.
+            // new PIN fields at least 4; while any field is empty it stays disabled.
             if (!string.IsNullOrEmpty(tempPinText) && !string.IsNullOrEmpty(newPinText) && !string.IsNullOrEmpty(confirmPinText))
             {
                 if (tempPinText.Length >= 6 && newPinText.Length >= 4 && confirmPinText.Length >= 4)
@@ -175,6 +176,8 @@ namespace DRATETIX.Portable.ViewModels
                 else
                     ButtonEnabled = false;
             }
+            else
+                ButtonEnabled = false;
         }
         /// <summary>
         /// When true, the TimeTracking timer stops at its next tick and resend skips the lock
@@ -355,9 +358,11 @@ namespace DRATETIX.Portable.ViewModels
                     }
                     else if (IsAccountLock)
                     {
-                        // Minutes left of the 15 minute window, measured from TemporaryPinTime
-                        // rather than from the AccountLock time.
-                        var minutes = 15 - (DateTime.Now).Subtract(App.appData.TemporaryPinTime).Minutes;
+                        // Minutes left of the 15 minute window from TemporaryPinTime, or of the
+                        // AccountLock time while the attempts are used up.
+                        var minutes = 15 - (int)(DateTime.Now).Subtract(App.appData.TemporaryPinTime).TotalMinutes;
+                        if (App.appData.AttemptsRemaing == 0 && App.appData.AccountLock > DateTime.Now)
+                            minutes = (int)App.appData.AccountLock.Subtract(DateTime.Now).TotalMinutes;
                         if (Message.Contains(ConstantMessages.AccountLockMsg))
                         {
                             EntryEnabled = false;
@@ -459,8 +464,12 @@ namespace DRATETIX.Portable.ViewModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
+                InfoText = ConstantMessages.ExceptionMsg;
+                InfoTextColor = "#CE0000";
+                LogWriter.WriteLog(LogType.Error, "ResendPINAsync", "Error while resending PIN.", ex);
             }
             return;
         }
