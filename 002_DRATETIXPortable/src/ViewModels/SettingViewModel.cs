@@ -32,6 +32,7 @@ namespace DRATETIX.Portable.ViewModels
             UpdatedTime = "Last updated on " + App.appData.WhiteListUpdateDate.ToString("dd-MM-yyyy hh:mm:ss tt ");
             RefreshReader = new Command(RefreshReaderList);
             NavigateToChangePin = new Command(NavigateChangePin);
+            UserNotiPreference = new Command(UserNotiPreferenceClicked);
             // NotiPreference is 0 when notifications are preferred and 1 when they are not; it
             // stays 0 when no preference has been saved.
             if (App.appData.UserData.UserPrefernceSaved)
@@ -47,10 +48,10 @@ namespace DRATETIX.Portable.ViewModels
         public System.Windows.Input.ICommand UserNotiPreference { get; protected set; }
         bool userNotiyPreference;
         /// <summary>
-        /// Setting this property calls UserNotiPreferenceClicked, which sets it again, so every
-        /// assignment re-enters the setter.
+        /// The UserNotiPreference command calls UserNotiPreferenceClicked, which toggles this
+        /// property.
         /// </summary>
-        public bool UserNotiyPreference { get => userNotiyPreference; set { SetProperty(ref userNotiyPreference, value); UserNotiPreferenceClicked();} }
+        public bool UserNotiyPreference { get => userNotiyPreference; set { SetProperty(ref userNotiyPreference, value); } }
    
         int notiPreference;
         public int NotiPreference { get => notiPreference; set { SetProperty(ref notiPreference, value); } }
