@@ -214,6 +214,21 @@ namespace DRATETIX.Tests
                 Assert.Equal(new[] { 12 }, saved.AccessProfileIdList);
                 Assert.False(string.IsNullOrEmpty(saved.ImageBase64String));
                 Assert.Equal(string.Empty, vm.FirstName);
+
+                // The next one, with no photo taken, is saved without the last one's photo.
+                app.Do(() =>
+                {
+                    vm.SelectedCategory = StaffVendor.Staff;
+                    vm.FirstName = "Lee";
+                    vm.LastName = "Park";
+                    vm.PrimaryWorkNumber = "5550107001";
+                    vm.EmailAddress = "lee@harbor.example";
+                    vm.SelectedTitle = "Mr.";
+                    vm.Department = "Maintenance";
+                });
+                app.Do(() => vm.Save.Execute(null));
+                Assert.True(app.WaitFor(() => AppHarness.State.StaffVendors.Count == 2));
+                Assert.True(string.IsNullOrEmpty(AppHarness.State.StaffVendors.Last().Request.ImageBase64String));
             }
         }
 

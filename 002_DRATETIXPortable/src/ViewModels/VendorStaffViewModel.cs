@@ -627,6 +627,7 @@ namespace DRATETIX.Portable.ViewModels
                      {
                          var exception = ex.Message;
                          LogWriter.WriteLog(LogType.Error, "VendorStaffViewModel", "Error while loading VendorStaff page", ex);
+                         UserDialogs.Instance.HideLoading();
                      }
                  });
                 Cancel = new Command(async () =>
@@ -849,6 +850,7 @@ namespace DRATETIX.Portable.ViewModels
         private void ResetObject()
         {
             Img = null;
+            Base64BitString = null;
             FirstName = string.Empty;
             LastName = string.Empty;
             PrimaryWorkNumber = string.Empty;
