@@ -341,9 +341,8 @@ namespace DRATETIX.Portable.ViewModels
             else
             {
                 // If the end is later than the start, the picker opens on the end. If the end
-                // equals or precedes the start, no new control is made and the previous one, which
-                // may be null on first use, is pushed again.
-                if (EndDateTime == DateTime.MinValue)
+                // equals or precedes the start, the picker opens on the start.
+                if (EndDateTime == DateTime.MinValue || EndDateTime <= StartDateTime)
                 {
                     dateTimeControl = new DateTimeControl(Convert.ToString(StartDateTime), null, true, false, this);
                 }
@@ -379,9 +378,9 @@ namespace DRATETIX.Portable.ViewModels
                 var time = Utilities.StripMilliseconds(this.StartDateTime.TimeOfDay);
                 var updatedDate = Utilities.StripMilliseconds(this.EndDateTime.TimeOfDay);
                 var now = Utilities.StripMilliseconds(DateTime.Now.TimeOfDay);
-                // The arrival check only applies when arrival is today. Arrival on an earlier day
-                // passes this branch.
-                if (this.StartDateTime.Date == DateTime.Now.Date && time < now)
+                // The arrival check rejects an earlier day, and an earlier time when arrival is
+                // today.
+                if (this.StartDateTime.Date < DateTime.Now.Date || (this.StartDateTime.Date == DateTime.Now.Date && time < now))
                 {
                     ErrorMessageForDate = "Arrival date & time should be greater than or equal to current date.";
                     IsDateInCorrectMessageShow = true;
