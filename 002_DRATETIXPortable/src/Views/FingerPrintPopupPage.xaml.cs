@@ -148,6 +148,7 @@ namespace DRATETIX.Portable.Views
         {
             // Startd with given door in popup window 
             Acr.UserDialogs.UserDialogs.Instance.ShowLoading("Saving", Acr.UserDialogs.MaskType.Black);
+            bool verifyAgain = false;
             try
             {
                 // With no connection the request is never sent. The loading mask is hidden first
@@ -190,6 +191,7 @@ namespace DRATETIX.Portable.Views
                     Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Something went wrong. Contact Administrator");
                     viewModel.FingerPrintIcon = "fingerprint_red.png";
                     // Initiate Finger Print Request 
+                    verifyAgain = true;
                     fingerPrintInfo.VerifyFingerPrint();
                     return;
                 }
@@ -225,6 +227,7 @@ namespace DRATETIX.Portable.Views
                     viewModel.FingerPrintIcon = "ic_fingerscanner.png";
                     Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error while opening the door.");
                     // Start Finger Print
+                    verifyAgain = true;
                     fingerPrintInfo.VerifyFingerPrint();
                 }
             }
@@ -234,9 +237,9 @@ namespace DRATETIX.Portable.Views
             }
             finally
             {
-                // On iOS the handler is detached after every attempt, whatever the outcome. On
-                // Android detaching happens in OnDisappearing or on a final mismatch.
-                if (Device.RuntimePlatform == "iOS")
+                // On iOS the handler is detached after every attempt unless verification was
+                // started again. On Android detaching happens in OnDisappearing or on a final mismatch.
+                if (Device.RuntimePlatform == "iOS" && !verifyAgain)
                 {
                     // Remove Plugin event on iOS based on ViewDidLoad / ViewDidAppear 
                     fingerPrintInfo.OnFingerPrintStatus -= FingerPrintInfo_OnFingerPrintStatus;
