@@ -115,6 +115,7 @@ namespace DRATETIX.Portable.Views
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 LogWriter.WriteLog(LogType.Error, "ForgetPin", "Error while processing forget pin.", ex);
             }
         }
@@ -289,7 +290,7 @@ namespace DRATETIX.Portable.Views
                                 door.DoorLockUnlockMessage = "Locked";
                                 door.IsDoorUnlocked = false;
                                 door.DoorLockBackgroundColor = "#00aaef";
-                            });
+                            }, TaskScheduler.FromCurrentSynchronizationContext());
                         }
                         else
                         {
@@ -316,6 +317,7 @@ namespace DRATETIX.Portable.Views
             }
             catch (Exception ex)
             {
+                Device.BeginInvokeOnMainThread(() => UserDialogs.Instance.HideLoading());
                 LogWriter.WriteLog(LogType.Error, "ProcessDoor", "Error while opening the door through pin", ex);
             }
         }
