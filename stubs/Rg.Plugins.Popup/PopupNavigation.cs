@@ -57,6 +57,10 @@ namespace Rg.Plugins.Popup.Services
             List<PopupPage> pages;
             lock (gate)
             {
+                if (stack.Count == 0)
+                {
+                    return Task.FromException(new InvalidOperationException("No page in the popup stack."));
+                }
                 pages = stack.AsEnumerable().Reverse().ToList();
                 stack.Clear();
             }

@@ -23,9 +23,7 @@ namespace DRATETIX.Portable.Views
                 NavigationPage.SetBackButtonTitle(this, string.Empty);
                 InitializeComponent();
                 fingerPrintInfo = DependencyService.Get<IFingerPrintInfo>();
-                // The subscription is made once, in the constructor, and lasts for the page's
-                // lifetime.
-                fingerPrintInfo.OnPinPage += FingerPrintInfo_OnPinPage;
+                // The subscription is made while the page is shown and removed when it is hidden.
                 BindingContext = residentUnlockDoorsViewModel = new ResidentUnlockDoorsViewModel(this);
                 if (Device.RuntimePlatform == Device.iOS)
                 {
@@ -38,6 +36,25 @@ namespace DRATETIX.Portable.Views
                 // Constructor failures are logged and swallowed, so the page can open partly
                 // initialised.
                 LogWriter.WriteLog(LogType.Error, nameof(ResidentUnlockDoorsPage), e.Message, e);
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (fingerPrintInfo != null)
+            {
+                fingerPrintInfo.OnPinPage -= FingerPrintInfo_OnPinPage;
+                fingerPrintInfo.OnPinPage += FingerPrintInfo_OnPinPage;
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            if (fingerPrintInfo != null)
+            {
+                fingerPrintInfo.OnPinPage -= FingerPrintInfo_OnPinPage;
             }
         }
 
@@ -89,7 +106,10 @@ namespace DRATETIX.Portable.Views
                 {
                     // All open popups are cleared first, so the PIN page is the only popup on the
                     // stack.
-                    await PopupNavigation.PopAllAsync();
+                    if (PopupNavigation.PopupStack.Count > 0)
+                    {
+                        await PopupNavigation.PopAllAsync();
+                    }
                     await PopupNavigation.PushAsync(new PinConfirmationPage(tapedItem));
                 }
                 (sender as ListView).SelectedItem = null;
