@@ -30,6 +30,8 @@ namespace DRATETIX.Portable.Views
 
         bool isError;
 
+        bool isOfflineAlertShown;
+
         #region Constructor
 
         /// <summary>
@@ -211,6 +213,7 @@ namespace DRATETIX.Portable.Views
             //Will call the set api if there is an internet connection or else it will show the popup.
             if (CrossConnectivity.Current.IsConnected)
             {
+                isOfflineAlertShown = false;
                 Task.Run(async () =>
                 {
                     // The isError flag swallows exactly one Toggled event, the one raised when
@@ -226,24 +229,27 @@ namespace DRATETIX.Portable.Views
                     var result = await UserPreferenceManager.SetUserPreference(this);
                     if (result == null || !result.IsSuccess)
                     {
+                        result = await UserPreferenceManager.SetUserPreference(this); //retry the api.
+                    }
+                    if (result == null || !result.IsSuccess)
+                    {
                         isError = true;
-                        await UserPreferenceManager.SetUserPreference(this); //retry the api.
                         // statePreserve runs only after the user dismisses the alert, so the
                         // switch stays in its new position while the message is shown.
-                        await ShowMessage(ConstantMessages.ExceptionMsg, "", "Ok", () => statePreserve()); //state preserve will be called when on ok.
+                        Device.BeginInvokeOnMainThread(async () => await ShowMessage(ConstantMessages.ExceptionMsg, "", "Ok", () => statePreserve())); //state preserve will be called when on ok.
                     }
                 });
             }
             else
             {
-                // Offline, the first toggle shows the network alert and sets isError; later
+                // Offline, the first toggle shows the network alert and sets isOfflineAlertShown; later
                 // toggles return here without another alert.
-                if (isError)
+                if (isOfflineAlertShown)
                 {
                     return;
                 }
 
-                isError = true;
+                isOfflineAlertShown = true;
                 Application.Current.MainPage.DisplayAlert(ConstantMessages.GaldarixResident, ConstantMessages.NetworkError, ConstantMessages.Ok);
             }
         }
