@@ -22,6 +22,7 @@ namespace DRATETIX.Portable.Views
         /// code-behind only sizes and shows the lists.
         /// </summary>
         VisitorsLandingViewModel vm;
+        readonly Dictionary<ViewCell, List<MenuItem>> clearedContextActions = new Dictionary<ViewCell, List<MenuItem>>();
         public static AppProperties appData;
         public VisitorsLandingPage()
         {
@@ -244,9 +245,18 @@ namespace DRATETIX.Portable.Views
             if (contact != null)
             {
                 // Strips Edit and Delete from blocked rows and from all rows while multi-edit is
-                // active; a cleared cell keeps no actions until it is recreated.
+                // active; a cleared cell gets its actions back when rebound to a normal row.
                 if (contact.IsBlocked || vm.ShowMultiEditPanel)
+                {
+                    if (viewCell.ContextActions.Count > 0)
+                        clearedContextActions[viewCell] = viewCell.ContextActions.ToList();
                     viewCell.ContextActions.Clear();
+                }
+                else if (viewCell.ContextActions.Count == 0 && clearedContextActions.TryGetValue(viewCell, out var savedActions))
+                {
+                    foreach (var action in savedActions)
+                        viewCell.ContextActions.Add(action);
+                }
             }
         }
         void OnItemTapped(object sender, ItemTappedEventArgs e)
