@@ -70,12 +70,16 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         if (gatt != null)
                         {
                             // Service discovery is posted to the main looper rather than called on
-                            // the callback thread. The returned flag is not checked; a failed
-                            // discovery shows up as OnServicesDiscovered with a non-success
-                            // status.
+                            // the callback thread. If the request cannot be started, the link is
+                            // closed here; a discovery that fails later shows up as
+                            // OnServicesDiscovered with a non-success status.
                             handler.Post(() =>
                             {
                                 bool discoverServices = gatt.DiscoverServices();
+                                if (!discoverServices)
+                                {
+                                    DisconnectGatt(gatt);
+                                }
                             });
                         }
                         else
@@ -90,6 +94,8 @@ namespace DRATETIX.Portable.Droid.BleHelper
 
                         // Every disconnect also clears the error counts on all readers.
                         App.BLEReaderDetails?.ForEach((x => { x.GattErrorCount = 0; }));
+
+                        gatt?.Close();
 
                         //In case, if there is no request for Presence, we will start scanning continuously if not been connected
                         if (!DroidBleManager.IsConnected)
