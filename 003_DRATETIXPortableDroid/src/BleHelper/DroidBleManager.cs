@@ -165,7 +165,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     {
                         Helper.Print("ConnectToDevice", "Connecting to the device");
                         var bleCallback = new BleGattCallback();
-                        if ((int)Build.VERSION.SdkInt >= 21)
+                        if ((int)Build.VERSION.SdkInt >= 23)
                         {
                             // TRANSPORT_LE forces an LE link on dual-mode devices; that overload
                             // exists only from API 23.
@@ -277,7 +277,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     Helper.Print("ConnectToDevice", "Connecting to the device");
                     NoTourCallback = new NoTourBleGattCallback(offlineLockDetail, commandState, intentFrom);
-                    if ((int)Build.VERSION.SdkInt >= 21)
+                    if ((int)Build.VERSION.SdkInt >= 23)
                     {
                         BluetoothGatt = device.ConnectGatt(Android.App.Application.Context, false, NoTourCallback, BluetoothTransports.Le);
                     }
