@@ -434,7 +434,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     Helper.Print(nameof(OnCharacteristicChanged), "Lock Sent - Data - " + challengeData);
                     if (challengeData != null)
                     {
-                        if (bytesread == Rxlength)
+                        if (bytesread >= 0)
                         {
                             if (bytesread > Rxlength)
                             {
@@ -700,11 +700,11 @@ namespace DRATETIX.Portable.Droid.BleHelper
 
                     try
                     {
-                        // When offline, the method returns before the report and also before the
-                        // delayed disconnect below.
+                        // When offline, the method disconnects at once and skips the report.
                         if (!Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
                         {
-                            return false;
+                            DisconnectGatt(gatt);
+                            return isReturn;
                         }
 
                         var offlineLockRequest = new OfflineLockRequest()
