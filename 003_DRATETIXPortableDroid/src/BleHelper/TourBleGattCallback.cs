@@ -136,10 +136,11 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         Thread.Sleep(300);
                         reConnectCounter++;
                         var device = scanCallback.GetDeviceByMacAddress(((LockData)touringData).ReaderDetails?.ReaderMacAddress);
-                        // If the device is not in the scan results, this tick returns without
-                        // rearming the timer, so no further retries happen.
+                        // If the device is not in the scan results, this tick rearms the timer
+                        // and returns, so the next tick retries or shows the failure.
                         if (device == null)
                         {
+                            ReconnectTimer.Change(checkConnectionTime, -1);
                             return;
                         }
                         var uiHandler1 = new Handler(Looper.MainLooper);
@@ -300,14 +301,17 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                 BleScanUtil.DeviceScanner.IsEnabled = false;
                                 BleScanUtil.DeviceScanner.SetDoorUnlockState(currentReader, 0.20);
                             }
-                            BleScanUtil.DeviceScanner.ReaderToDisplay = new DoorDetails()
+                            if (BleScanUtil.DeviceScanner != null && currentReader != null)
                             {
-                                Description = currentReader.Description,
-                                Id = currentReader.ReaderId,
-                                IsBluetoothOn = true,
-                                RSSI = (int) currentReader.EPRSSI,
-                                Status = ActionType.ConnectedWithReader,
-                            };
+                                BleScanUtil.DeviceScanner.ReaderToDisplay = new DoorDetails()
+                                {
+                                    Description = currentReader.Description,
+                                    Id = currentReader.ReaderId,
+                                    IsBluetoothOn = true,
+                                    RSSI = (int) currentReader.EPRSSI,
+                                    Status = ActionType.ConnectedWithReader,
+                                };
+                            }
                             
                             //It will stop connection timer. we will not wait if unable to connect.
                             DisconnectTimer = new System.Threading.Timer(DisconnectTimerTick, null, -1, -1);
@@ -791,7 +795,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
 
         /// <summary>
         /// The close is posted to the main looper with a 20 ms delay. Disconnect and Close run only
-        /// while IsConnected is true. In every case the connected flags are cleared afterwards.
+        /// while IsConnected is true or on an error path. In every case the connected flags are cleared afterwards.
         /// </summary>
         private void DisconnectGatt(BluetoothGatt gatt, bool isError = false)
         {
@@ -803,7 +807,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     try
                     {
-                        if (gatt != null && IsConnected)
+                        if (gatt != null && (IsConnected || isError))
                         {
                             Helper.Print("TourBleGattCallback-DisconnectGatt", "Calling Gatt Disconnect");
                             gatt?.Disconnect();
