@@ -40,8 +40,8 @@ namespace DRATETIX.Portable.Droid.Implementations
 			try
 			{
                 geofenceList = new List<IGeofence>();
-                // The client is created only if fine location is granted when the instance is
-                // built.
+                // The client is created here if fine location is granted when the instance is
+                // built, and otherwise when the fences are first started.
                 if (CheckPermissions())
                 {
                     mGeofencingClient = LocationServices.GetGeofencingClient(Application.Context);
@@ -172,6 +172,10 @@ namespace DRATETIX.Portable.Droid.Implementations
                 if (!CheckPermissions())
                 {
                     return;
+                }
+                if (mGeofencingClient == null)
+                {
+                    mGeofencingClient = LocationServices.GetGeofencingClient(Application.Context);
                 }
                 // A fresh list keeps fences of earlier communities from being added again.
                 geofenceList = new List<IGeofence>();
