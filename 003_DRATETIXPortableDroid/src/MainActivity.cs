@@ -44,7 +44,14 @@ namespace DRATETIX.Portable.Droid
             // even when a later step such as toolbar setup or the audit upload launch fails.
             try
             {
-                RegisterHockyApp();
+                try
+                {
+                    RegisterHockyApp();
+                }
+                catch (Exception ex)
+                {
+                    LogWriter.WriteLog(LogType.ERROR, "MainActivityOnCreate", "Error in main activity", ex);
+                }
                 TabLayoutResource = Resource.Layout.Tabbar;
                 ToolbarResource = Resource.Layout.Toolbar;
 
@@ -168,14 +175,11 @@ namespace DRATETIX.Portable.Droid
             PopupNavigation.PopAllAsync(true);
             var page = Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
             var viewModel = (BaseViewModel)page.BindingContext;
-            // A page with a view model but no custom back command ignores the back press, since
-            // the base handler only runs when the view model is null.
-            if (viewModel != null)
+            // A page without a view model or without a custom back command falls through to the
+            // base handler.
+            if (viewModel != null && viewModel.CustomBackButtonCommand != null)
             {
-                if (viewModel?.CustomBackButtonCommand != null)
-                {
-                    viewModel?.CustomBackButtonCommand.Execute(null);
-                }
+                viewModel.CustomBackButtonCommand.Execute(null);
             }
             else
             {

@@ -387,6 +387,15 @@ namespace Xamarin.Forms.Platform.Android
                 global::Android.OS.MainThread.Post(pages.Resume);
             }
         }
+
+        // The back key goes to the app's pages first (a navigation page pops); only when they do not take it does the activity close.
+        public override void OnBackPressed()
+        {
+            if (application?.MainPage == null || !application.MainPage.SendBackButtonPressed())
+            {
+                base.OnBackPressed();
+            }
+        }
     }
 
     public static class ColorExtensions

@@ -117,7 +117,7 @@ namespace DRATETIX.Tests
         }
 
         [Fact]
-        public void BackOnAPageWithItsOwnBackHidesTheKeyboardAndReturnsHome()
+        public void BackReturnsHomeFromAPageWithItsOwnBackAndFromAnOrdinaryPage()
         {
             using (var app = new AppHarness())
             {
@@ -127,6 +127,11 @@ namespace DRATETIX.Tests
 
                 app.Do(() => AndroidHost.CurrentActivity.OnBackPressed());
 
+                Assert.IsType<HomePage>(app.WaitForPage<HomePage>());
+
+                app.Do(() => ((HomeViewModel)home.BindingContext).ReportsCommand.Execute(null));
+                app.WaitForPage<ReportsPage>();
+                app.Do(() => AndroidHost.CurrentActivity.OnBackPressed());
                 Assert.IsType<HomePage>(app.WaitForPage<HomePage>());
             }
         }
