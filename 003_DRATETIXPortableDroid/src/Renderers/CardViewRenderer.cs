@@ -27,7 +27,7 @@ namespace DRATETIX.Portable.Droid.Renderers
 
         ViewGroup packed;
       
-        public CardViewRenderer() : base(Forms.Context) { }
+        public CardViewRenderer() : base(Forms.Context) { packed = this; }
 
         public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
 
@@ -108,8 +108,8 @@ namespace DRATETIX.Portable.Droid.Renderers
 
         public SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint)
         {
-            // packed is never assigned, so this throws NullReferenceException whenever Forms asks
-            // the card for its size.
+            // packed refers to the card itself, so the card is measured whenever Forms asks for
+            // its size.
             packed.Measure(widthConstraint, heightConstraint);
             return new SizeRequest(new Size(packed.MeasuredWidth, packed.MeasuredHeight));
         }
