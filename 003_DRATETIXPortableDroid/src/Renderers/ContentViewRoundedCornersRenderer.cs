@@ -39,9 +39,8 @@ namespace DRATETIX.Portable.Droid.Renderers
         {
             base.OnSizeChanged(w, h, oldw, oldh);
 
-            // The bounds are replaced only when both width and height change; a change in one
-            // dimension alone keeps the old rectangle.
-            if (w != oldw && h != oldh)
+            // The bounds are replaced when either the width or the height changes.
+            if (w != oldw || h != oldh)
             {
                 _bounds = new RectF(0, 0, w, h);
             }
