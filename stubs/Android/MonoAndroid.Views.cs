@@ -379,6 +379,8 @@ namespace Android.Views
         public int Id { get; set; }
         public Drawable Background { get; set; }
         public bool HorizontalScrollBarEnabled { get; set; }
+        // No view takes the focus here: the user's typing reaches the app as whole texts.
+        public bool IsFocused => false;
         public bool VerticalScrollBarEnabled { get; set; }
         public int MeasuredHeight { get; private set; }
         public int MeasuredWidth { get; private set; }

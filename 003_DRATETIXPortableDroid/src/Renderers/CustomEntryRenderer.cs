@@ -68,8 +68,9 @@ namespace DRATETIX.Portable.Droid.Renderers
             base.OnElementPropertyChanged(sender, e);
 
 
-            // Keeps the caret at the end of the text after any property change.
-            Control.SetSelection(Control.Text.Length);
+            // Keeps the caret at the end of the text after a property change, except while the user is editing the text.
+            if (e.PropertyName != Xamarin.Forms.Entry.TextProperty.PropertyName || !Control.IsFocused)
+                Control.SetSelection(Control.Text.Length);
 
             if (e.PropertyName == "ReturnKeyType")
             {
