@@ -183,12 +183,16 @@ namespace Android.Text
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text)
+        public TextChangedEventArgs(IEnumerable<char> text, int start, int after)
         {
             Text = text;
+            Start = start;
+            AfterCount = after;
         }
 
         public IEnumerable<char> Text { get; }
+        public int Start { get; }
+        public int AfterCount { get; }
     }
 }
 
@@ -575,7 +579,8 @@ namespace Android.Widget
             set
             {
                 text = value ?? string.Empty;
-                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(text));
+                // Setting the text replaces all of it, from the start.
+                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(text, 0, text.Length));
             }
         }
 

@@ -83,9 +83,8 @@ namespace DRATETIX.Portable.Droid.Renderers
             {
                 ((Entry)Element).Text = Convert.ToString(textChangedEventArgs.Text);
                 // Writing Text back to the element raises a TextProperty change, which calls
-                // SetText and resets the native text; the caret is moved to the end afterwards so
-                // it does not jump to the start.
-                NativeView.EditText.SetSelection(((Entry)Element).Text.Length);
+                // SetText; the caret is placed just after the edited characters.
+                NativeView.EditText.SetSelection(textChangedEventArgs.Start + textChangedEventArgs.AfterCount);
             }
             catch (Exception ex)
             {
@@ -96,7 +95,8 @@ namespace DRATETIX.Portable.Droid.Renderers
 
         private void SetText()
         {
-            NativeView.EditText.Text = ((Entry)Element).Text;
+            if (NativeView.EditText.Text != ((Entry)Element).Text)
+                NativeView.EditText.Text = ((Entry)Element).Text;
         }
 
         private void SetError()
@@ -114,11 +114,10 @@ namespace DRATETIX.Portable.Droid.Renderers
 
         private void SetIsPassword()
         {
-            // Turning IsPassword off leaves the current input type unchanged, so the field stays
-            // masked once it has been a password field.
+            // Turning IsPassword off switches the field back to plain text input.
             NativeView.EditText.InputType = ((Entry)Element).IsPassword
                 ? InputTypes.ClassText | InputTypes.TextVariationPassword
-                : NativeView.EditText.InputType;
+                : InputTypes.ClassText;
         }
 
         public void SetBackgroundColor()
