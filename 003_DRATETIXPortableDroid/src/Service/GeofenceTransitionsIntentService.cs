@@ -21,7 +21,7 @@ namespace DRATETIX.Portable.Droid.Service
         private static string communityNumber = string.Empty;
         public static float[] results;
         /// <summary>
-        /// The actual work runs on a separate task, so OnHandleIntent returns before the transition
+        /// The actual work runs on a separate task, and OnHandleIntent waits until the transition
         /// has been processed.
         /// </summary>
         protected override void OnHandleIntent(Intent intent)
@@ -59,7 +59,7 @@ namespace DRATETIX.Portable.Droid.Service
                 {
                     LogWriter.WriteLog(LogType.Android, $"{nameof(GeofenceTransitionsIntentService)}", ex.Message);
                 }
-            });
+            }).Unwrap().Wait();
         }
         /// <summary>
         /// Reports the geofence RequestId to the server. Exceptions are logged and not rethrown.
