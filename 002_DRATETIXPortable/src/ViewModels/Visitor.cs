@@ -153,7 +153,7 @@ namespace DRATETIX.Portable.ViewModels
                 {
                     MobileValidationMessage = "Please enter a mobile number.";
                 }
-                else if (!(Regex.Match(value.Trim(), @"\d{10}").Success))
+                else if (!(Regex.Match(value.Trim(), @"^\d{10}$").Success))
                 {
                     MobileValidationMessage = "Please enter a valid mobile number.";
                 }
