@@ -10,7 +10,7 @@ namespace DRATETIX.Entities
         public string ShortEventCode { get; set; }
         public string EventCode { get; set; }
         /// <summary>
-        /// Holds the entry matched in EnrtryLockOut.LockOutCode, or null when the code has no entry
+        /// Holds the entry matched in EntryLockOut.LockOutCode, or null when the code has no entry
         /// there.
         /// </summary>
         public AuditEvent AuditEvent { get; set; }

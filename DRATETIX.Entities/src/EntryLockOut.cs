@@ -17,7 +17,7 @@ namespace DRATETIX.Entities
     /// <summary>
     /// Maps lock event code strings to the audit meaning of each code.
     /// </summary>
-    public static class EnrtryLockOut
+    public static class EntryLockOut
     {
         /// <summary>
         /// Lookups are exact and case-sensitive: "050C" and "050D" are listed both with and without
