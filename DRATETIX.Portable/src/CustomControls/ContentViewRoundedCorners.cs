@@ -7,22 +7,18 @@ namespace DRATETIX.Portable.CustomControls
     /// </summary>
     public class ContentViewRoundedCorners : ContentView
     {
-        /// <summary>
-        /// The field name is spelled this way and the accessors below use it, so rename all three
-        /// together.
-        /// </summary>
-        public static readonly BindableProperty CornerRaidusProperty =
+        public static readonly BindableProperty CornerRadiusProperty =
             BindableProperty.Create<ContentViewRoundedCorners, float>(p => p.CornerRadius, 0);
 
         public float CornerRadius
         {
             get
             {
-                return (float)(GetValue(CornerRaidusProperty));
+                return (float)(GetValue(CornerRadiusProperty));
             }
             set
             {
-                SetValue(CornerRaidusProperty, value);
+                SetValue(CornerRadiusProperty, value);
             }
         }
 
