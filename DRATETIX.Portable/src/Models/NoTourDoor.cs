@@ -42,12 +42,12 @@ namespace DRATETIX.Portable.Models
             set { SetProperty(ref arrowDirectionImageSource, value); }
         }
 
-        private string strengthIndiactor;
+        private string strengthIndicator;
 
-        public string StrengthIndiactor
+        public string StrengthIndicator
         {
-            get { return strengthIndiactor; }
-            set { SetProperty(ref strengthIndiactor, value); }
+            get { return strengthIndicator; }
+            set { SetProperty(ref strengthIndicator, value); }
         }
 
         private int colSp;

@@ -355,12 +355,12 @@ namespace DRATETIX.Portable.ViewModels
                             if (tourDoor != null)
                             {
                                 tourDoor.Rssi = reader.EPRSSI;
-                                tourDoor.StrengthIndiactor = colorCode;
+                                tourDoor.StrengthIndicator = colorCode;
                                 tourDoor.ColSp = colspan;
                             }
                             else
                             {
-                                NoTourDoors.Add(new NoTourDoor { Id = doorDetails.Id, Description = reader.Description, Rssi = reader.EPRSSI, SerialNumber = reader.SerialNumber, IsHeaderArrowVisible = false, ArrowDirectionImageSource = "DRATETIX.Portable.Images.ic_arrow_down.svg", StrengthIndiactor = colorCode, ColSp = colspan });
+                                NoTourDoors.Add(new NoTourDoor { Id = doorDetails.Id, Description = reader.Description, Rssi = reader.EPRSSI, SerialNumber = reader.SerialNumber, IsHeaderArrowVisible = false, ArrowDirectionImageSource = "DRATETIX.Portable.Images.ic_arrow_down.svg", StrengthIndicator = colorCode, ColSp = colspan });
                             }
 
                             // A new list instance is assigned rather than sorting in place, so
