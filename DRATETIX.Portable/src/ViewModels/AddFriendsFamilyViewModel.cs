@@ -29,7 +29,7 @@ namespace DRATETIX.Portable.ViewModels
 
         private readonly IFriendsFamilyManager friendsFamilyManager;
         private GuestInformation guestInformation;
-        private const string fNameVaildationMessage = "Please enter first name.";
+        private const string fNameValidationMessage = "Please enter first name.";
         private const string lNameValidationMessage = "Please enter last name.";
         private const string mnValidationMessage = "Please enter a mobile number.";
         public readonly string ValidMobileNumber = "Please enter a valid email address.";
@@ -267,7 +267,7 @@ namespace DRATETIX.Portable.ViewModels
 
             if (string.IsNullOrWhiteSpace(FirstName))
             {
-                FirstNameValidationMessage = fNameVaildationMessage;
+                FirstNameValidationMessage = fNameValidationMessage;
                 IsValid = false;
             }
             if (string.IsNullOrWhiteSpace(LastName))
@@ -347,7 +347,7 @@ namespace DRATETIX.Portable.ViewModels
                 // field that starts empty shows no error until Save validates it.
                 if (!string.IsNullOrWhiteSpace(firstName) && string.IsNullOrWhiteSpace(value.Trim()))
                 {
-                    FirstNameValidationMessage = fNameVaildationMessage;
+                    FirstNameValidationMessage = fNameValidationMessage;
                 }
                 else
                 {

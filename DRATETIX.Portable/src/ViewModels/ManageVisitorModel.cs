@@ -44,7 +44,7 @@ namespace DRATETIX.Portable.ViewModels
         string errorMessageForRecurring;
         List<RecurringDays> recurringDays;
         string saveButtonText;
-        private const string fNameVaildationMessage = "Please enter a first name.";
+        private const string fNameValidationMessage = "Please enter a first name.";
         private const string lNameValidationMessage = "Please enter a last name.";
         private const string mnValidationMessage = "Please enter a mobile number.";
 
@@ -737,7 +737,7 @@ namespace DRATETIX.Portable.ViewModels
             {
                 if (string.IsNullOrWhiteSpace(item.FirstName))
                 {
-                    item.FirstNameValidationMessage = fNameVaildationMessage;
+                    item.FirstNameValidationMessage = fNameValidationMessage;
                     item.IsFirstNameRequired = true;
                     item.IsShowValidation = true;
                     isError = false;

@@ -199,12 +199,12 @@ namespace DRATETIX.Portable.ViewModels
                             // Keeps the stored entry for the property manager's own apartment
                             // (matched by InstId) in step with the latest names from the server.
                             var apartment = App.appData.ApartmentList.FirstOrDefault(x => x.ApartmentId == propertyManagerDetails.InstId);
-                            var registeredApartmnet = App.appData.RegisterApartments?.FirstOrDefault(x => x.ApartmentId == propertyManagerDetails.InstId);
-                            if (apartment != null && registeredApartmnet != null)
+                            var registeredApartment = App.appData.RegisterApartments?.FirstOrDefault(x => x.ApartmentId == propertyManagerDetails.InstId);
+                            if (apartment != null && registeredApartment != null)
                             {
-                                registeredApartmnet.ApartmentName = apartment.ApartmentName;
-                                registeredApartmnet.CommunityId = apartment.CommunityId;
-                                registeredApartmnet.CommunityName = apartment.CommunityName;
+                                registeredApartment.ApartmentName = apartment.ApartmentName;
+                                registeredApartment.CommunityId = apartment.CommunityId;
+                                registeredApartment.CommunityName = apartment.CommunityName;
                             }
 
                             var propertyMgr = response.getApartmentsCommunityResponse.PropertyManagerDetails;
@@ -527,18 +527,18 @@ namespace DRATETIX.Portable.ViewModels
                     }
                     else
                     {
-                        var registeredApartmnet = App.appData.RegisterApartments.FirstOrDefault(x => x.ApartmentId == selectedApartment.ApartmentId);
-                        if (registeredApartmnet != null)
+                        var registeredApartment = App.appData.RegisterApartments.FirstOrDefault(x => x.ApartmentId == selectedApartment.ApartmentId);
+                        if (registeredApartment != null)
                         {
                             // The entry is known to be non-null here; only missing cardholder
                             // details stop the switch.
-                            if (registeredApartmnet == null || registeredApartmnet.CardholderDetails == null)
+                            if (registeredApartment == null || registeredApartment.CardholderDetails == null)
                             {
                                 UserDialogs.Instance.HideLoading();
                                 return;
                             }
-                            var cardholderInfo = registeredApartmnet.CardholderDetails;
-                            var cardInformation = registeredApartmnet.CardDetails;
+                            var cardholderInfo = registeredApartment.CardholderDetails;
+                            var cardInformation = registeredApartment.CardDetails;
                             userData.EnterpriseId = cardholderInfo.EnterpriseId;
                             userData.CommunityNumber = cardholderInfo.CommunityNumber;
                             userData.ProfileImageUrl = cardholderInfo.ProfileImageUrl;
@@ -552,18 +552,18 @@ namespace DRATETIX.Portable.ViewModels
                                 userData.ExternalNumber = cardInformation.ExternalNumber;
                                 userData.CardId = cardInformation.CardId;
                             }
-                            userData.CommunityId = registeredApartmnet.CommunityId;
-                            userData.CommunityName = registeredApartmnet.CommunityName;
-                            userData.ApartmentId = registeredApartmnet.ApartmentId;
-                            userData.ApartmentName = registeredApartmnet.ApartmentName;
+                            userData.CommunityId = registeredApartment.CommunityId;
+                            userData.CommunityName = registeredApartment.CommunityName;
+                            userData.ApartmentId = registeredApartment.ApartmentId;
+                            userData.ApartmentName = registeredApartment.ApartmentName;
                             userData.IsPropertyManager = false;
-                            userData.UserAddress = string.Format("{0}({1})", registeredApartmnet.CommunityName, registeredApartmnet.ApartmentName);
+                            userData.UserAddress = string.Format("{0}({1})", registeredApartment.CommunityName, registeredApartment.ApartmentName);
                             App.appData.UserData = userData;
                             App.appData.IsCommuniytyOrApartmentRegistered = true;
                             // Token and virtual card come from the saved entry, so each apartment
                             // keeps its own credentials.
-                            App.appData.SecurityToken = registeredApartmnet.SecurityToken;
-                            App.appData.VirtualCard = registeredApartmnet.VirtualCard;
+                            App.appData.SecurityToken = registeredApartment.SecurityToken;
+                            App.appData.VirtualCard = registeredApartment.VirtualCard;
                             App.appData.ServiceHistoryList = new List<RequestServiceEx>();
 
                             await StorageHelper.Write(App.appData);
