@@ -725,14 +725,13 @@ namespace DRATETIX.Portable.ViewModels
 
         public string SaveButtonText { get { return saveButtonText; } set { SetProperty(ref saveButtonText, value); } }
         /// <summary>
-        /// Returns true when the input is valid, even though the flag is named isError. A row's
-        /// IsShowValidation stays set while any of its fields fails. An invalid mobile number
-        /// breaks out of the loop, and later rows are not validated. A mobile number is exactly
-        /// 10 digits.
+        /// Returns true when the input is valid. A row's IsShowValidation stays set while any of
+        /// its fields fails. An invalid mobile number breaks out of the loop, and later rows are
+        /// not validated. A mobile number is exactly 10 digits.
         /// </summary>
         private bool IsValidate()
         {
-            bool isError = true;
+            bool isValid = true;
             foreach (Visitor item in Visitors)
             {
                 if (string.IsNullOrWhiteSpace(item.FirstName))
@@ -740,7 +739,7 @@ namespace DRATETIX.Portable.ViewModels
                     item.FirstNameValidationMessage = fNameValidationMessage;
                     item.IsFirstNameRequired = true;
                     item.IsShowValidation = true;
-                    isError = false;
+                    isValid = false;
                 }
                 else
                 {
@@ -752,7 +751,7 @@ namespace DRATETIX.Portable.ViewModels
                     item.LastNameValidationMessage = lNameValidationMessage;
                     item.IsLastNameRequired = true;
                     item.IsShowValidation = true;
-                    isError = false;
+                    isValid = false;
                 }
                 else
                 {
@@ -764,7 +763,7 @@ namespace DRATETIX.Portable.ViewModels
                     item.MobileValidationMessage = mnValidationMessage;
                     item.IsMobileNumberRequired = true;
                     item.IsShowValidation = true;
-                    isError = false;
+                    isValid = false;
                 }
                 else
                 {
@@ -773,7 +772,7 @@ namespace DRATETIX.Portable.ViewModels
                         item.MobileValidationMessage = "Please enter a valid mobile number.";
                         item.IsMobileNumberRequired = true;
                         item.IsShowValidation = true;
-                        isError = false;
+                        isValid = false;
                         break;
                     }
                     else
@@ -787,7 +786,7 @@ namespace DRATETIX.Portable.ViewModels
             {
                 ErrorMessageForDate = "Please select a proper date";
                 IsDateInCorrectMessageShow = true;
-                isError = false;
+                isValid = false;
             }
             else
                 IsDateInCorrectMessageShow = false;
@@ -797,7 +796,7 @@ namespace DRATETIX.Portable.ViewModels
             {
                 ErrorMessageForDate = "Please select a proper date";
                 IsDateInCorrectMessageShow = true;
-                isError = false;
+                isValid = false;
             }
             else
                 IsDateInCorrectMessageShow = false;
@@ -811,7 +810,7 @@ namespace DRATETIX.Portable.ViewModels
             {
                 IsShowArrivalDateMsg = true;
                 ErrorMessageForArrivalDate = "Arrival date should be greater than or equal to current date.";
-                isError = false;
+                isValid = false;
             }
             else
                 IsShowArrivalDateMsg = false;
@@ -820,9 +819,9 @@ namespace DRATETIX.Portable.ViewModels
                 IsDateInCorrectMessageShow = true;
                 IsSaveButtonEnable = false;
                 ErrorMessageForDate = "Please reconfirm your visitor departure date to make sure that it is after the expected arrival.";
-                isError = false;
+                isValid = false;
             }
-            return isError;
+            return isValid;
         }
         /// <summary>
         /// Returns the selected days as enum values, or just "None" when nothing is selected.
