@@ -74,7 +74,7 @@ namespace DRATETIX.Tests
                 var home = SignInLoaded(app, "alice@harbor.example", "5550100001", "A-102");
                 var reports = (ReportsViewModel)Open<ReportsPage>(app, ((HomeViewModel)home.BindingContext).ReportsCommand).BindingContext;
                 var glimpse = (GlimpseViewModel)Open<GlimpsePage>(app, reports.GCommand).BindingContext;
-                Assert.True(app.WaitFor(() => glimpse.AnyReader));
+                Assert.True(app.WaitFor(() => glimpse.NoReader));
                 Assert.False(glimpse.FGlimpseVisible);
             }
         }

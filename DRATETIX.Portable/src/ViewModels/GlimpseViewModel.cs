@@ -75,11 +75,11 @@ namespace DRATETIX.Portable.ViewModels
         private string tText;
         public string TText { get => tText; set => SetProperty(ref tText, value); }
 
-        private bool anyReader;
-        public bool AnyReader { get => anyReader; set => SetProperty(ref anyReader, value); }
+        private bool noReader;
+        public bool NoReader { get => noReader; set => SetProperty(ref noReader, value); }
 
         /// <summary>
-        /// This is a fixed message, shown when AnyReader is true.
+        /// This is a fixed message, shown when NoReader is true.
         /// </summary>
         public string NoReaderText => ConstantMessages.NoGlimpseReader;
 
@@ -104,7 +104,7 @@ namespace DRATETIX.Portable.ViewModels
             await BindGlimpseData();
             // This is true only when no slot was made visible, and it drives the no-reader notice.
             // It is computed after binding finishes, so it reflects this load's result.
-            AnyReader = !FGlimpseVisible && !SGlimpseVisible && !TGlimpseVisible;
+            NoReader = !FGlimpseVisible && !SGlimpseVisible && !TGlimpseVisible;
             UserDialogs.Instance.HideLoading();
         }
 
@@ -253,7 +253,7 @@ namespace DRATETIX.Portable.ViewModels
             catch (Exception ex)
             {
                 // Any failure is logged and swallowed, so the appearing handler still hides the
-                // loading dialog and sets AnyReader.
+                // loading dialog and sets NoReader.
                 LogWriter.WriteLog(LogType.Error, "BindGlimpseData", "Error while binding the glimpse data", ex);
             }
         }
