@@ -32,7 +32,7 @@ namespace DRATETIX.Portable.ViewModels
         private const string fNameValidationMessage = "Please enter first name.";
         private const string lNameValidationMessage = "Please enter last name.";
         private const string mnValidationMessage = "Please enter a mobile number.";
-        public readonly string ValidMobileNumber = "Please enter a valid email address.";
+        public readonly string InvalidEmailMessage = "Please enter a valid email address.";
         #endregion
 
         #region Properties
@@ -291,7 +291,7 @@ namespace DRATETIX.Portable.ViewModels
             {
                 if (!IsValidateEmail(EmailId))
                 {
-                    EmailValidationMessage = ValidMobileNumber;
+                    EmailValidationMessage = InvalidEmailMessage;
                     IsValid = false;
                 }
             }

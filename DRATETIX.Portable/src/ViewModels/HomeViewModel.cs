@@ -776,8 +776,8 @@ namespace DRATETIX.Portable.ViewModels
                 // only when a module was added or removed. Example: previous {1, 2} and current
                 // {2, 3} gives 1 from the first Except, so the layout is refreshed; {1, 2} against
                 // {2, 1} gives nothing from either side and leaves it as is.
-                var hasSameElements = previousIDs.Except(currentIDs).Any() || currentIDs.Except(previousIDs).Any();
-                if (hasSameElements)
+                var subscriptionsChanged = previousIDs.Except(currentIDs).Any() || currentIDs.Except(previousIDs).Any();
+                if (subscriptionsChanged)
                 {
                     UpdateUI();
                 }

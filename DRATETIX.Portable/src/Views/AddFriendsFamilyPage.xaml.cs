@@ -60,7 +60,7 @@ namespace DRATETIX.Portable.Views
             // fails the format check sets the message, when the field loses focus.
             if(!string.IsNullOrEmpty(addFriendsFamilyViewModel.EmailId) && !addFriendsFamilyViewModel.IsValidateEmail(addFriendsFamilyViewModel.EmailId))
             {
-                addFriendsFamilyViewModel.EmailValidationMessage = addFriendsFamilyViewModel.ValidMobileNumber;
+                addFriendsFamilyViewModel.EmailValidationMessage = addFriendsFamilyViewModel.InvalidEmailMessage;
             }
         }
 
