@@ -56,7 +56,7 @@ namespace DRATETIX.Tests
                 app.Do(() => glimpse.FCommand.Execute(glimpse.FGlimpsedata));
                 var trend = (FitnessCenterViewModel)app.WaitForPage<FitnessCenterPage>().BindingContext;
                 Assert.Equal(2, trend.Count);
-                Assert.NotNull(trend.PieModel);
+                Assert.NotNull(trend.ChartModel);
             }
         }
 

@@ -34,16 +34,16 @@ namespace DRATETIX.Portable.ViewModels
         public string StrDate { get { return strDate; } set { SetProperty(ref this.strDate, value); } }
         public string StrTime { get { return strTime; } set { SetProperty(ref this.strTime, value); } }
         public string LastUpdate { get { return lastUpdate; } set { SetProperty(ref lastUpdate, value); } }
-        OxyPlot.PlotModel pieModel;
-        public PlotModel PieModel
+        OxyPlot.PlotModel chartModel;
+        public PlotModel ChartModel
         {
             get
             {
-                return pieModel;
+                return chartModel;
             }
             set
             {
-                SetProperty(ref pieModel, value);
+                SetProperty(ref chartModel, value);
             }
         }
         protected override void CurrentPageOnAppearing(object sender, EventArgs eventArgs)
@@ -51,7 +51,7 @@ namespace DRATETIX.Portable.ViewModels
             base.CurrentPageOnAppearing(sender, eventArgs);
             // The chart is rebuilt every time the page appears, from the same readings given to
             // the constructor.
-            PieModel = CreateAreaChart();
+            ChartModel = CreateAreaChart();
         }
 
         public PlotModel CreateAreaChart()
