@@ -53,13 +53,13 @@ namespace DRATETIX.Portable.CustomControls
         /// <summary>
         /// Registered under the name TextLength; the default of 0 leaves the length unset.
         /// </summary>
-        public static readonly BindableProperty FixedTextProperty =
+        public static readonly BindableProperty TextLengthProperty =
             BindableProperty.Create("TextLength", typeof(int), typeof(CustomEntry), default(int), BindingMode.OneWay);
 
         public int TextLength
         {
-            get => (int)GetValue(FixedTextProperty);
-            set => SetValue(FixedTextProperty, value);
+            get => (int)GetValue(TextLengthProperty);
+            set => SetValue(TextLengthProperty, value);
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace DRATETIX.Portable.CustomControls
         typeof(float),
         typeof(InputBox), 0.30f, BindingMode.TwoWay, null, null, null, null, null);
 
-        public float LabelSize
+        public float LabelHeight
         {
             get { return (float)GetValue(LabelHeightProperty); }
             set { SetValue(LabelHeightProperty, value); }
