@@ -40,13 +40,13 @@ namespace DRATETIX.Portable.Services.Concrete
             {
                 // The user's email, type and phone come from App.appData.UserData, so it must be
                 // set before this call.
-                var registerUserRequest = new GetApartmentsCommunitiesRequest
+                var request = new GetApartmentsCommunitiesRequest
                 {
                     EmailId = App.appData.UserData.Email,
                     UserType = App.appData.UserData.UserType,
                     MobileNumber = App.appData.UserData.UserPhoneNo
                 };
-                response = await _restClient.PostAsync<GetApartmentsCommunitiesRequest, ServiceResponse<GetApartmentsCommunitiesResponse>>(url, registerUserRequest, securityToken);
+                response = await _restClient.PostAsync<GetApartmentsCommunitiesRequest, ServiceResponse<GetApartmentsCommunitiesResponse>>(url, request, securityToken);
                 if (response == null)
                 {
                     response = new ServiceResponse<GetApartmentsCommunitiesResponse>

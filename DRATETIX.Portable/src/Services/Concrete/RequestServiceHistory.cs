@@ -59,17 +59,17 @@ namespace DRATETIX.Portable.Services.Concrete
 
                             // When no cached item matches, the null DateTime gives
                             // DateTime.MinValue, so inequal comes out true for a new item.
-                            var dateTime1 = Convert.ToDateTime(itemToCompare?.DateTime);
-                            var dateTime2 = Convert.ToDateTime(item.DateTime);
+                            var cachedTime = Convert.ToDateTime(itemToCompare?.DateTime);
+                            var serverTime = Convert.ToDateTime(item.DateTime);
 
                             // Milliseconds are stripped so a server time and a cached time that
                             // differ only below one second count as equal.
-                            var dateTime1Ms = Utilities.StripMilliseconds(dateTime1.TimeOfDay);
-                            var dateTime2Ms = Utilities.StripMilliseconds(dateTime2.TimeOfDay);
+                            var cachedTimeOfDay = Utilities.StripMilliseconds(cachedTime.TimeOfDay);
+                            var serverTimeOfDay = Utilities.StripMilliseconds(serverTime.TimeOfDay);
 
                             // A change in either the date or the time of day to the second means
                             // the server copy replaces the cached one.
-                            var inequal = dateTime1.Date != dateTime2.Date || dateTime1Ms != dateTime2Ms;
+                            var inequal = cachedTime.Date != serverTime.Date || cachedTimeOfDay != serverTimeOfDay;
 
                             // A deleted request is removed from the cache before anything else is
                             // checked; if it was never cached, Remove(null) finds nothing and the
@@ -176,7 +176,7 @@ namespace DRATETIX.Portable.Services.Concrete
         {
             try
             {
-                var SoloRequest1 = new SoloRequest<List<int>>();
+                var idListRequest = new SoloRequest<List<int>>();
                 var requestServiceIdList = new List<int>();
                 if (App.appData.ServiceHistoryList != null && App.appData.ServiceHistoryList.Count != 0)
                 {
@@ -191,8 +191,8 @@ namespace DRATETIX.Portable.Services.Concrete
                     // list.
                     requestServiceIdList.Add(0);
                 }
-                SoloRequest1.RequestData = requestServiceIdList;
-                var data = await restClient.PostAsync<SoloRequest<List<int>>, ServiceResponse<RequestServiceResponse>>("RequestServiceList", SoloRequest1,
+                idListRequest.RequestData = requestServiceIdList;
+                var data = await restClient.PostAsync<SoloRequest<List<int>>, ServiceResponse<RequestServiceResponse>>("RequestServiceList", idListRequest,
                    App.appData.SecurityToken);
                 if (data.IsSuccess && data.Data.RequestServiceList != null && data.Data.RequestServiceList.Count != 0)
                 {
@@ -286,7 +286,7 @@ namespace DRATETIX.Portable.Services.Concrete
 
         public async Task<ServiceResponse<string>> EditRequestService(RequestService requestService)
         {
-            var request1 = new RequestServiceRequest()
+            var request = new RequestServiceRequest()
             {
                 Title = requestService.Title,
                 Description = requestService.Description,
@@ -294,7 +294,7 @@ namespace DRATETIX.Portable.Services.Concrete
             };
             // There is no try block here, so any exception from the client reaches the caller.
             var response = await restClient.PostAsync<RequestServiceRequest, ServiceResponse<string>>("EditRequestService",
-                        request1, App.appData.SecurityToken);
+                        request, App.appData.SecurityToken);
             return response;
         }
 

@@ -78,7 +78,7 @@ namespace DRATETIX.Portable.Services.Concrete
             {
                 // The request id travels as MessageID beside the edited fields, and the call uses
                 // PUT.
-                EditRequestServiceRequest request1 = new EditRequestServiceRequest()
+                EditRequestServiceRequest request = new EditRequestServiceRequest()
                 {
                     MessageID = requestService.RequestId,
                     ServiceRequest = new RequestServiceRequest()
@@ -90,7 +90,7 @@ namespace DRATETIX.Portable.Services.Concrete
                 };
                 var response = await
                       _restClient.PutAsync<EditRequestServiceRequest, ServiceResponse<string>>("EditRequestService",
-                      request1, App.appData.SecurityToken);
+                      request, App.appData.SecurityToken);
                 if (null == response)
                 {
                     return new ServiceResponse<string>()

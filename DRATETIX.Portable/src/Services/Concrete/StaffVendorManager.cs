@@ -39,8 +39,8 @@ namespace DRATETIX.Portable.Services.Concrete
             // permissions; with permissions but none selected it becomes an empty list.
             if (null != vendorStaffViewModel.AccessProfilePermission && vendorStaffViewModel.AccessProfilePermission.Any())
                 accessProfileId = vendorStaffViewModel.AccessProfilePermission
-                    .Where(text => text.IsSelected)
-                    .Select(text => text.Id).ToList();
+                    .Where(permission => permission.IsSelected)
+                    .Select(permission => permission.Id).ToList();
 
             var request = new AddStaffVendorRequest()
             {

@@ -10,6 +10,6 @@ namespace DRATETIX.Portable.Services.Contracts
         /// <summary>
         /// Takes a view model, unlike guest saving, which takes a request object.
         /// </summary>
-        Task<ServiceResponse<string>> Save(VendorStaffViewModel aboutViewModel);
+        Task<ServiceResponse<string>> Save(VendorStaffViewModel vendorStaffViewModel);
     }
 }
