@@ -61,7 +61,7 @@ namespace DRATETIX.Portable.Helpers
         public static bool GlimpseReaderFlag(BLEReaderDetails readerDetail)
         {
             // Bit 13 of ReaderType (value 8192) marks the reader for this flag.
-            if ((readerDetail.ReaderType & 8192) == 8192)
+            if ((readerDetail.ReaderType & ReaderTypeFlag.GlimseFlag) == ReaderTypeFlag.GlimseFlag)
             {
                 return true;
             }

@@ -189,9 +189,9 @@ namespace DRATETIX.Portable.Services.Concrete
                     // Only AttributeID 1 is read. Convert.ToInt16 throws on a non-numeric value or
                     // one outside -32768..32767, and the catch then turns the whole call into a
                     // null result.
-                    if (App.appData.DeviceAttributes.Exists(x => x.AttributeID == 1))
+                    if (App.appData.DeviceAttributes.Exists(x => x.AttributeID == (int)DeviceAttributes.DeviceCalibration))
                     {
-                        App.appData.DeviceCalibration = Convert.ToInt16(App.appData.DeviceAttributes.FirstOrDefault(y => y.AttributeID == 1).AttributeValue);
+                        App.appData.DeviceCalibration = Convert.ToInt16(App.appData.DeviceAttributes.FirstOrDefault(y => y.AttributeID == (int)DeviceAttributes.DeviceCalibration).AttributeValue);
                     }
                 }
                 App.appData.DeviceOSVersion = deviceInfo.DeviceOSVersion;
@@ -207,7 +207,7 @@ namespace DRATETIX.Portable.Services.Concrete
                 {
                     // The flag is true only when the subscription list contains ModuleId 41. A
                     // null list gives false.
-                    App.appData.IsGlimpsePermission = response.Data.EnterpriseSubscriptionList.Exists(x => x.ModuleId == 41);
+                    App.appData.IsGlimpsePermission = response.Data.EnterpriseSubscriptionList.Exists(x => x.ModuleId == (int)SubscriptionModule.Glimpse);
                 }
                 else
                 {
@@ -218,7 +218,7 @@ namespace DRATETIX.Portable.Services.Concrete
                 // Likewise true only for ModuleId 57.
                 App.appData.UserData.IsRemoteGeoence =
                     response.Data.EnterpriseSubscriptionList != null &&
-                    response.Data.EnterpriseSubscriptionList.Exists(x => x.ModuleId == 57);
+                    response.Data.EnterpriseSubscriptionList.Exists(x => x.ModuleId == (int)SubscriptionModule.RemoteUnlockWithGeofence);
 
                 // The per-list files are written before appData, so IsDataLoaded is persisted as
                 // true only after they are saved.

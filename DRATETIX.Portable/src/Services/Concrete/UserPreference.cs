@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DRATETIX.Entities.Request;
 using DRATETIX.Portable.Helpers;
+using DRATETIX.Portable.Models;
 using DRATETIX.Portable.ViewModels;
 
 namespace DRATETIX.Portable.Services.Concrete
@@ -82,7 +83,7 @@ namespace DRATETIX.Portable.Services.Concrete
                 request.UserPreferences = new List<UserPreferences>();
                 // Only the preference with ID 2 is sent, so any other preference stays as the
                 // server holds it.
-                request.UserPreferences.Add(new UserPreferences() { ID = 2, Value = DRATETIX.Portable.Views.SettingPage.NotiVal });
+                request.UserPreferences.Add(new UserPreferences() { ID = (int)GlobalPreferences.Notification, Value = DRATETIX.Portable.Views.SettingPage.NotiVal });
 
                 var response =
                     await _restClient.PostAsync<UserPreferncesRequest, ServiceResponse<UserPreferencesResponse>>("UserPrefernces",
