@@ -573,7 +573,7 @@ namespace DRATETIX.Portable.ViewModels
                             if (IsDayExists())
                             {
                                 if (!RecurringDays.Any(a => a.IsSelected))
-                                    recurringDays.Add((DRATETIX.Entities.Days)Enum.Parse(typeof(DRATETIX.Entities.Days), "None"));
+                                    recurringDays.Add(DRATETIX.Entities.Days.None);
                                 else
                                     foreach (var eachItem in RecurringDays.Where(a => a.IsSelected).ToList())
                                     {
@@ -622,7 +622,7 @@ namespace DRATETIX.Portable.ViewModels
                             if (IsDayExists())
                             {
                                 if (!RecurringDays.Any(a => a.IsSelected))
-                                    recurringDays.Add((DRATETIX.Entities.Days)Enum.Parse(typeof(DRATETIX.Entities.Days), "None"));
+                                    recurringDays.Add(DRATETIX.Entities.Days.None);
                                 else
                                     foreach (var eachItem in RecurringDays.Where(a => a.IsSelected).ToList())
                                     {
@@ -830,7 +830,7 @@ namespace DRATETIX.Portable.ViewModels
         {
             List<DRATETIX.Entities.Days> recurringDays = new List<DRATETIX.Entities.Days>();
             if (!RecurringDays.Any(a => a.IsSelected))
-                recurringDays.Add((DRATETIX.Entities.Days)Enum.Parse(typeof(DRATETIX.Entities.Days), "None"));
+                recurringDays.Add(DRATETIX.Entities.Days.None);
             else
                 foreach (var eachItem in RecurringDays.Where(a => a.IsSelected).ToList())
                 {
@@ -850,7 +850,7 @@ namespace DRATETIX.Portable.ViewModels
 
             var selectedDays = GetSelectedDays();
             DateTime stDate = StartDateTime;
-            if (selectedDays.Any(a => Convert.ToInt16(a) == 0))
+            if (selectedDays.Any(a => a == DRATETIX.Entities.Days.None))
                 return isDayExists = true;
             if (stDate <= EndDateTime)
             {
