@@ -50,7 +50,7 @@ namespace DRATETIX.Portable.ViewModels
 
         private async void GotoPrivacyPolicyPage()
         {
-            await ((App)Application.Current).MainPage.Navigation.PushAsync(new PrivacyPolicyPage());
+            await Application.Current.MainPage.Navigation.PushAsync(new PrivacyPolicyPage());
         }
 
         private void CheckAppVersion()

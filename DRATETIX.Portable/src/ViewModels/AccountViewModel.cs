@@ -108,11 +108,11 @@ namespace DRATETIX.Portable.ViewModels
 
         private void NavigateSetting()
         {
-            ((App)Application.Current).MainPage.Navigation.PushAsync(new SettingPage());
+            Application.Current.MainPage.Navigation.PushAsync(new SettingPage());
         }
         private void NavigatHelpSupport()
         {
-            ((App)Application.Current).MainPage.Navigation.PushAsync(new HelpSupportPage());
+            Application.Current.MainPage.Navigation.PushAsync(new HelpSupportPage());
         }
         private void NavigateAbout()
         {

@@ -87,7 +87,7 @@ namespace DRATETIX.Portable.ViewModels
                     await SaveFriendsFamily();
                 });
 
-                Cancel = new Command(async () => await ((App)Application.Current).MainPage.Navigation.PopAsync());
+                Cancel = new Command(async () => await Application.Current.MainPage.Navigation.PopAsync());
             }
             catch (Exception ex)
             {
@@ -246,16 +246,16 @@ namespace DRATETIX.Portable.ViewModels
         {
             // When the caller was the manage-people page, a friends-and-family list page is put in
             // before this page. Popping then lands on the list, not the manage screen.
-            if (((App)Application.Current).MainPage.Navigation.NavigationStack[((App)Application.Current).MainPage.Navigation.NavigationStack.Count - 2] is ManagePeoplePage)
+            if (Application.Current.MainPage.Navigation.NavigationStack[Application.Current.MainPage.Navigation.NavigationStack.Count - 2] is ManagePeoplePage)
             {
-                ((App)Application.Current).MainPage.Navigation.InsertPageBefore(new FriendsFamilyPage(), CurrentPage);
+                Application.Current.MainPage.Navigation.InsertPageBefore(new FriendsFamilyPage(), CurrentPage);
                 // The short delay lets the inserted page settle before the pop.
                 await Task.Delay(50);
-                await ((App)Application.Current).MainPage.Navigation.PopAsync();
+                await Application.Current.MainPage.Navigation.PopAsync();
             }
             else
             {
-                await ((App)Application.Current).MainPage.Navigation.PopAsync();
+                await Application.Current.MainPage.Navigation.PopAsync();
             }
         }
         /// <summary>

@@ -162,7 +162,7 @@ namespace DRATETIX.Portable.ViewModels
                             StopScan();
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                await ((Page)Application.Current.MainPage).Navigation.PushAsync(new AuditTourProgress(BleModule.Touring, noTourDoor, bleScanner, tourData));
+                                await Application.Current.MainPage.Navigation.PushAsync(new AuditTourProgress(BleModule.Touring, noTourDoor, bleScanner, tourData));
                             });
                         }
                     }
@@ -278,7 +278,7 @@ namespace DRATETIX.Portable.ViewModels
 
                                 Device.BeginInvokeOnMainThread(async () =>
                                 {
-                                    await ((Page)Application.Current.MainPage).Navigation.PushAsync(new AuditTourProgress(BleModule.Auditing, noTourDoor, bleScanner, response.Data));
+                                    await Application.Current.MainPage.Navigation.PushAsync(new AuditTourProgress(BleModule.Auditing, noTourDoor, bleScanner, response.Data));
                                 });
                             }
                             else

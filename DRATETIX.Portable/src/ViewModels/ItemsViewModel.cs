@@ -24,9 +24,8 @@ namespace DRATETIX.Portable.ViewModels
             // Items added on NewItemPage are shown at once, before the data store has saved them.
             MessagingCenter.Subscribe<NewItemPage, Item>(this, "AddItem", async (obj, item) =>
             {
-                var _item = item as Item;
-                Items.Add(_item);
-                await DataStore.AddItemAsync(_item);
+                Items.Add(item);
+                await DataStore.AddItemAsync(item);
             });
         }
 

@@ -245,7 +245,7 @@ namespace DRATETIX.Portable.ViewModels
                                     {
                                         EnterpriseId = result.registerUserResponse.CardholderDetails.EnterpriseId,
                                         ExternalNumber = result.registerUserResponse.CardDetails?.ExternalNumber,
-                                        CommunityNumber = ((DRATETIX.Entities.User)result.registerUserResponse.CardholderDetails).CommunityNumber,
+                                        CommunityNumber = result.registerUserResponse.CardholderDetails.CommunityNumber,
                                         CardId = Convert.ToInt32(result.registerUserResponse.CardDetails?.CardId),
                                         InstId = result.registerUserResponse.CardholderDetails.InstId,
                                         IsRegistered = true,
@@ -270,7 +270,7 @@ namespace DRATETIX.Portable.ViewModels
                                     App.appData.UserData.UserPIN = ConfirmPinText;
                                     App.appData.RegisterationTime = DateTime.Now;
                                     App.appData.UserData.ResidentType =
-                                    ((DRATETIX.Entities.User)result.registerUserResponse.CardholderDetails).ResidentType;
+                                    result.registerUserResponse.CardholderDetails.ResidentType;
                                     await StorageHelper.Write(App.appData);
                                     var device = DependencyService.Get<IDeviceInfo>();
                                     device?.RegisterDeviceRegistrationId();

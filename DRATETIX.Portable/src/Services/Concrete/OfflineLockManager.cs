@@ -128,7 +128,7 @@ namespace DRATETIX.Portable.Services.Concrete
                     },
                     Major = major,
                     Minor = minor,
-                    Rssi = (int)readerDetails.EPRSSI,
+                    Rssi = readerDetails.EPRSSI,
                     ReaderDesignator = readerDetails.ReaderDesignator,
                     DeviceTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                     TimezoneOffset = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMinutes * -1,
