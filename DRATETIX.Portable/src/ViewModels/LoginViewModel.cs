@@ -132,9 +132,8 @@ namespace DRATETIX.Portable.ViewModels
                     }
                 };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var _exception = ex.Message;
             }
         }
         protected override void CurrentPageOnAppearing(object sender, EventArgs eventArgs)

@@ -87,9 +87,8 @@ namespace DRATETIX.Portable.ViewModels
 
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        var sss = ex.Message;
                     }
                 };
             }

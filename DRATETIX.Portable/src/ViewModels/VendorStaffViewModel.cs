@@ -625,7 +625,6 @@ namespace DRATETIX.Portable.ViewModels
 
                      catch (Exception ex)
                      {
-                         var exception = ex.Message;
                          LogWriter.WriteLog(LogType.Error, "VendorStaffViewModel", "Error while loading VendorStaff page", ex);
                          UserDialogs.Instance.HideLoading();
                      }
@@ -694,9 +693,8 @@ namespace DRATETIX.Portable.ViewModels
                         // shows the photo.
                         Base64BitString = GetBase64ImageString(file);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        var exception = ex.Message;
                     }
                     finally
                     {
@@ -785,9 +783,8 @@ namespace DRATETIX.Portable.ViewModels
             {
                 return base64String = Convert.ToBase64String(System.IO.File.ReadAllBytes(file.Path));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var exception = ex.Message;
             }
             return base64String;
         }

@@ -30,9 +30,8 @@ namespace DRATETIX.Portable.Views
                 this.BindingContext = vm = new HomeViewModel(this);
                 NavigationPage.SetBackButtonTitle(this, string.Empty);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var msg = ex.Message;
             }
         }
         protected override void OnAppearing()
