@@ -37,9 +37,8 @@ namespace DRATETIX.Portable.Services.Concrete
                 }
                 return response;
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                var exc = exception.Message;
                 return new ServiceResponse<ApartmentKeysResponse>()
                 {
                     IsSuccess = false,

@@ -57,9 +57,8 @@ namespace DRATETIX.Portable.Services.Concrete
                 }
                 return (response.IsSuccess, response.Message, response.Data);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
                 response = new ServiceResponse<GetApartmentsCommunitiesResponse>
                 {
                     IsSuccess = false,
@@ -91,9 +90,8 @@ namespace DRATETIX.Portable.Services.Concrete
                 }
                 return (response.IsSuccess, response.Message, response.Data);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
                 response = new ServiceResponse<RegisterUserResponse>
                 {
                     IsSuccess = false,
@@ -229,9 +227,8 @@ namespace DRATETIX.Portable.Services.Concrete
                 await StorageHelper.Write(App.appData, "");
                 return response;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
                 // Exceptions yield null, not a failed ServiceResponse, so callers must check for
                 // null.
                 return null;

@@ -43,9 +43,8 @@ namespace DRATETIX.Portable.Services.Concrete
 
                 return response;
             }//end try
-            catch (Exception ex)
+            catch (Exception)
             {
-                var s = ex.Message;
                 var response = new ServiceResponse<GuestResponse>();
                 response.IsSuccess = false;
                 response.Message = ConstantMessages.ExceptionMsg;
@@ -70,9 +69,8 @@ namespace DRATETIX.Portable.Services.Concrete
 
                 return response;
             }//end try
-            catch (Exception ex)
+            catch (Exception)
             {
-                var s = ex.Message;
                 var response = new ServiceResponse<string>();
                 response.IsSuccess = false;
                 response.Message = ConstantMessages.ExceptionMsg;
@@ -86,13 +84,10 @@ namespace DRATETIX.Portable.Services.Concrete
             {
                 // Unlike Save, a null reply is passed back unchanged, so callers must check for
                 // null.
-                var response = await restClient.PostAsync<EditGuestRequest, ServiceResponse<string>>("EditGuestRecords", editGuestRequest, App.appData.SecurityToken);
-
-                return response;
+                return await restClient.PostAsync<EditGuestRequest, ServiceResponse<string>>("EditGuestRecords", editGuestRequest, App.appData.SecurityToken);
             }//end try
-            catch (Exception ex)
+            catch (Exception)
             {
-                var s = ex.Message;
                 // On an exception this method returns null instead of a failed reply object.
                 return null;
             }
@@ -109,14 +104,10 @@ namespace DRATETIX.Portable.Services.Concrete
                     RequestData = id
                 };
 
-                var response = await restClient.PostAsync<SoloRequest<int>, ServiceResponse<string>>("DeleteGuestRecords", DeleteGuestRequest, App.appData.SecurityToken);
-                
-
-                return response;
+                return await restClient.PostAsync<SoloRequest<int>, ServiceResponse<string>>("DeleteGuestRecords", DeleteGuestRequest, App.appData.SecurityToken);
             }//end try
-            catch (Exception ex)
+            catch (Exception)
             {
-                var s = ex.Message;
                 // Like Edit, failure gives null, not a failed reply object.
                 return null;
             }

@@ -40,9 +40,8 @@ namespace DRATETIX.Portable.Services.Concrete
                 }
                 return response;
             }//end try
-            catch (Exception ex)
+            catch (Exception)
             {
-                var s = ex.Message;
                 var response = new ServiceResponse<NotificationHistoryResponse>();
                 response.IsSuccess = false;
                 response.Message = ConstantMessages.ExceptionMsg;

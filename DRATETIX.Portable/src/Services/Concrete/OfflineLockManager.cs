@@ -79,12 +79,11 @@ namespace DRATETIX.Portable.Services.Concrete
                 response.IsSuccess = offlineUnLockResponse.IsSuccess;
                 return response;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
                 // The exception is caught and discarded, so any transport or parse failure looks
                 // the same as missing input: a null result.
-                var errorMessage = ex.Message;
                 return null;
             }
         }
@@ -158,10 +157,9 @@ namespace DRATETIX.Portable.Services.Concrete
                 }
                 return auditingResponse.Data;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
-                var errorMessage = ex.Message;
                 return null;
             }
         }
@@ -296,12 +294,10 @@ namespace DRATETIX.Portable.Services.Concrete
         {
             try
             {
-                var response = await restClient.PostAsync<SyderoLockTourAcknowledgmentRequest, ServiceResponse<bool>>("SyderoLockTourAcknowledgment", request, App.appData.SecurityToken);
-                return response;
+                return await restClient.PostAsync<SyderoLockTourAcknowledgmentRequest, ServiceResponse<bool>>("SyderoLockTourAcknowledgment", request, App.appData.SecurityToken);
             }
             catch (Exception exception)
             {
-                var error = exception.Message;
                 LogWriter.WriteLog(LogType.Error, "SyderoLockTourAcknowledgment", "Error while loading HomePage", exception, false);
                 return null;
             }

@@ -273,13 +273,11 @@ namespace DRATETIX.Portable.Services.Concrete
 
             try
             {
-                var response = await restClient.DeleteAsync<SoloRequest<int>, ServiceResponse<string>>(endPoint,
+                return await restClient.DeleteAsync<SoloRequest<int>, ServiceResponse<string>>(endPoint,
                 deleteRequest, requestHeaders);
-                return response;
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                var exc = exception.Message;
             }
             return null;
         }
@@ -293,9 +291,8 @@ namespace DRATETIX.Portable.Services.Concrete
                 ImageBase64StringList = requestService.ImageUrl,
             };
             // There is no try block here, so any exception from the client reaches the caller.
-            var response = await restClient.PostAsync<RequestServiceRequest, ServiceResponse<string>>("EditRequestService",
+            return await restClient.PostAsync<RequestServiceRequest, ServiceResponse<string>>("EditRequestService",
                         request, App.appData.SecurityToken);
-            return response;
         }
 
         #endregion PUBLIC METHODS

@@ -54,9 +54,8 @@ namespace DRATETIX.Portable.Services.Concrete
                 }
                 return response;
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                var exc = exception.Message;
                 return new ServiceResponse<ResidentListResponse>()
                 {
                     IsSuccess = false,
@@ -89,9 +88,8 @@ namespace DRATETIX.Portable.Services.Concrete
                 }
                 return response;
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                var exc = exception.Message;
                 return new ServiceResponse<ResidentDetailsResponse>()
                 {
                     IsSuccess = false,

@@ -78,10 +78,9 @@ namespace DRATETIX.Portable.Services.Concrete
                     };
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
 
-                var excp = exception.Message;
                 response = new ServiceResponse<string>()
                 {
                     IsSuccess = false,
