@@ -5,7 +5,7 @@ using Android.Content.PM;
 using Android.Support.V4.Hardware.Fingerprint;
 using Android.Support.V4.OS;
 using Android.Util;
-using DRATETIX.Portable.Droid.Implementations.FingerPritnAuth;
+using DRATETIX.Portable.Droid.Implementations.FingerPrintAuth;
 using DRATETIX.Portable.Interfaces;
 
 [assembly: Xamarin.Forms.Dependency(typeof(DRATETIX.Portable.Droid.Implementations.FingerPrintInfo))]

@@ -1,6 +1,6 @@
 using Android.Support.V4.Hardware.Fingerprint;
 
-namespace DRATETIX.Portable.Droid.Implementations.FingerPritnAuth
+namespace DRATETIX.Portable.Droid.Implementations.FingerPrintAuth
 {
     /// <summary>
     /// Hands the outcome of a fingerprint authentication to the FingerPrintInfo that asked for it.

@@ -1,7 +1,7 @@
 using Android.Support.V4.Hardware.Fingerprint;
 using Javax.Crypto;
 
-namespace DRATETIX.Portable.Droid.Implementations.FingerPritnAuth
+namespace DRATETIX.Portable.Droid.Implementations.FingerPrintAuth
 {
     /// <summary>
     /// Builds the crypto object a fingerprint authentication is bound to: an AES cipher set up
