@@ -69,11 +69,11 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 // WriteCharacteristic returns false while one is pending.
                 status = await gattCallback.IsCharcteristicWritten();
                 gattCallback.IsWroteCharacteristic = false;
-                bool isLenghtWriiten = gatt.WriteCharacteristic(lengthCharacteristics);
+                bool isLengthWritten = gatt.WriteCharacteristic(lengthCharacteristics);
 
                 // Retries up to six more times. If every attempt fails, the method carries on to
                 // the data anyway without raising an error.
-                while (!isLenghtWriiten && retryCounter <= 5)
+                while (!isLengthWritten && retryCounter <= 5)
                 {
                     retryCounter++;
                     lengthCharacteristics = dataService.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1501"));
@@ -82,7 +82,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     lengthCharacteristics.SetValue(serverCommandLength);
                     status = await gattCallback.IsCharcteristicWritten();
                     gattCallback.IsWroteCharacteristic = false;
-                    isLenghtWriiten = gatt.WriteCharacteristic(lengthCharacteristics);
+                    isLengthWritten = gatt.WriteCharacteristic(lengthCharacteristics);
                 }
                 retryCounter = 0;
 
@@ -209,11 +209,11 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 //Encypted Challenger data , TempKey and SyderoSecurity Token
                 string encyptedChallengeData = Helper.Encrypt(challengeData, syderoLockDetails.TempKey, 16);
 
-                string encyptedTempKey = syderoLockDetails.SyderoSecurityToken;
+                string securityToken = syderoLockDetails.SyderoSecurityToken;
 
                 // The concatenated hex must be at least 256 characters (128 bytes), or the CRC and
                 // chunk copies fail.
-                string authCmdRequest = syderoLockDetails.Duid + encyptedChallengeData + encyptedTempKey;
+                string authCmdRequest = syderoLockDetails.Duid + encyptedChallengeData + securityToken;
 
                 byte[] authCommandBytes = Helper.StringToByteArray(authCmdRequest.ToLower());
 
@@ -345,9 +345,9 @@ namespace DRATETIX.Portable.Droid.BleHelper
         {
             try
             {
-                var mainLooper = new Android.OS.Handler(Android.OS.Looper.MainLooper);
+                var handler = new Android.OS.Handler(Android.OS.Looper.MainLooper);
                 // Posted with a 20 ms delay, so the caller returns before the disconnect.
-                mainLooper.PostDelayed(new Java.Lang.Runnable(() =>
+                handler.PostDelayed(new Java.Lang.Runnable(() =>
                 {
                     if (gatt != null)
                     {
