@@ -675,12 +675,12 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     isReturn = true;
                     Helper.Print(nameof(OnChallengeReceived), "Hurray ******* Door open at:" + DateTime.Now);
                     App.appData.SelectedReaderId = 0;
-                    var isOfflineOpenInitial = false;
+                    var isSequenceReset = false;
                     // Arriving from Seq0 means the door opened after a sequence reset, and the
                     // server report carries that in SequenceReset.
                     if (commandState == UnlockCommandState.Seq0)
                     {
-                        isOfflineOpenInitial = true;
+                        isSequenceReset = true;
                     }
                     commandState = UnlockCommandState.Completed;
                     if (BleScanUtil.DeviceScanner == null || currentReader == null)
@@ -711,7 +711,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         {
                             ReaderDetails = currentReader,
                             CommandState = UnlockCommandState.Completed,
-                            SequenceReset = isOfflineOpenInitial
+                            SequenceReset = isSequenceReset
                         };
                         BleScanUtil.DeviceScanner.ReportOfflineAccess(offlineLockRequest);
                         Helper.Print(nameof(OnChallengeReceived), "Report Offline Access Done");
