@@ -245,12 +245,12 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 if (DeviceScanner?.BleModule == BleModule.Unlock)
                 {
                     var assignedOnlineReaderId = App.BLEReaderDetails.Where(x => x.IsOfflineReader == false).Select(y => y.ReaderId);
-                    var assignedOflineReaderId = App.BLEReaderDetails.Where(x => x.IsOfflineReader && !string.IsNullOrWhiteSpace(x.SerialNumber)).Select(y => y.SerialNumber.ToLower());
+                    var assignedOfflineSerialNumbers = App.BLEReaderDetails.Where(x => x.IsOfflineReader && !string.IsNullOrWhiteSpace(x.SerialNumber)).Select(y => y.SerialNumber.ToLower());
 
 
                     // If nothing is assigned, the tick ends early; the finally block still re-arms
                     // the timer.
-                    if (assignedOnlineReaderId?.Count() == 0 && assignedOflineReaderId?.Count() == 0)
+                    if (assignedOnlineReaderId?.Count() == 0 && assignedOfflineSerialNumbers?.Count() == 0)
                     {
                         Helper.Print("DoorTimerTick", "Assigned reader is: 0");
                         return;
@@ -259,7 +259,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     // Offline readers are matched by the serial number in their scan data,
                     // compared without case, against assigned serial numbers.
                     if (CarReader != null)
-                        CarReader = CarReader.FindAll(x => assignedOflineReaderId.Contains(Helper.GetSerialNumberFromScanData(x.ScanRecord)?.ToLower()));
+                        CarReader = CarReader.FindAll(x => assignedOfflineSerialNumbers.Contains(Helper.GetSerialNumberFromScanData(x.ScanRecord)?.ToLower()));
 
 
                     if (CarReader != null && CarReader.Any())
@@ -621,7 +621,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
             return (readerDetail.ReaderType & 0x1E0) == 0x20;
         }
 
-        private static DoorAction ReaderFlagLogic(BLEReaderDetails readerDetail, ScanRecord scanAction)
+        private static DoorAction ReaderFlagLogic(BLEReaderDetails readerDetail, ScanRecord scanRecord)
         {
             DoorAction flag;
 
@@ -630,7 +630,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
             {
                 flag = DoorAction.NotificationOnlyNoDPS;
             }
-            else if (scanAction.DPSFlag == true)
+            else if (scanRecord.DPSFlag == true)
             {
                 flag = DoorAction.BothNotificationAndDPS;
             }
