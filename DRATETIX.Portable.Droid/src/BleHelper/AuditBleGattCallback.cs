@@ -289,7 +289,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                     Description = currentReader.Description,
                                     Id = currentReader.ReaderId,
                                     IsBluetoothOn = true,
-                                    RSSI = (int)currentReader.EPRSSI,
+                                    RSSI = currentReader.EPRSSI,
                                     Status = ActionType.UnableToConnect,
                                     Message = "Not able to connect with device. Please try again.."
                                 };
@@ -328,7 +328,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             Description = currentReader.Description,
                             Id = currentReader.ReaderId,
                             IsBluetoothOn = true,
-                            RSSI = (int)currentReader.EPRSSI,
+                            RSSI = currentReader.EPRSSI,
                             Status = ActionType.UnableToConnect,
                             Message = "Operation has been failed. Please try again"
                         };
@@ -592,7 +592,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                     Description = currentReader.Description,
                                     Id = currentReader.ReaderId,
                                     IsBluetoothOn = true,
-                                    RSSI = (int)currentReader.EPRSSI,
+                                    RSSI = currentReader.EPRSSI,
                                     Status = ActionType.Connected
                                 };
                                 // Created disabled. It is armed only once services are found, so

@@ -234,7 +234,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             {
                                 // With no open session, a fresh connection is made using the
                                 // reader's MAC and stored RSSI, tagged as coming from the widget.
-                                DroidBleManager.Current.ConnectToDevice(currentReader.ReaderMacAddress, response.Data, UnlockCommandState.None, null, (int)currentReader.EPRSSI, IntentFrom.Wedgit);
+                                DroidBleManager.Current.ConnectToDevice(currentReader.ReaderMacAddress, response.Data, UnlockCommandState.None, null, currentReader.EPRSSI, IntentFrom.Wedgit);
                             }
                         }
                         catch (Exception ex)

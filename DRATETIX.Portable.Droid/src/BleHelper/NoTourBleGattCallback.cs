@@ -248,7 +248,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                         Description = currentReader.Description,
                                         Id = currentReader.ReaderId,
                                         IsBluetoothOn = true,
-                                        RSSI = (int)currentReader.EPRSSI,
+                                        RSSI = currentReader.EPRSSI,
                                         Status = ActionType.Connected
                                     };
                                     break;
@@ -274,7 +274,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                 Description = currentReader.Description,
                                 Id = currentReader.ReaderId,
                                 IsBluetoothOn = true,
-                                RSSI = (int)currentReader.EPRSSI,
+                                RSSI = currentReader.EPRSSI,
                                 Status = ActionType.Connected
                             };
 

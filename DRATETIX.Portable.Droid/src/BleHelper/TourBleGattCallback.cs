@@ -182,7 +182,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                     Description = currentReader.Description,
                                     Id = currentReader.ReaderId,
                                     IsBluetoothOn = true,
-                                    RSSI = (int)currentReader.EPRSSI,
+                                    RSSI = currentReader.EPRSSI,
                                     Status = ActionType.AuthenticationFailed,
                                     Message = "Not able to connect with device. Please try again.."
                                 };
@@ -221,7 +221,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                 Description = currentReader.Description,
                                 Id = currentReader.ReaderId,
                                 IsBluetoothOn = true,
-                                RSSI = (int)currentReader.EPRSSI,
+                                RSSI = currentReader.EPRSSI,
                                 Status = ActionType.AuthenticationFailed,
                                 Message = "Operation has been failed. Please try again"
                             };
@@ -308,7 +308,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                     Description = currentReader.Description,
                                     Id = currentReader.ReaderId,
                                     IsBluetoothOn = true,
-                                    RSSI = (int) currentReader.EPRSSI,
+                                    RSSI = currentReader.EPRSSI,
                                     Status = ActionType.ConnectedWithReader,
                                 };
                             }
@@ -630,7 +630,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                             Description = currentReader.Description,
                                             Id = currentReader.ReaderId,
                                             IsBluetoothOn = true,
-                                            RSSI = (int)currentReader.EPRSSI,
+                                            RSSI = currentReader.EPRSSI,
                                             ProgressValue = 1,
                                             Status = ActionType.Success
                                         };
