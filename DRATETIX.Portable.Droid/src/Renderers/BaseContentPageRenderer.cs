@@ -27,7 +27,7 @@ namespace DRATETIX.Portable.Droid.Renderers
 				// Only the home page shows the badge, so other pages drop the badge subscription.
 				if (App.NavPage != null && App.NavPage.CurrentPage is HomePage)
 				{
-					var toolbar = ((Android.App.Activity)(Forms.Context as MainActivity))?.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
+					var toolbar = (Forms.Context as MainActivity)?.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
 					var cartTextView = toolbar?.FindViewById<TextView>(Resource.Id.cart_badge);
 					cartTextView.Visibility = Android.Views.ViewStates.Invisible;
 					// Unsubscribing first leaves one handler when OnElementChanged runs again for
@@ -77,7 +77,7 @@ namespace DRATETIX.Portable.Droid.Renderers
 		{
 			try
 			{
-				var toolbar = ((Android.App.Activity)(Forms.Context as MainActivity))?.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
+				var toolbar = (Forms.Context as MainActivity)?.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
 				var cartTextView = toolbar?.FindViewById<TextView>(Resource.Id.cart_badge);
 				if (cartTextView == null)
 				{
@@ -113,7 +113,7 @@ namespace DRATETIX.Portable.Droid.Renderers
 				// An empty value or the placeholder name leaves the current picture in place.
 				if (!string.IsNullOrEmpty(profileImage) && profileImage != "ic_avatar_placeholder.png")
 				{
-					var toolbar = ((Android.App.Activity)(Forms.Context as MainActivity))?.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
+					var toolbar = (Forms.Context as MainActivity)?.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
 					var userProfile = toolbar?.FindViewById<ImageView>(Resource.Id.imgProfilePic);
 					if (userProfile == null)
 					{
