@@ -183,9 +183,8 @@ namespace DRATETIX.Portable.Droid.BleHelper
         /// </summary>
         public AuditBleGattCallback(AuditingData aData)
         {
-            // Throws InvalidCastException if aData is not a LockData. A null aData gives a null
-            // reader.
-            currentReader = ((LockData)aData)?.ReaderDetails;
+            // A null aData gives a null reader.
+            currentReader = aData?.ReaderDetails;
             auditData = aData;
             ReconnectTimer = new System.Threading.Timer(ReconnectTimerTick, null, checkConnectionTime, Timeout.Infinite);
         }
@@ -245,7 +244,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         // The counter rises before the device lookup. If no device is found, the
                         // method returns without re-arming the timer, and retries stop.
                         reConnectCounter++;
-                        BluetoothDevice device = mD.GetDeviceByMacAddress(((LockData)auditData).ReaderDetails?.ReaderMacAddress);
+                        BluetoothDevice device = mD.GetDeviceByMacAddress(auditData.ReaderDetails?.ReaderMacAddress);
 
                         if (device == null)
                             return;
@@ -401,7 +400,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
             System.Console.WriteLine("Padded Hex String : " + BitConverter.ToString(secondCharacteristicCommand));
             // Encrypted with the per-session TempKey. Helper returns hex, which is turned back
             // into bytes for the GATT write.
-            var hexString = Helper.Encrypt(secondCharacteristicCommand, ((LockData)auditData).TempKey);
+            var hexString = Helper.Encrypt(secondCharacteristicCommand, auditData.TempKey);
             return Helper.StringToByteArray(hexString);
             #endregion
         }
@@ -434,7 +433,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
 
             Array.Copy(configData, 0, secondCharacteristicCommand, 3, configData.Length);
 
-            var hexString = Helper.Encrypt(secondCharacteristicCommand, ((LockData)auditData).TempKey);
+            var hexString = Helper.Encrypt(secondCharacteristicCommand, auditData.TempKey);
             return Helper.StringToByteArray(hexString);
         }
 
@@ -465,7 +464,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     // Later revisions encrypt the value. The 4 bytes at offset 8 are big-endian,
                     // so they are reversed before BitConverter reads them.
-                    var decryp = Helper.DecryptBytes(characteristic.GetValue(), ((LockData)auditData).TempKey);
+                    var decryp = Helper.DecryptBytes(characteristic.GetValue(), auditData.TempKey);
                     byte[] timestampbytereverse = new Byte[4];
                     Array.Copy(decryp, 8, timestampbytereverse, 0, 4);
                     var timestampbyte = timestampbytereverse.Reverse().ToArray();
@@ -853,7 +852,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                 if (dataRequested)
                                 {
                                     dataRequested = false;
-                                    var decryptedData = Helper.Decrypt(RxBuffer, ((LockData)auditData).TempKey);
+                                    var decryptedData = Helper.Decrypt(RxBuffer, auditData.TempKey);
 
                                     if (auditsrequested)
                                     {

@@ -73,7 +73,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         #region Constructor & Events
         public TourBleGattCallback(TouringData tData)
         {
-            currentReader = ((LockData)tData)?.ReaderDetails;
+            currentReader = tData?.ReaderDetails;
             touringData = tData;
             // Ceiling division, so a partial last group still counts as a chunk. For example, 12
             // tour records in chunks of 5 give (12 + 4) / 5 = 3 chunks.
@@ -135,7 +135,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         // the message shows the number of the attempt being made.
                         Thread.Sleep(300);
                         reConnectCounter++;
-                        var device = scanCallback.GetDeviceByMacAddress(((LockData)touringData).ReaderDetails?.ReaderMacAddress);
+                        var device = scanCallback.GetDeviceByMacAddress(touringData.ReaderDetails?.ReaderMacAddress);
                         // If the device is not in the scan results, this tick rearms the timer
                         // and returns, so the next tick retries or shows the failure.
                         if (device == null)
@@ -650,7 +650,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                     // step.
                                     await Task.Run(() => BleScanUtil.DeviceScanner.SetDoorUnlockState(currentReader, TourUtility.Percent + per));
                                     await Task.Delay(200);
-                                    if (((LockData)touringData).LastTourIndex < touringData.TouringCommand.Count)
+                                    if (touringData.LastTourIndex < touringData.TouringCommand.Count)
                                     {
                                         nextCommand = Next.TOUR_RECORDS;
                                     }
