@@ -81,7 +81,7 @@ namespace DRATETIX.Portable.Droid.Renderers
         {
             try
             {
-                ((Entry)Element).Text = Convert.ToString(textChangedEventArgs.Text);
+                Element.Text = Convert.ToString(textChangedEventArgs.Text);
                 // Writing Text back to the element raises a TextProperty change, which calls
                 // SetText; the caret is placed just after the edited characters.
                 NativeView.EditText.SetSelection(textChangedEventArgs.Start + textChangedEventArgs.AfterCount);
@@ -95,8 +95,8 @@ namespace DRATETIX.Portable.Droid.Renderers
 
         private void SetText()
         {
-            if (NativeView.EditText.Text != ((Entry)Element).Text)
-                NativeView.EditText.Text = ((Entry)Element).Text;
+            if (NativeView.EditText.Text != Element.Text)
+                NativeView.EditText.Text = Element.Text;
         }
 
         private void SetError()
@@ -115,29 +115,29 @@ namespace DRATETIX.Portable.Droid.Renderers
         private void SetIsPassword()
         {
             // Turning IsPassword off switches the field back to plain text input.
-            NativeView.EditText.InputType = ((Entry)Element).IsPassword
+            NativeView.EditText.InputType = Element.IsPassword
                 ? InputTypes.ClassText | InputTypes.TextVariationPassword
                 : InputTypes.ClassText;
         }
 
         public void SetBackgroundColor()
         {
-            NativeView.SetBackgroundColor(((VisualElement)Element).BackgroundColor.ToAndroid());
+            NativeView.SetBackgroundColor(Element.BackgroundColor.ToAndroid());
         }
 
         private void SetHintText()
         {
-            NativeView.Hint = ((Entry)Element).Placeholder;
+            NativeView.Hint = Element.Placeholder;
         }
 
         private void SetTextColor()
         {
             // With Color.Default the EditText's current color list is applied again, so the theme
             // colors are kept.
-            if (((Entry)Element).TextColor == Color.Default)
+            if (Element.TextColor == Color.Default)
                 NativeView.EditText.SetTextColor(NativeView.EditText.TextColors);
             else
-                NativeView.EditText.SetTextColor(((Entry)Element).TextColor.ToAndroid());
+                NativeView.EditText.SetTextColor(Element.TextColor.ToAndroid());
         }
         private TextInputLayout InitializeNativeView()
         {
