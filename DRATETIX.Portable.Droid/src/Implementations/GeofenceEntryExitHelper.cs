@@ -217,7 +217,7 @@ namespace DRATETIX.Portable.Droid.Implementations
                     // community; a radius of 0 meters falls back to 800, while 250 stays 250.
                     geofenceList.Add(new GeofenceBuilder()
                                     .SetRequestId(com.CommunityID.ToString())
-                                    .SetCircularRegion(Convert.ToDouble(com.Latitude), Convert.ToDouble(com.Longitude), Convert.ToInt32(com.AndroidRadius) == 0 ? 800 : Convert.ToInt32(com.AndroidRadius))
+                                    .SetCircularRegion(com.Latitude, com.Longitude, Convert.ToInt32(com.AndroidRadius) == 0 ? 800 : Convert.ToInt32(com.AndroidRadius))
                                     .SetExpirationDuration(Geofence.NeverExpire)
                                     .SetTransitionTypes(Geofence.GeofenceTransitionEnter | Geofence.GeofenceTransitionExit)
                                     .Build());
