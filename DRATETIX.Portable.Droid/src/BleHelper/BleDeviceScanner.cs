@@ -309,8 +309,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         {
             try
             {
-                var result = await offlineLockManager.GetOfflineLockReaderData(offlineLockRequest);
-                return result;
+                return await offlineLockManager.GetOfflineLockReaderData(offlineLockRequest);
             }
             catch (Exception ex)
             {
@@ -326,8 +325,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         {
             try
             {
-                var result = await offlineLockManager.ReportOfflineAccess(offlineRequest);
-                return result;
+                return await offlineLockManager.ReportOfflineAccess(offlineRequest);
             }
             catch (Exception ex)
             {
@@ -424,8 +422,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
 
         public async Task<ServiceResponse<TouringData>> GetSyderoLockTourData(TourDataRequest request)
         {
-            ServiceResponse<TouringData> response = await offlineLockManager.GetSyderoLockTourData(request);
-            return response;
+            return await offlineLockManager.GetSyderoLockTourData(request);
         }
 
         /// <summary>
