@@ -291,7 +291,6 @@ namespace DRATETIX.Portable.Droid
         private string GetSettingFromManifestFile(Context context)
         {
             var applicationInfo = context.PackageManager.GetApplicationInfo(context.PackageName, PackageInfoFlags.MetaData);
-            var bundle = applicationInfo.MetaData;
             // The crash reporting id is read from the manifest metadata key "HockeyAppId"; a
             // missing metadata bundle throws here and the error is caught in OnCreate.
             var hockeyAppId = applicationInfo.MetaData.GetString("HockeyAppId");

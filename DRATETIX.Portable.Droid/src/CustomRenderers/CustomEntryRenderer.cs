@@ -27,13 +27,12 @@ namespace DRATETIX.Portable.Droid.CustomRenderers
                 // A transparent background first removes the default underline before the stroke
                 // shape is set.
                 Control?.SetBackgroundColor(Android.Graphics.Color.Transparent);
-                var t = Control;
                 ShapeDrawable background = new ShapeDrawable(new Android.Graphics.Drawables.Shapes.RectShape());
                 background.Paint.Color = Xamarin.Forms.Color.Gray.ToAndroid();
                 background.Paint.SetStyle(Android.Graphics.Paint.Style.Stroke);
                 // If Control is null this throws. The empty catch then silently leaves the field
                 // without styling.
-                t.Background = background;
+                Control.Background = background;
                 Control.Gravity = Android.Views.GravityFlags.CenterVertical;
 
             }
