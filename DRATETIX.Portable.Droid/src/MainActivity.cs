@@ -75,7 +75,7 @@ namespace DRATETIX.Portable.Droid
                 // needs Application.Current to exist.
                 global::Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Application.UseWindowSoftInputModeAdjust(global::Xamarin.Forms.Application.Current.On<global::Xamarin.Forms.PlatformConfiguration.Android>(), global::Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Pan);
 
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Lollipop)
                 {
                     var window = Window;
                     window.ClearFlags(WindowManagerFlags.TranslucentStatus);
@@ -104,7 +104,7 @@ namespace DRATETIX.Portable.Droid
 
                 DRATETIX.Portable.Droid.BleHelper.Helper.RegisterDeviceRegistrationId();
 
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Lollipop)
                 {
                     ActivityManager.TaskDescription taskDescription = new ActivityManager.TaskDescription
                     (

@@ -36,7 +36,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         {
             BuildNumber = Android.OS.Build.VERSION.SdkInt;
             // From SDK level 24 a scan window lasts 7000 ms; older versions restart every 1000 ms.
-            ScanTime = (int)BuildNumber >= 24 ? 7000 : 1000;
+            ScanTime = BuildNumber >= BuildVersionCodes.N ? 7000 : 1000;
 
             bluetoothManager = (BluetoothManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.BluetoothService);
         }

@@ -71,7 +71,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         private DroidBleManager()
         {
             // API 21 introduced BluetoothLeScanner, so the newer callback is used from there.
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 deviceCallBack = DeviceScanCallbackL.Current;
             }
@@ -154,8 +154,8 @@ namespace DRATETIX.Portable.Droid.BleHelper
             // Classic discovery is cancelled because it slows down LE connection setup.
             BluetoothAdapter.DefaultAdapter.CancelDiscovery();
             //refresh timmer
-            BleScanUtil.ScanTimer.Change((int)Build.VERSION.SdkInt > 23 ? 5000 : 3000, System.Threading.Timeout.Infinite);
-            BleScanUtil.DoorProcessTimer.Change((int)Build.VERSION.SdkInt > 23 ? 5200 : 3200, System.Threading.Timeout.Infinite);
+            BleScanUtil.ScanTimer.Change(Build.VERSION.SdkInt > BuildVersionCodes.M ? 5000 : 3000, System.Threading.Timeout.Infinite);
+            BleScanUtil.DoorProcessTimer.Change(Build.VERSION.SdkInt > BuildVersionCodes.M ? 5200 : 3200, System.Threading.Timeout.Infinite);
             try
             {
                 Handler handler = new Handler(Looper.MainLooper);
@@ -165,7 +165,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     {
                         Helper.Print("ConnectToDevice", "Connecting to the device");
                         var bleCallback = new BleGattCallback();
-                        if ((int)Build.VERSION.SdkInt >= 23)
+                        if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                         {
                             // TRANSPORT_LE forces an LE link on dual-mode devices; that overload
                             // exists only from API 23.
@@ -209,7 +209,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         {
                             tourBleGattCallback = new TourBleGattCallback(touringData);
 
-                            if ((int)Build.VERSION.SdkInt >= 21)
+                            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                             {
                                 BluetoothGatt = device.ConnectGatt(Android.App.Application.Context, false, tourBleGattCallback, BluetoothTransports.Le);
                             }
@@ -221,7 +221,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         else if (lockData is AuditingData)
                         {
                             auditBleGattCallback = new AuditBleGattCallback(lockData as AuditingData);
-                            if ((int)Build.VERSION.SdkInt >= 21)
+                            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                             {
                                 BluetoothGatt = device.ConnectGatt(Android.App.Application.Context, false, auditBleGattCallback, BluetoothTransports.Le);
                             }
@@ -277,7 +277,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     Helper.Print("ConnectToDevice", "Connecting to the device");
                     NoTourCallback = new NoTourBleGattCallback(offlineLockDetail, commandState, intentFrom);
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
                         BluetoothGatt = device.ConnectGatt(Android.App.Application.Context, false, NoTourCallback, BluetoothTransports.Le);
                     }

@@ -123,7 +123,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         IDeviceScanCallback scanCallback = null;
                         // API 21 and above use a different scan callback, and ConnectGatt takes an
                         // explicit LE transport.
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                        if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
                         {
                             scanCallback = DeviceScanCallbackL.Current;
                         }
@@ -152,7 +152,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             {
                                 try
                                 {
-                                    if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                                    if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
                                     {
                                         DroidBleManager.Current.BluetoothGatt = device.ConnectGatt(Android.App.Application.Context, false, this, BluetoothTransports.Le);
                                     }

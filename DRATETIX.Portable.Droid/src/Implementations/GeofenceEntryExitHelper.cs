@@ -151,7 +151,7 @@ namespace DRATETIX.Portable.Droid.Implementations
         /// </summary>
         private bool CheckPermissions()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 23)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.M)
             {
                 return true;
             }

@@ -84,7 +84,7 @@ namespace DRATETIX.Portable.Droid.Implementations
         {
             try
             {
-                if ((int)Build.VERSION.SdkInt < 23)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.M)
                 {
                     return true;
                 }

@@ -45,7 +45,7 @@ namespace DRATETIX.Portable.Droid.Service
         /// <param name="builder">Builder.</param>
         private int getNotificationIcon(NotificationCompat.Builder builder)
         {
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {//Lollipop (Android 5.0) and later
                 // An RGB accent color with a zero alpha byte, applied to the small icon background
                 // on API 21 and later.
@@ -123,7 +123,7 @@ namespace DRATETIX.Portable.Droid.Service
             NotificationCompat.Builder builder = new NotificationCompat.Builder(context);
             // On API 26 and later a builder without a channel id would post nothing, so it is
             // rebuilt with CHANNEL_ID.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 builder = new Android.Support.V4.App.NotificationCompat.Builder(context, CHANNEL_ID);
             }
@@ -158,7 +158,7 @@ namespace DRATETIX.Portable.Droid.Service
             notificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
 
             //Android O
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var notificationChannel = createNotificationChannel(notificationEntity);
                 notificationManager.CreateNotificationChannel(notificationChannel);
