@@ -544,7 +544,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                     }
                                     else
                                     {
-                                        DroidBleManager.Current.ConnectToDevice(null, response.Data, 0, e.Device, e.Rssi, IntentFrom.Wedgit);
+                                        DroidBleManager.Current.ConnectToDevice(null, response.Data, UnlockCommandState.None, e.Device, e.Rssi, IntentFrom.Wedgit);
                                     }
                                 }
 
