@@ -13,8 +13,8 @@ using Android.Graphics;
 namespace DRATETIX.Portable.Droid.Renderers
 {
     /// <summary>
-    /// ListView renderer for NoHighlightListView; context-menu creation is left to the base
-    /// renderer.
+    /// ListView renderer for the DRATETIX.Portable.Renderers.ListViewRenderer element;
+    /// context-menu creation is left to the base renderer.
     /// </summary>
     public class AndroidListViewRenderer : ListViewRenderer
     {

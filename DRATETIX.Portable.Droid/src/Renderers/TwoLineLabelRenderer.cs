@@ -9,7 +9,7 @@ using DRATETIX.Portable.CustomControls;
 namespace DRATETIX.Portable.Droid.Renderers
 {
     /// <summary>
-    /// Limits UpnpLabel text to at most two lines.
+    /// Limits TwoLineLabel text to at most two lines.
     /// </summary>
     public class TwoLineLabelRenderer : LabelRenderer
     {
