@@ -266,7 +266,7 @@ namespace DRATETIX.Api
 
         #endregion
 
-        #region Sign-in, PINs, registration (#1-#4, #7-#10)
+        #region Sign-in, PINs, registration
 
         private static object ValidateUser(Call c)
         {
@@ -447,7 +447,7 @@ namespace DRATETIX.Api
 
         #endregion
 
-        #region Readers, geofence, remote unlock (#5, #6, #27)
+        #region Readers, geofence, remote unlock
 
         private static object AuthorizeReader(Call c)
         {
@@ -530,7 +530,7 @@ namespace DRATETIX.Api
 
         #endregion
 
-        #region Guests (#11-#15)
+        #region Guests
 
         private static bool IsUpcoming(GuestInformation g)
         {
@@ -637,7 +637,7 @@ namespace DRATETIX.Api
 
         #endregion
 
-        #region Service requests (#16-#19)
+        #region Service requests
 
         private static DateTime NowToMs()
         {
@@ -767,7 +767,7 @@ namespace DRATETIX.Api
 
         #endregion
 
-        #region Notifications, preferences, configuration, Glimpse (#20-#26)
+        #region Notifications, preferences, configuration, Glimpse
 
         private static object GetNotificationHistory(Call c)
         {
@@ -923,7 +923,7 @@ namespace DRATETIX.Api
 
         #endregion
 
-        #region Offline locks: unlock, access report, keys, tour, audit (#28-#33)
+        #region Offline locks: unlock, access report, keys, tour, audit
 
         private static ReaderRecord FindLock(State state, string serial, int instId) =>
             state.Readers.FirstOrDefault(r => r.IsOfflineLock && string.Equals(r.SerialNumber, serial?.Trim(), StringComparison.OrdinalIgnoreCase)
@@ -1133,7 +1133,7 @@ namespace DRATETIX.Api
 
         #endregion
 
-        #region Apartment keys report (#34)
+        #region Apartment keys report
 
         private static object AKReportsList(Call c)
         {

@@ -108,8 +108,9 @@ namespace DRATETIX.Tests
         }
 
         /// <summary>
-        /// Signs a seeded user in as a new user does (J1 to J3, and J5 where the user has several
-        /// apartments or communities, picking the one named) and returns once HomePage shows.
+        /// Signs a seeded user in as a new user does (sign-in, PIN, tutorial, and the selection page
+        /// where the user has several apartments or communities, picking the one named) and returns
+        /// once HomePage shows.
         /// </summary>
         public HomePage SignIn(string email, string mobile, string pin = "1234", string pick = null)
         {

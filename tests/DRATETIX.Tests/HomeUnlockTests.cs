@@ -12,7 +12,7 @@ using Xunit;
 namespace DRATETIX.Tests
 {
     /// <summary>
-    /// J6-J9: the home page, unlocking over Bluetooth from the door tile and the widget, and remote unlock.
+    /// The home page, unlocking over Bluetooth from the door tile and the widget, and remote unlock.
     /// Alice signs in from the start and picks A-101 in Harbor Point (remote unlock with geofence, service requests).
     /// </summary>
     public class HomeUnlockTests

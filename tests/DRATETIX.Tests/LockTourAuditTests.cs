@@ -14,7 +14,7 @@ using Xunit;
 
 namespace DRATETIX.Tests
 {
-    /// <summary>J12 (configure a lock: tour) and J13 (audit a lock) by the property manager, with the lock in range.</summary>
+    /// <summary>Configuring a lock (a tour) and auditing a lock by the property manager, with the lock in range.</summary>
     public class LockTourAuditTests : IDisposable
     {
         const string Serial = "00A1B2C3D4E5F601";

@@ -17,8 +17,8 @@ using Xunit;
 namespace DRATETIX.Tests
 {
     /// <summary>
-    /// J26 notification history and detail (from the Android toolbar's bell), J27 push messages and
-    /// the device token, J28 the geofence entry report. Alice (apartment A-101, Harbor Point 1001).
+    /// Notification history and detail (from the Android toolbar's bell), push messages and
+    /// the device token, the geofence entry report. Alice (apartment A-101, Harbor Point 1001).
     /// </summary>
     public class NotificationsTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace DRATETIX.Tests
 {
     /// <summary>
-    /// J10 forgot PIN and J11 change PIN, as Bob (one apartment in Oak Gardens, remote unlock
+    /// Forgot PIN and change PIN, as Bob (one apartment in Oak Gardens, remote unlock
     /// without geofence) reaches them after signing in with PIN 1234.
     /// </summary>
     public class PinTests

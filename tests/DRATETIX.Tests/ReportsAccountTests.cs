@@ -16,7 +16,7 @@ using Xunit;
 namespace DRATETIX.Tests
 {
     /// <summary>
-    /// J29-J35: reports, account (settings, help, about), staff and vendors, residents; each
+    /// Reports, account (settings, help, about), staff and vendors, residents; each
     /// started from a signed-in app: Alice (resident, Harbor Point, Glimpse subscribed), Bob
     /// (resident, Oak Gardens), Paula (property manager of Harbor Living's two communities).
     /// </summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace DRATETIX.Tests
 {
     /// <summary>
-    /// J22-J25: Bob (one apartment, O-12, Oak) raises a service request with a camera photo from the
+    /// Bob (one apartment, O-12, Oak) raises a service request with a camera photo from the
     /// REQUEST SERVICE tile, finds it in the history and its detail, edits it and deletes it.
     /// </summary>
     public class ServiceRequestTests

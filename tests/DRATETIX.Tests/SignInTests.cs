@@ -11,13 +11,13 @@ using Xunit;
 namespace DRATETIX.Tests
 {
     /// <summary>
-    /// J1-J5: sign in with email and mobile, set the PIN from the emailed temporary PIN, the
+    /// Sign in with email and mobile, set the PIN from the emailed temporary PIN, the
     /// tutorial's single pick, the community/apartment page and the selection page, and where a
     /// restart lands at each stage.
     /// </summary>
     public class SignInTests
     {
-        /// <summary>J1 as the user does it: fields, Continue; returns the PIN page's view model.</summary>
+        /// <summary>Sign-in as the user does it: fields, Continue; returns the PIN page's view model.</summary>
         static SetPinViewModel Validate(AppHarness app, string email, string mobile)
         {
             var login = (LoginViewModel)app.Launch().BindingContext;
@@ -31,7 +31,7 @@ namespace DRATETIX.Tests
             app.Do(() => { setPin.TempPinText = tempPin; setPin.NewPinText = newPin; setPin.ConfirmPinText = confirmPin; });
         }
 
-        /// <summary>J2 with the emailed temporary PIN; returns the tutorial's view model once its lists loaded.</summary>
+        /// <summary>The PIN set with the emailed temporary PIN; returns the tutorial's view model once its lists loaded.</summary>
         static CoachMarkViewModel SetPin(AppHarness app, SetPinViewModel setPin, string email)
         {
             EnterPins(app, setPin, AppHarness.State.UserByEmail(email).TempPin, "1234", "1234");
