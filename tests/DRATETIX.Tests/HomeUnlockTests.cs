@@ -164,7 +164,7 @@ namespace DRATETIX.Tests
             var vm = (ResidentUnlockDoorsViewModel)page.BindingContext;
             Assert.True(app.WaitFor(() => vm.ResidentUnlockDoors?.Any(d => d.ReaderId == 9001) == true));
             var door = vm.ResidentUnlockDoors.First(d => d.ReaderId == 9001);
-            app.Do(() => page.FindByName<ListView>("MyVisitorsListView").NotifyRowTapped(vm.ResidentUnlockDoors.IndexOf(door), null));
+            app.Do(() => page.FindByName<ListView>("DoorsListView").NotifyRowTapped(vm.ResidentUnlockDoors.IndexOf(door), null));
             return door;
         }
 

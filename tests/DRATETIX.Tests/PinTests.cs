@@ -35,7 +35,7 @@ namespace DRATETIX.Tests
         {
             app.Do(() => ((HomeViewModel)home.BindingContext).ResidentUnlockDoorsCommand.Execute(null));
             var doors = app.WaitForPage<ResidentUnlockDoorsPage>();
-            var list = doors.FindByName<ListView>("MyVisitorsListView");
+            var list = doors.FindByName<ListView>("DoorsListView");
             app.WaitFor(() => list.ItemsSource?.Cast<object>().Any() == true);
             app.Do(() => list.NotifyRowTapped(0));
             return app.WaitForPage<PinConfirmationPage>();

@@ -69,7 +69,7 @@ namespace DRATETIX.Portable.Views
             }
         }
 
-        private async void MyVisitorsListView_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void DoorsListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             try
             {
@@ -116,7 +116,7 @@ namespace DRATETIX.Portable.Views
             }
             catch (Exception ex)
             {
-                LogWriter.WriteLog(LogType.Error, nameof(MyVisitorsListView_ItemTapped), "Error occurred on my visitor list view item tapped", ex);
+                LogWriter.WriteLog(LogType.Error, nameof(DoorsListView_ItemTapped), "Error occurred on my visitor list view item tapped", ex);
             }
         }
 
