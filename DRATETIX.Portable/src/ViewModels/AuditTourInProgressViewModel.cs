@@ -304,12 +304,12 @@ namespace DRATETIX.Portable.ViewModels
         }
 
         /// <summary>
-        /// i: 1. writing; 2. success; 3. failure; 4. connecting
+        /// layout: 1. writing; 2. success; 3. failure; 4. connecting
         /// </summary>
-        /// <param name="i"></param>
-        public void SetControlsForTourAudit(int i)
+        /// <param name="layout"></param>
+        public void SetControlsForTourAudit(int layout)
         {
-            switch (i)
+            switch (layout)
             {
                 // The writing layout does not touch ProgressValue or ButtonText, so callers set
                 // those themselves.

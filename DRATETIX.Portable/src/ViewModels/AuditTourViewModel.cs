@@ -84,16 +84,16 @@ namespace DRATETIX.Portable.ViewModels
         {
             NoTourDoor tempDoor = model;
 
-            List<NoTourDoor> fiteredList = NoTourDoors;
+            List<NoTourDoor> doors = NoTourDoors;
 
             // An empty list means there is nothing to toggle. This guard prevents the null
             // dereference of doorToCheck further down.
-            if (fiteredList.Count == 0)
+            if (doors.Count == 0)
                 return;
 
-            NoTourDoor doorToCheck = fiteredList.FirstOrDefault(a => a.SerialNumber.Equals(tempDoor.SerialNumber));
+            NoTourDoor doorToCheck = doors.FirstOrDefault(a => a.SerialNumber.Equals(tempDoor.SerialNumber));
 
-            foreach (NoTourDoor door in fiteredList)
+            foreach (NoTourDoor door in doors)
             {
                 if (door != doorToCheck)
                     door.IsHeaderArrowVisible = false;
@@ -102,7 +102,7 @@ namespace DRATETIX.Portable.ViewModels
             doorToCheck.IsHeaderArrowVisible = !doorToCheck.IsHeaderArrowVisible;
             // The same list instance is reassigned here, so SetProperty may not raise a change.
             // The door objects themselves carry the visible state.
-            NoTourDoors = fiteredList;
+            NoTourDoors = doors;
             doorToCheck.ArrowDirectionImageSource = doorToCheck.IsHeaderArrowVisible ? "DRATETIX.Portable.Images.ic_arrow_up.svg" : "DRATETIX.Portable.Images.ic_arrow_down.svg";
         }
 

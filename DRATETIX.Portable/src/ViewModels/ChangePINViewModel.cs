@@ -85,7 +85,7 @@ namespace DRATETIX.Portable.ViewModels
             set
             {
                 SetProperty(ref oldPin, value);
-                EnableRegisterButton();
+                EnableChangePinButton();
             }
         }
 
@@ -95,7 +95,7 @@ namespace DRATETIX.Portable.ViewModels
             set
             {
                 SetProperty(ref newPinText, value);
-                EnableRegisterButton();
+                EnableChangePinButton();
             }
         }
 
@@ -105,7 +105,7 @@ namespace DRATETIX.Portable.ViewModels
             set
             {
                 SetProperty(ref confirmPinText, value);
-                EnableRegisterButton();
+                EnableChangePinButton();
             }
         }
 
@@ -150,7 +150,7 @@ namespace DRATETIX.Portable.ViewModels
             await Application.Current.MainPage.Navigation.PopAsync();
         }
 
-        private void EnableRegisterButton()
+        private void EnableChangePinButton()
         {
             if (!string.IsNullOrEmpty(oldPin) && !string.IsNullOrEmpty(newPinText) && !string.IsNullOrEmpty(confirmPinText))
             {

@@ -194,7 +194,7 @@ namespace DRATETIX.Portable.ViewModels
                     // UserData is not null-checked on this path, so it must already be set.
                     var user = App.appData.UserData;
                     var cardHolder = selectedRegisterApartment.CardholderDetails;
-                    var carDetails = selectedRegisterApartment.CardDetails;
+                    var cardDetails = selectedRegisterApartment.CardDetails;
                     user.EnterpriseId = cardHolder.EnterpriseId;
                     user.CommunityNumber = cardHolder.CommunityNumber;
                     user.ProfileImageUrl = cardHolder.ProfileImageUrl;
@@ -205,10 +205,10 @@ namespace DRATETIX.Portable.ViewModels
                     user.UserName = $"{user.FirstName} {user.LastName}";
                     // The card fields are updated only when card details exist; otherwise the
                     // values already on the user stay.
-                    if (carDetails != null)
+                    if (cardDetails != null)
                     {
-                        user.ExternalNumber = carDetails.ExternalNumber;
-                        user.CardId = carDetails.CardId;
+                        user.ExternalNumber = cardDetails.ExternalNumber;
+                        user.CardId = cardDetails.CardId;
                     }
                     user.CommunityId = selectedApartment.CommunityId;
                     user.CommunityName = selectedApartment.CommunityName;
@@ -275,10 +275,10 @@ namespace DRATETIX.Portable.ViewModels
 
                         var user = App.appData.UserData;
                         var cardHolder = response.Item3.CardholderDetails;
-                        var carDetails = response.Item3.CardDetails;
+                        var cardDetails = response.Item3.CardDetails;
                         user.EnterpriseId = cardHolder.EnterpriseId;
                         user.CommunityNumber = cardHolder.CommunityNumber;
-                        if (carDetails != null)
+                        if (cardDetails != null)
                         {
                             user.ExternalNumber = response.Item3.CardDetails.ExternalNumber;
                             user.CardId = response.Item3.CardDetails.CardId;
@@ -324,8 +324,8 @@ namespace DRATETIX.Portable.ViewModels
                             },
                             CardDetails = new CardDetails
                             {
-                                ExternalNumber = carDetails != null ? carDetails.ExternalNumber : string.Empty,
-                                CardId = carDetails != null ? carDetails.CardId : 0
+                                ExternalNumber = cardDetails != null ? cardDetails.ExternalNumber : string.Empty,
+                                CardId = cardDetails != null ? cardDetails.CardId : 0
                             },
                             VirtualCard = response.Item3.VirtualCard,
                             CommunityId = selectedApartment.CommunityId,

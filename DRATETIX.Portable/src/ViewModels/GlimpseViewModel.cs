@@ -116,21 +116,21 @@ namespace DRATETIX.Portable.ViewModels
                 // already held.
                 if (await Utilities.IsConnected())
                 {
-                    List<int> usn = new List<int>();
+                    List<int> readerIds = new List<int>();
                     // Only readers that are assigned and pass the Glimpse flag are queried.
                     // vObjectID is read with .Value, so an eligible reader must carry an ID.
-                    var macs = App.BLEReaderDetails?.Where(x => x.IsAssigned && Utilities.GlimpseReaderFlag(x)).Select(x => x.vObjectID.Value).ToList();
-                    if (macs != null && macs.Count > 0)
+                    var eligibleIds = App.BLEReaderDetails?.Where(x => x.IsAssigned && Utilities.GlimpseReaderFlag(x)).Select(x => x.vObjectID.Value).ToList();
+                    if (eligibleIds != null && eligibleIds.Count > 0)
                     {
-                        usn.AddRange(macs);
+                        readerIds.AddRange(eligibleIds);
                     }
 
                     // When no reader qualifies, the request still goes out with an empty ID list.
-                    var glmspData = await glimpseManager.GlimpseData(usn, 120);
+                    var glimpseResponse = await glimpseManager.GlimpseData(readerIds, 120);
                     // At most three readers are kept, one per slot. The result is also stored on
                     // App, so other pages see the same trimmed list. A null response at any level
                     // leaves it null, and the count check below then skips all binding.
-                    App.GlimpseReaderDetails = glmspData?.Data?.GlimpseDataList?.Take(3).ToList();
+                    App.GlimpseReaderDetails = glimpseResponse?.Data?.GlimpseDataList?.Take(3).ToList();
                     FGlimpseVisible = SGlimpseVisible = TGlimpseVisible = false;
                     FGlimpsedata = SGlimpsedata = TGlimpsedata = null;
                     if (App.GlimpseReaderDetails?.Count > 0)

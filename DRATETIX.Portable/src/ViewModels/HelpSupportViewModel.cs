@@ -183,12 +183,12 @@ namespace DRATETIX.Portable.ViewModels
                 // directly.
                 if (Device.RuntimePlatform == "Android")
                 {
-                    var l = DependencyService.Get<IPermission>().DRATETIXDialerPermission();
+                    var permissions = DependencyService.Get<IPermission>().DRATETIXDialerPermission();
 
                     // The popup reports its result through hasPermission by reference; the same
                     // field is shared with the e-mail command, so each command refreshes it before
                     // reading it.
-                    DependencyService.Get<IPermission>().ShowPermissionPopup(PermissionRequestCode.HelpSupportPhone, l, ref hasPermission, this);
+                    DependencyService.Get<IPermission>().ShowPermissionPopup(PermissionRequestCode.HelpSupportPhone, permissions, ref hasPermission, this);
                     if (!hasPermission)
                         return;
                 }
@@ -228,11 +228,11 @@ namespace DRATETIX.Portable.ViewModels
             {
                 if (Device.RuntimePlatform == "Android")
                 {
-                    var l = DependencyService.Get<IPermission>().DRATETIXStoragePermission();
+                    var permissions = DependencyService.Get<IPermission>().DRATETIXStoragePermission();
 
                     // E-mail sending waits on the storage permission rather than a mail
                     // permission.
-                    DependencyService.Get<IPermission>().ShowPermissionPopup(PermissionRequestCode.HelpSupportEmail, l, ref hasPermission, this);
+                    DependencyService.Get<IPermission>().ShowPermissionPopup(PermissionRequestCode.HelpSupportEmail, permissions, ref hasPermission, this);
                     if (!hasPermission)
                         return;
                 }

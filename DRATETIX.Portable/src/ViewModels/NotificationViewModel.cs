@@ -111,8 +111,8 @@ namespace DRATETIX.Portable.ViewModels
                 {
                     if (NotificationList != null && NotificationList.Count() != 0)
                     {
-                        NotificationHistory notificationHistories = NotificationList.OrderByDescending(a => a.NotificationDate).ToList().First();
-                        DateTime StartDate = Convert.ToDateTime(notificationHistories.NotificationDate);
+                        NotificationHistory newestNotification = NotificationList.OrderByDescending(a => a.NotificationDate).ToList().First();
+                        DateTime StartDate = Convert.ToDateTime(newestNotification.NotificationDate);
                         DateTime EndDate = StartDate.AddDays(30);
                         // Over 200 entries the list is cut to the newest 200, and the 30-day
                         // branch is skipped.

@@ -77,7 +77,7 @@ namespace DRATETIX.Portable.ViewModels
 
                     // A shared guest added by someone other than the current card holder is
                     // blocked and disabled; a private guest never is.
-                    bool isVendor = !item.IsPrivate && item.AddedBy != App.appData?.UserData?.CardHolderId;
+                    bool isBlocked = !item.IsPrivate && item.AddedBy != App.appData?.UserData?.CardHolderId;
                     var Visitormodel = new VisitorModel
                     {
                         Id = item.GuestId,
@@ -98,8 +98,8 @@ namespace DRATETIX.Portable.ViewModels
                         Notes = string.IsNullOrEmpty(item.Notes) ? "" : item.Notes,
                         NotifyAtCheckIn = item.NotifyAtCheckIn,
                         Recurring = item.Recurring,
-                        IsBlocked = isVendor,
-                        Enable = !isVendor,
+                        IsBlocked = isBlocked,
+                        Enable = !isBlocked,
                         AddedBy = item.AddedBy,
                         IsUpcoming = item.IsUpcoming
                     };

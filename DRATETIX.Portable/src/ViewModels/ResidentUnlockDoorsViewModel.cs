@@ -214,7 +214,7 @@ namespace DRATETIX.Portable.ViewModels
             ResidentUnlockDoors = new ObservableRangeCollection<ResidentUnlockDoors>();
             foreach (var item in bleReaderDetails)
             {
-                ResidentUnlockDoors doors = new ResidentUnlockDoors
+                ResidentUnlockDoors door = new ResidentUnlockDoors
                 {
                     DoorName = item.Description,
                     DoorImage = "DRATETIX.Portable.Images.ic_lock.svg",
@@ -223,7 +223,7 @@ namespace DRATETIX.Portable.ViewModels
                     ReaderId = item.ReaderId,
                     ReaderDesignator = item.ReaderDesignator
                 };
-                ResidentUnlockDoors.Add(doors);
+                ResidentUnlockDoors.Add(door);
 
             }
 

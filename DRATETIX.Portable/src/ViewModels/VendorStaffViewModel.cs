@@ -743,33 +743,33 @@ namespace DRATETIX.Portable.ViewModels
         /// </summary>
         private bool IsManadatoryFieldEmpty()
         {
-            bool flag = false;
+            bool hasMissingField = false;
             if (String.IsNullOrWhiteSpace(FirstName))
             {
                 // The alert is not awaited. The method returns its result while the alert is still
                 // on screen.
                 Application.Current.MainPage.DisplayAlert(ConstantMessages.GaldarixResident, ConstantMessages.PleaseEnter + ConstantMessages.FirstName, ConstantMessages.Ok);
-                flag = true;
+                hasMissingField = true;
             }
             else if (String.IsNullOrWhiteSpace(LastName))
             {
                 Application.Current.MainPage.DisplayAlert(ConstantMessages.GaldarixResident, ConstantMessages.PleaseEnter + ConstantMessages.LastName, ConstantMessages.Ok);
-                flag = true;
+                hasMissingField = true;
             }
             else if (String.IsNullOrWhiteSpace(EmailAddress))
             {
                 Application.Current.MainPage.DisplayAlert(ConstantMessages.GaldarixResident, ConstantMessages.PleaseEnter + ConstantMessages.EmailAddress, ConstantMessages.Ok);
-                flag = true;
+                hasMissingField = true;
             }
             else if(!Validations.ValidateMail(EmailAddress)) 
             {
                 Application.Current.MainPage.DisplayAlert(ConstantMessages.GaldarixResident, ConstantMessages.PleaseEnter + " Valid " + ConstantMessages.EmailAddress, ConstantMessages.Ok);
-                flag = true;
+                hasMissingField = true;
 
             }
                 
             
-            return flag;
+            return hasMissingField;
         }
 
         /// <summary>

@@ -214,13 +214,13 @@ namespace DRATETIX.Portable.ViewModels
                 if (IsDateInCorrectMessageShow == true)
                     return;
 
-                var time = Utilities.StripMilliseconds(StartDateTime.TimeOfDay);
-                var updatedDate = Utilities.StripMilliseconds(EndDateTime.TimeOfDay);
+                var startTime = Utilities.StripMilliseconds(StartDateTime.TimeOfDay);
+                var endTime = Utilities.StripMilliseconds(EndDateTime.TimeOfDay);
 
                 // The second comparison already covers the first, so this rejects a same-day
                 // departure equal to or before arrival, compared to the second. Example: 10:00:00
                 // and 10:00:00.4 both become 10:00:00 and are rejected.
-                if ((StartDateTime.Date == EndDateTime.Date) && (updatedDate < time || updatedDate <= time))
+                if ((StartDateTime.Date == EndDateTime.Date) && (endTime < startTime || endTime <= startTime))
                 {
 
                     IsDateInCorrectMessageShow = true;
@@ -375,30 +375,30 @@ namespace DRATETIX.Portable.ViewModels
                     this.EndDateTime = selectedTime;
                     DisplayEndDate = String.Format("{0:ddd, MMM d} at {1:t}", this.EndDateTime, this.EndDateTime);
                 }
-                var time = Utilities.StripMilliseconds(this.StartDateTime.TimeOfDay);
-                var updatedDate = Utilities.StripMilliseconds(this.EndDateTime.TimeOfDay);
+                var startTime = Utilities.StripMilliseconds(this.StartDateTime.TimeOfDay);
+                var endTime = Utilities.StripMilliseconds(this.EndDateTime.TimeOfDay);
                 var now = Utilities.StripMilliseconds(DateTime.Now.TimeOfDay);
                 // The arrival check rejects an earlier day, and an earlier time when arrival is
                 // today.
-                if (this.StartDateTime.Date < DateTime.Now.Date || (this.StartDateTime.Date == DateTime.Now.Date && time < now))
+                if (this.StartDateTime.Date < DateTime.Now.Date || (this.StartDateTime.Date == DateTime.Now.Date && startTime < now))
                 {
                     ErrorMessageForDate = "Arrival date & time should be greater than or equal to current date.";
                     IsDateInCorrectMessageShow = true;
                     return;
                 }
-                else if (this.EndDateTime.Date < DateTime.Now.Date || (this.EndDateTime.Date == DateTime.Now.Date && updatedDate < now))
+                else if (this.EndDateTime.Date < DateTime.Now.Date || (this.EndDateTime.Date == DateTime.Now.Date && endTime < now))
                 {
                     IsDateInCorrectMessageShow = true;
                     ErrorMessageForDate = "Please reconfirm your visitor departure date to make sure that it is after the expected arrival.";
                     return;
                 }
-                else if (this.StartDateTime.Date > this.EndDateTime.Date || (this.StartDateTime.Date > this.EndDateTime.Date && time > updatedDate))
+                else if (this.StartDateTime.Date > this.EndDateTime.Date || (this.StartDateTime.Date > this.EndDateTime.Date && startTime > endTime))
                 {
                     IsDateInCorrectMessageShow = true;
                     ErrorMessageForDate = "Please reconfirm your visitor departure date to make sure that it is after the expected arrival.";
                     return;
                 }
-                else if (this.StartDateTime.Date == this.EndDateTime.Date && updatedDate <= time)
+                else if (this.StartDateTime.Date == this.EndDateTime.Date && endTime <= startTime)
                 {
                     IsDateInCorrectMessageShow = true;
                     ErrorMessageForDate = "Please reconfirm your visitor departure date to make sure that it is after the expected arrival.";

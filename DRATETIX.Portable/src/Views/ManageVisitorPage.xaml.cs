@@ -92,15 +92,15 @@ namespace DRATETIX.Portable.Views
                 // viewModel.Visitors is removed from in place here, so BindVisitorList runs on the
                 // list with the visitor already gone, and the same list is assigned back
                 // afterwards.
-                List<Visitor> visitorToAdd = viewModel.Visitors;
+                List<Visitor> visitors = viewModel.Visitors;
 
-                Visitor visitorToRemove = visitorToAdd.FirstOrDefault(a => a.TempVisitorId == visitorTemporaryId);
+                Visitor visitorToRemove = visitors.FirstOrDefault(a => a.TempVisitorId == visitorTemporaryId);
 
                 if (visitorToRemove != null)
-                    visitorToAdd.Remove(visitorToRemove);
+                    visitors.Remove(visitorToRemove);
 
                 viewModel.BindVisitorList();
-                viewModel.Visitors = visitorToAdd;
+                viewModel.Visitors = visitors;
                 RefreshListView(viewModel.Visitors);
             }
             catch (Exception ex)
