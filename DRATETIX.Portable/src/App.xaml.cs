@@ -227,12 +227,12 @@ namespace DRATETIX.Portable
             base.OnResume();
             // On Android the flag is set on every resume and left for other code to consume;
             // scanning is not restarted here.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 //Setting true when BtAdapter started scanning, this case occurs when bluetooth permission allows for the first time.
                 App.AppResumeForAndroid = true;
             }
-            else if (Device.RuntimePlatform == "iOS" && App.NavPage.CurrentPage is HomePage)
+            else if (Device.RuntimePlatform == Device.iOS && App.NavPage.CurrentPage is HomePage)
             {
                 //Start Scanning for iOS when launching home page and resuming the app 
                 App.DeviceScanner?.StartScan();
@@ -240,7 +240,7 @@ namespace DRATETIX.Portable
             // The location refresh on iOS runs only while the unlock page is showing and
             // isLocationSetting has been set, so an ordinary resume on that page does not trigger
             // it.
-            if (Device.RuntimePlatform == "iOS" && App.NavPage.CurrentPage is ResidentUnlockDoorsPage && isLocationSetting)
+            if (Device.RuntimePlatform == Device.iOS && App.NavPage.CurrentPage is ResidentUnlockDoorsPage && isLocationSetting)
             {
                 (App.NavPage.CurrentPage as ResidentUnlockDoorsPage).FetchLocationChange();
             }
@@ -254,7 +254,7 @@ namespace DRATETIX.Portable
         {
             base.OnSleep();
             //When entering inside background mode it executes.
-            if (Device.RuntimePlatform == "iOS" && App.NavPage.CurrentPage is HomePage)
+            if (Device.RuntimePlatform == Device.iOS && App.NavPage.CurrentPage is HomePage)
             {
                 //Stop Scanning for iOS when the app goes to background on home page
                 App.DeviceScanner?.StopScan();

@@ -71,7 +71,7 @@ namespace DRATETIX.Portable.ViewModels
                 {
                     // On Android the camera permission is checked first and capture is abandoned
                     // if it is not granted; other platforms go straight to capture.
-                    if (Device.RuntimePlatform == "Android")
+                    if (Device.RuntimePlatform == Device.Android)
                     {
                         var permissionLst = DependencyService.Get<IPermission>(DependencyFetchTarget.GlobalInstance).DRATETIXCameraPermission();
                         // hasPermission is passed by ref, so it must be set by this call before

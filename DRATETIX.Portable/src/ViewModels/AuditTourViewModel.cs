@@ -50,7 +50,7 @@ namespace DRATETIX.Portable.ViewModels
             noTourDoors = new List<NoTourDoor>();
             BtnHeight = 40;
             // Buttons are taller on iOS: 45 instead of 40.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 BtnHeight = 45;
             }
@@ -480,7 +480,7 @@ namespace DRATETIX.Portable.ViewModels
             // The && binds before the ||. On iOS the scan always stops. Elsewhere it stops only on
             // a Samsung device while no configure or audit is in progress. On other Android
             // devices the scanner keeps running.
-            if (this.touringIsInProgress == false && deviceInfo.Manufacturer.Equals("samsung", StringComparison.OrdinalIgnoreCase) || Device.RuntimePlatform == "iOS")
+            if (this.touringIsInProgress == false && deviceInfo.Manufacturer.Equals("samsung", StringComparison.OrdinalIgnoreCase) || Device.RuntimePlatform == Device.iOS)
             {
                 App.DeviceScanner.IsEnabled = false;
                 App.DeviceScanner.StopScan();
@@ -488,7 +488,7 @@ namespace DRATETIX.Portable.ViewModels
 
             // On iOS the scanner is also disconnected whenever it was enabled on entry to this
             // method.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 bleScanner.Disconnect();
             }

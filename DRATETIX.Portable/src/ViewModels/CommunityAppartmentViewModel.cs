@@ -32,7 +32,7 @@ namespace DRATETIX.Portable.ViewModels
             Title = "Community & Apartment";
             _CommunityRequest = App.ApplicationContainer.Resolve<ICommunitySelectionManager>();
             CommunityApartmentRowSpacing = 10;
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 CommunityApartmentRowSpacing = 1;
             }

@@ -181,7 +181,7 @@ namespace DRATETIX.Portable.ViewModels
             {
                 // Only Android asks for a runtime permission before acting; other platforms dial
                 // directly.
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     var permissions = DependencyService.Get<IPermission>().DRATETIXDialerPermission();
 
@@ -226,7 +226,7 @@ namespace DRATETIX.Portable.ViewModels
         {
             try
             {
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     var permissions = DependencyService.Get<IPermission>().DRATETIXStoragePermission();
 

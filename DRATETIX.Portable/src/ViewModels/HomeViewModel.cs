@@ -624,7 +624,7 @@ namespace DRATETIX.Portable.ViewModels
                 // stack.
                 if(!App.appData.IsCommuniytyOrApartmentRegistered)
                 {
-                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("GaldarixResident", string.Format(ConstantMessages.YourCommunityOrApartmentNotExist, (App.appData.UserData.ApartmentId > 0 ? "Appartment" : "Community")), "Ok");
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(ConstantMessages.GaldarixResident, string.Format(ConstantMessages.YourCommunityOrApartmentNotExist, (App.appData.UserData.ApartmentId > 0 ? "Appartment" : "Community")), ConstantMessages.Ok);
                   
                     bool? isProperty = null;
                     switch (App.appData.UserData.UserType)

@@ -40,7 +40,7 @@ namespace DRATETIX.Portable.ViewModels
             {
                 this.Title = "Visitors";
                 // The tab flag is set only on iOS.
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     IsTabVisible = true;
                 }

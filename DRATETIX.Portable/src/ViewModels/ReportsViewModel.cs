@@ -34,7 +34,7 @@ namespace DRATETIX.Portable.ViewModels
             ReportGridRowSpacing = 10;
             // iOS gets tighter row spacing, 1 instead of 10. The value is set only in the
             // constructor and raises no change notification.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 ReportGridRowSpacing = 1;
             }

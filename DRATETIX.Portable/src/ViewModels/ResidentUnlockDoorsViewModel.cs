@@ -169,7 +169,7 @@ namespace DRATETIX.Portable.ViewModels
             // Accesses App.appData.UserData with no null check, unlike the other methods.
             if (App.appData.UserData.IsRemoteGeoence)
                 IsGeofence = true;
-            if (Device.RuntimePlatform == "Android" && IsGeofence)
+            if (Device.RuntimePlatform == Device.Android && IsGeofence)
             {
                 // Request Permission for Fine Loaction Access
                 List<string> permissionList = DependencyService.Get<IPermission>().DRATETIXLocationPermission();

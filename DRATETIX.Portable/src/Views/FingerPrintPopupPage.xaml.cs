@@ -67,7 +67,7 @@ namespace DRATETIX.Portable.Views
                 base.OnAppearing();
                 // Fingerprint verification is started here only on Android. Other platforms must
                 // start it elsewhere or no status event will arrive.
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     // Start Verify Finger Print
                     fingerPrintInfo.VerifyFingerPrint();
@@ -84,7 +84,7 @@ namespace DRATETIX.Portable.Views
             try
             {
                 base.OnDisappearing();
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     // Stop Finger Print
                     fingerPrintInfo.OnFingerPrintStatus -= FingerPrintInfo_OnFingerPrintStatus;
@@ -239,7 +239,7 @@ namespace DRATETIX.Portable.Views
             {
                 // On iOS the handler is detached after every attempt unless verification was
                 // started again. On Android detaching happens in OnDisappearing or on a final mismatch.
-                if (Device.RuntimePlatform == "iOS" && !verifyAgain)
+                if (Device.RuntimePlatform == Device.iOS && !verifyAgain)
                 {
                     // Remove Plugin event on iOS based on ViewDidLoad / ViewDidAppear 
                     fingerPrintInfo.OnFingerPrintStatus -= FingerPrintInfo_OnFingerPrintStatus;

@@ -236,7 +236,7 @@ namespace DRATETIX.Portable.Views
                         isError = true;
                         // statePreserve runs only after the user dismisses the alert, so the
                         // switch stays in its new position while the message is shown.
-                        Device.BeginInvokeOnMainThread(async () => await ShowMessage(ConstantMessages.ExceptionMsg, "", "Ok", () => statePreserve())); //state preserve will be called when on ok.
+                        Device.BeginInvokeOnMainThread(async () => await ShowMessage(ConstantMessages.ExceptionMsg, "", ConstantMessages.Ok, () => statePreserve())); //state preserve will be called when on ok.
                     }
                 });
             }
