@@ -130,8 +130,7 @@ namespace DRATETIX.Portable.ViewModels
 
             // The stream is opened lazily each time the source is read, so the captured file must
             // stay on disk while it is displayed.
-            ImageSource imageSource2 = ImageSource.FromStream(() => file.GetStream());
-            ImageDetails.Add(new ImageDetails() { ImagePath = file.Path, ImageSource = imageSource2 });
+            ImageDetails.Add(new ImageDetails() { ImagePath = file.Path, ImageSource = ImageSource.FromStream(() => file.GetStream()) });
 
             if (ImageDetails.Count == 2)
                 CanAddImage = false;

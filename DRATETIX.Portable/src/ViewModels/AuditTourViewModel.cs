@@ -82,8 +82,6 @@ namespace DRATETIX.Portable.ViewModels
         /// </summary>
         public void CellHeaderTapped(NoTourDoor model)
         {
-            NoTourDoor tempDoor = model;
-
             List<NoTourDoor> doors = NoTourDoors;
 
             // An empty list means there is nothing to toggle. This guard prevents the null
@@ -91,7 +89,7 @@ namespace DRATETIX.Portable.ViewModels
             if (doors.Count == 0)
                 return;
 
-            NoTourDoor doorToCheck = doors.FirstOrDefault(a => a.SerialNumber.Equals(tempDoor.SerialNumber));
+            NoTourDoor doorToCheck = doors.FirstOrDefault(a => a.SerialNumber.Equals(model.SerialNumber));
 
             foreach (NoTourDoor door in doors)
             {

@@ -736,9 +736,7 @@ namespace DRATETIX.Portable.ViewModels
             if (lstAssignedCommunity == null)
                 return null;
 
-            var communityTemp = lstAssignedCommunity.FirstOrDefault(x => x.CommunityID == App.appData?.UserData.CommunityId);
-
-            return communityTemp;
+            return lstAssignedCommunity.FirstOrDefault(x => x.CommunityID == App.appData?.UserData.CommunityId);
         }
 
         #endregion

@@ -129,7 +129,7 @@ namespace DRATETIX.Portable.Services.Concrete
                     Minor = minor,
                     Rssi = readerDetails.EPRSSI,
                     ReaderDesignator = readerDetails.ReaderDesignator,
-                    DeviceTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+                    DeviceTime = DateTime.Now.ToString(Constants.DateFormat),
                     TimezoneOffset = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMinutes * -1,
                     AppVersion = user.CurrentAppVersion,
 
