@@ -411,7 +411,7 @@ namespace DRATETIX.Portable.ViewModels
                             await StorageHelper.Write(App.appData);
                         }
 
-                        var newApartment = new RegisterUserRequest
+                        var registerUserRequest = new RegisterUserRequest
                         {
                             AppVersion = deviceInfo.AppVersion,
                             DeviceBuildId = deviceInfo.DeviceOSVersion,
@@ -426,22 +426,22 @@ namespace DRATETIX.Portable.ViewModels
                             NewPin = App.appData.UserData.UserPIN.ToString()
                         };
 
-                        var newCommunity = new RegisterNewApartmentRequest
+                        var registerApartmentRequest = new RegisterNewApartmentRequest
                         {
                             ApartmentCardHolderId = selectedApartment.CardHolderId,
-                            UserDetails = newApartment
+                            UserDetails = registerUserRequest
                         };
 
                         // With no connection nothing happens except that the loading overlay is
                         // hidden at the end.
                         if (CrossConnectivity.Current.IsConnected)
                         {
-                            var (Response, Message, QueryResponse) = await _CommunityRequest.RegisterNewApartment(newCommunity);
+                            var (isSuccess, message, registerResponse) = await _CommunityRequest.RegisterNewApartment(registerApartmentRequest);
 
-                            if (Response && QueryResponse != null)
+                            if (isSuccess && registerResponse != null)
                             {
-                                var cardholderInfo = QueryResponse.CardholderDetails;
-                                var cardInformation = QueryResponse.CardDetails;
+                                var cardholderInfo = registerResponse.CardholderDetails;
+                                var cardInformation = registerResponse.CardDetails;
                                 userData.EnterpriseId = cardholderInfo.EnterpriseId;
                                 userData.CommunityNumber = cardholderInfo.CommunityNumber;
                                 // Card details may be missing; ExternalNumber and CardId then keep
@@ -449,8 +449,8 @@ namespace DRATETIX.Portable.ViewModels
                                 // zero in the saved entry.
                                 if (cardInformation != null)
                                 {
-                                    userData.ExternalNumber = QueryResponse.CardDetails.ExternalNumber;
-                                    userData.CardId = QueryResponse.CardDetails.CardId;
+                                    userData.ExternalNumber = registerResponse.CardDetails.ExternalNumber;
+                                    userData.CardId = registerResponse.CardDetails.CardId;
                                 }
                                 userData.ProfileImageUrl = cardholderInfo.ProfileImageUrl;
                                 userData.CardHolderId = cardholderInfo.CardHolderId;
@@ -468,9 +468,9 @@ namespace DRATETIX.Portable.ViewModels
 
                                 App.appData.DeviceOSVersion = deviceInfo.DeviceOSVersion;
                                 App.appData.UserData = userData;
-                                App.appData.VirtualCard = QueryResponse.VirtualCard;
+                                App.appData.VirtualCard = registerResponse.VirtualCard;
                                 App.appData.IsCommuniytyOrApartmentRegistered = true;
-                                App.appData.SecurityToken = QueryResponse.SecurityToken;
+                                App.appData.SecurityToken = registerResponse.SecurityToken;
 
                                 // RegisterApartments may be null on first use, as the check above
                                 // allows.
@@ -494,15 +494,15 @@ namespace DRATETIX.Portable.ViewModels
                                     },
                                     CardDetails = new CardDetails
                                     {
-                                        ExternalNumber = (cardInformation != null) ? QueryResponse.CardDetails.ExternalNumber : string.Empty,
-                                        CardId = (cardInformation != null) ? QueryResponse.CardDetails.CardId : 0
+                                        ExternalNumber = (cardInformation != null) ? registerResponse.CardDetails.ExternalNumber : string.Empty,
+                                        CardId = (cardInformation != null) ? registerResponse.CardDetails.CardId : 0
                                     },
-                                    VirtualCard = QueryResponse.VirtualCard,
+                                    VirtualCard = registerResponse.VirtualCard,
                                     CommunityId = selectedApartment.CommunityId,
                                     CommunityName = selectedApartment.CommunityName,
                                     ApartmentId = selectedApartment.ApartmentId,
                                     ApartmentName = selectedApartment.ApartmentName,
-                                    SecurityToken = QueryResponse.SecurityToken
+                                    SecurityToken = registerResponse.SecurityToken
                                 });
                                 App.appData.ServiceHistoryList = new List<RequestServiceEx>();
 
