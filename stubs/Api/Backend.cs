@@ -197,12 +197,12 @@ namespace DRATETIX.Api
             {
                 Http = http;
                 Body = body;
-                S = state;
+                State = state;
             }
 
             public HttpContext Http { get; }
             public string Body { get; }
-            public State S { get; }
+            public State State { get; }
             public string OwnBaseUrl => $"{Http.Request.Scheme}://{Http.Request.Host}";
 
             public T Read<T>()
@@ -219,15 +219,15 @@ namespace DRATETIX.Api
 
             public Session Auth()
             {
-                var token = S.Token(Http.Request.Headers[TokenHeader].ToString());
+                var token = State.Token(Http.Request.Headers[TokenHeader].ToString());
                 if (token == null)
                     throw new Refusal(NoLongerRegistered);
                 if (token.Revoked)
                     throw new Refusal(NoLongerRegistered, null, TokenStatus.Revoked);
-                var user = S.User(token.UserId);
+                var user = State.User(token.UserId);
                 if (user == null)
                     throw new Refusal(NoLongerRegistered);
-                return new Session(S, token, user);
+                return new Session(State, token, user);
             }
         }
 
@@ -272,11 +272,11 @@ namespace DRATETIX.Api
         {
             var req = c.Read<ValidateUserRequest>();
             var mobile = new string((req.MobileNumber ?? string.Empty).Where(char.IsDigit).ToArray());
-            var user = c.S.UserByEmail(req.EmailId);
+            var user = c.State.UserByEmail(req.EmailId);
             if (user == null || user.Mobile != mobile)
                 throw new Refusal("We could not find a user with this email address and mobile number.", new ValidateUserResponse());
-            SendTempPin(c.S, user);
-            var token = NewToken(c.S, user, 0);
+            SendTempPin(c.State, user);
+            var token = NewToken(c.State, user, 0);
             return Ok(new ValidateUserResponse { SecurityToken = token.Token, IsRegistered = user.IsRegistered, UserType = user.UserType });
         }
 
@@ -287,7 +287,7 @@ namespace DRATETIX.Api
             CheckTempPin(s.User, req.TemporaryPin);
             if (string.IsNullOrWhiteSpace(req.NewPin))
                 throw new Refusal("Please enter a new PIN.");
-            var cardholder = c.S.Cardholders.FirstOrDefault(x => x.UserId == s.User.UserId);
+            var cardholder = c.State.Cardholders.FirstOrDefault(x => x.UserId == s.User.UserId);
             if (cardholder == null)
                 throw new Refusal("No card is set up for you yet. Please contact your property manager.");
             s.User.Pin = req.NewPin.Trim();
@@ -295,8 +295,8 @@ namespace DRATETIX.Api
             s.User.TempPin = null;
             s.User.TempPinIssuedUtc = null;
             if (!string.IsNullOrWhiteSpace(req.DeviceRegistrationID))
-                RegisterDevice(c.S, s, req.DeviceRegistrationID);
-            return Ok(Registration(c.S, s.User, cardholder, NewToken(c.S, s.User, cardholder.CardHolderId)));
+                RegisterDevice(c.State, s, req.DeviceRegistrationID);
+            return Ok(Registration(c.State, s.User, cardholder, NewToken(c.State, s.User, cardholder.CardHolderId)));
         }
 
         private static object GetApartmentsCommunities(Call c)
@@ -304,7 +304,7 @@ namespace DRATETIX.Api
             var s = c.Auth();
             c.Read<GetApartmentsCommunitiesRequest>();
             var user = s.User;
-            var own = c.S.Cardholders.Where(x => x.UserId == user.UserId).ToList();
+            var own = c.State.Cardholders.Where(x => x.UserId == user.UserId).ToList();
             var pmCard = own.FirstOrDefault(x => x.ApartmentId == 0);
             var data = new GetApartmentsCommunitiesResponse
             {
@@ -316,10 +316,10 @@ namespace DRATETIX.Api
                     MobileNumber = user.Mobile,
                     EmailId = user.Email,
                     ProfileImageUrl = user.ProfileImageUrl,
-                    CommunityNumber = c.S.Community(pmCard?.CommunityId ?? user.ManagedCommunityIds[0])?.CommunityNumber
+                    CommunityNumber = c.State.Community(pmCard?.CommunityId ?? user.ManagedCommunityIds[0])?.CommunityNumber
                 },
-                CommunityList = user.ManagedCommunityIds.Select(c.S.Community).Where(x => x != null).Select(CommunityOf).ToList(),
-                ApartmentList = own.Where(x => x.ApartmentId > 0).Select(x => ApartmentOf(c.S, x)).ToList()
+                CommunityList = user.ManagedCommunityIds.Select(c.State.Community).Where(x => x != null).Select(CommunityOf).ToList(),
+                ApartmentList = own.Where(x => x.ApartmentId > 0).Select(x => ApartmentOf(c.State, x)).ToList()
             };
             return Ok(data);
         }
@@ -330,12 +330,12 @@ namespace DRATETIX.Api
             var req = c.Read<RegisterNewApartmentRequest>();
             if (req.UserDetails == null || (req.UserDetails.NewPin ?? string.Empty).Trim() != s.User.Pin)
                 throw new Refusal(WrongPin);
-            var cardholder = c.S.Cardholder(req.ApartmentCardHolderId);
+            var cardholder = c.State.Cardholder(req.ApartmentCardHolderId);
             if (cardholder == null || cardholder.UserId != s.User.UserId || cardholder.ApartmentId == 0)
                 throw new Refusal("This apartment is not registered to you.");
             if (!string.IsNullOrWhiteSpace(req.UserDetails.DeviceRegistrationID))
-                RegisterDevice(c.S, s, req.UserDetails.DeviceRegistrationID);
-            return Ok(Registration(c.S, s.User, cardholder, NewToken(c.S, s.User, cardholder.CardHolderId)));
+                RegisterDevice(c.State, s, req.UserDetails.DeviceRegistrationID);
+            return Ok(Registration(c.State, s.User, cardholder, NewToken(c.State, s.User, cardholder.CardHolderId)));
         }
 
         private static object UpdateDeviceRegistrationId(Call c)
@@ -344,14 +344,14 @@ namespace DRATETIX.Api
             var req = c.Read<DeviceRegistrationId>();
             if (string.IsNullOrWhiteSpace(req.RegistrationId))
                 throw new Refusal("The device registration id is missing.");
-            RegisterDevice(c.S, s, req.RegistrationId);
+            RegisterDevice(c.State, s, req.RegistrationId);
             return Done("Device registration id updated.");
         }
 
         private static object ForgotPin(Call c)
         {
             var s = c.Auth();
-            SendTempPin(c.S, s.User);
+            SendTempPin(c.State, s.User);
             return Done("A temporary PIN has been sent to your email address.");
         }
 
@@ -457,13 +457,13 @@ namespace DRATETIX.Api
             var assignedTo = new HashSet<int>(s.Cardholders.Select(x => x.CardHolderId));
             var residentCard = s.Cardholders.FirstOrDefault(x => x.ApartmentId > 0);
             var pmCard = s.Cardholders.FirstOrDefault(x => x.ApartmentId == 0);
-            var readers = c.S.Readers.Where(r => s.InCommunity(r.CommunityId)).Select(r => new ReaderDetails
+            var readers = c.State.Readers.Where(r => s.InCommunity(r.CommunityId)).Select(r => new ReaderDetails
             {
                 ReaderId = r.ReaderId,
                 ReaderType = r.ReaderType,
                 CompanyID = r.CompanyID,
                 IsAssigned = r.AssignedCardHolderIds.Any(assignedTo.Contains),
-                ValidKeys = new List<ValidKey> { new ValidKey { BleKey = c.S.BleKey(r, today), ValidDate = today.ToString("yyyy-MM-dd") } },
+                ValidKeys = new List<ValidKey> { new ValidKey { BleKey = c.State.BleKey(r, today), ValidDate = today.ToString("yyyy-MM-dd") } },
                 PresenceRssi = r.PresenceRssi,
                 FastScanRssi = r.FastScanRssi,
                 ActionRssi = r.ActionRssi,
@@ -478,15 +478,15 @@ namespace DRATETIX.Api
             }).ToList();
             var data = new AuthorizeReaderResponse
             {
-                ServiceUuId = c.S.ServiceUuId,
+                ServiceUuId = c.State.ServiceUuId,
                 CommunityList = s.Communities.Select(CommunityOf).ToList(),
                 ReaderDetails = readers,
-                DeviceAttributeList = c.S.DeviceAttributes,
-                EnterpriseSubscriptionList = s.Communities.Select(x => x.EnterpriseId).Distinct().Select(c.S.Enterprise)
+                DeviceAttributeList = c.State.DeviceAttributes,
+                EnterpriseSubscriptionList = s.Communities.Select(x => x.EnterpriseId).Distinct().Select(c.State.Enterprise)
                     .Where(e => e != null).SelectMany(e => e.Subscriptions).ToList(),
                 ModulePermissionList = new List<ModulePermission>(),
-                ResidentDetails = residentCard == null ? null : ResidentOf(c.S, residentCard),
-                PropertyManager = pmCard == null || s.User.ManagedCommunityIds.Count == 0 ? null : ManagerOf(c.S, s.User, pmCard)
+                ResidentDetails = residentCard == null ? null : ResidentOf(c.State, residentCard),
+                PropertyManager = pmCard == null || s.User.ManagedCommunityIds.Count == 0 ? null : ManagerOf(c.State, s.User, pmCard)
             };
             return Ok(data);
         }
@@ -495,7 +495,7 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<UserInGeofenceRequest>();
-            c.S.GeofenceReports.Add(new GeofenceReport
+            c.State.GeofenceReports.Add(new GeofenceReport
             {
                 UserId = s.User.UserId,
                 TokenList = req.TokenList ?? new List<string>(),
@@ -509,11 +509,11 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<UnlatchDoorRequest>();
-            var reader = c.S.Reader(req.ReaderId);
+            var reader = c.State.Reader(req.ReaderId);
             if (reader == null || !s.InCommunity(reader.CommunityId))
                 throw new Refusal("This door is not known.");
             var card = s.Cardholders.FirstOrDefault(x => reader.AssignedCardHolderIds.Contains(x.CardHolderId));
-            c.S.AccessLog.Add(new AccessLogEntry
+            c.State.AccessLog.Add(new AccessLogEntry
             {
                 Kind = "UnlatchDoor",
                 UserId = s.User.UserId,
@@ -545,7 +545,7 @@ namespace DRATETIX.Api
         private static object GuestList(Call c)
         {
             var s = c.Auth();
-            var guests = GuestsOf(c.S, s);
+            var guests = GuestsOf(c.State, s);
             foreach (var g in guests)
                 g.IsUpcoming = IsUpcoming(g);
             return Ok(new GuestResponse
@@ -563,13 +563,13 @@ namespace DRATETIX.Api
             if (people.Count == 0)
                 throw new Refusal("Please add at least one person.");
             var card = s.Cardholder ?? throw new Refusal("No card is set up for you yet. Please contact your property manager.");
-            if (req.GuestType == GuestType.FF && GuestsOf(c.S, s).Count(g => g.GuestType == GuestType.FF) + people.Count > 10)
+            if (req.GuestType == GuestType.FF && GuestsOf(c.State, s).Count(g => g.GuestType == GuestType.FF) + people.Count > 10)
                 throw new Refusal(TooManyFriends);
             foreach (var person in people)
             {
-                c.S.Guests.Add(new GuestInformation
+                c.State.Guests.Add(new GuestInformation
                 {
-                    GuestId = c.S.NextId(),
+                    GuestId = c.State.NextId(),
                     FirstName = person.FirstName,
                     LastName = person.LastName,
                     Mobile = person.MobileNumber,
@@ -595,7 +595,7 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<EditGuestRequest>();
-            var guest = OwnedGuest(c.S, s, req.GuestId);
+            var guest = OwnedGuest(c.State, s, req.GuestId);
             guest.FirstName = req.FirstName;
             guest.LastName = req.LastName;
             guest.Mobile = req.MobileNumber;
@@ -616,7 +616,7 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<SoloRequest<int>>();
-            c.S.Guests.Remove(OwnedGuest(c.S, s, req.RequestData));
+            c.State.Guests.Remove(OwnedGuest(c.State, s, req.RequestData));
             return Done("Record deleted.");
         }
 
@@ -624,7 +624,7 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<EditMultipleGuestRequest>();
-            var guests = (req.GuestIdList ?? new List<int>()).Select(id => OwnedGuest(c.S, s, id)).ToList();
+            var guests = (req.GuestIdList ?? new List<int>()).Select(id => OwnedGuest(c.State, s, id)).ToList();
             if (guests.Count == 0)
                 throw new Refusal("Please select atleast one visitor !");
             foreach (var guest in guests)
@@ -666,8 +666,8 @@ namespace DRATETIX.Api
                 {
                     throw new BadRequest("An image is not valid Base64.");
                 }
-                var id = c.S.NextId();
-                c.S.Images[id] = bytes;
+                var id = c.State.NextId();
+                c.State.Images[id] = bytes;
                 urls.Add($"{c.OwnBaseUrl}/images/{id}.png");
             }
             return urls;
@@ -684,13 +684,13 @@ namespace DRATETIX.Api
                 throw new Refusal("Please enter a subject heading and a description.");
             var card = s.Cardholder ?? throw new Refusal("No card is set up for you yet. Please contact your property manager.");
             var now = NowToMs();
-            c.S.ServiceRequests.Add(new ServiceRequestRecord
+            c.State.ServiceRequests.Add(new ServiceRequestRecord
             {
                 OwnerCardHolderId = card.CardHolderId,
                 UpdatedUtc = now,
                 Request = new RequestService
                 {
-                    RequestId = c.S.NextId(),
+                    RequestId = c.State.NextId(),
                     RaisedBy = s.User.FullName,
                     Title = req.Title,
                     Description = req.Description,
@@ -706,7 +706,7 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var since = ParseUtc(c.Query("lastUpdateDateTime"));
-            var list = RequestsOf(c.S, s).Where(r => since == null || r.UpdatedUtc > since.Value)
+            var list = RequestsOf(c.State, s).Where(r => since == null || r.UpdatedUtc > since.Value)
                 .OrderByDescending(r => r.UpdatedUtc).Select(r => r.Request).ToList();
             return Ok(new RequestServiceResponse { RequestServiceList = list });
         }
@@ -716,7 +716,7 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var held = new HashSet<int>(c.Read<SoloRequest<List<int>>>().RequestData ?? new List<int>());
-            var list = RequestsOf(c.S, s).Where(r => !held.Contains(r.Request.RequestId) && r.Request.ServiceRequestStatus != "Deleted")
+            var list = RequestsOf(c.State, s).Where(r => !held.Contains(r.Request.RequestId) && r.Request.ServiceRequestStatus != "Deleted")
                 .Select(r => r.Request).ToList();
             return Ok(new RequestServiceResponse { RequestServiceList = list });
         }
@@ -729,7 +729,7 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<EditRequestServiceRequest>();
-            var record = OwnedRequest(c.S, s, req.MessageID);
+            var record = OwnedRequest(c.State, s, req.MessageID);
             var body = req.ServiceRequest ?? throw new BadRequest("ServiceRequest is required.");
             if (string.IsNullOrWhiteSpace(body.Title) || string.IsNullOrWhiteSpace(body.Description))
                 throw new Refusal("Please enter a subject heading and a description.");
@@ -737,7 +737,7 @@ namespace DRATETIX.Api
             {
                 var file = url.Substring(url.LastIndexOf('/') + 1);
                 if (int.TryParse(Path.GetFileNameWithoutExtension(file), out var imageId))
-                    c.S.Images.Remove(imageId);
+                    c.State.Images.Remove(imageId);
             }
             record.UpdatedUtc = NowToMs();
             record.Request.Title = body.Title;
@@ -758,7 +758,7 @@ namespace DRATETIX.Api
         private static object DeleteRequestService(Call c)
         {
             var s = c.Auth();
-            var record = OwnedRequest(c.S, s, c.Read<SoloRequest<int>>().RequestData);
+            var record = OwnedRequest(c.State, s, c.Read<SoloRequest<int>>().RequestData);
             record.UpdatedUtc = NowToMs();
             record.Request.ServiceRequestStatus = "Deleted";
             record.Request.DateTime = Stamp(record.UpdatedUtc);
@@ -773,7 +773,7 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var since = ParseUtc(c.Query("lastUpdateDateTime"));
-            var list = c.S.Notifications.Where(n => n.UserId == s.User.UserId)
+            var list = c.State.Notifications.Where(n => n.UserId == s.User.UserId)
                 .Where(n => since == null || ParseUtc(n.Notification.NotificationDate) > since.Value)
                 .Select(n => n.Notification).OrderByDescending(n => n.NotificationDate).ToList();
             return Ok(new NotificationHistoryResponse { NotificationHistoryList = list });
@@ -787,7 +787,7 @@ namespace DRATETIX.Api
             var interval = req.Interval > 0 ? req.Interval : 15;
             var end = NowToMs();
             var start = end.AddMinutes(-duration);
-            var known = new HashSet<int>(c.S.Readers.Where(r => r.vObjectID.HasValue && s.InCommunity(r.CommunityId)).Select(r => r.vObjectID.Value));
+            var known = new HashSet<int>(c.State.Readers.Where(r => r.vObjectID.HasValue && s.InCommunity(r.CommunityId)).Select(r => r.vObjectID.Value));
             var data = new GlimpseResponse();
             foreach (var id in (req.vObjectIds ?? new List<int>()).Where(known.Contains).Distinct())
             {
@@ -799,7 +799,7 @@ namespace DRATETIX.Api
                     {
                         StartTime = from,
                         EndTime = to,
-                        UserCount = c.S.AccessLog.Where(a => a.Success && a.vObjectId == id && a.TimeUtc >= from && a.TimeUtc < to)
+                        UserCount = c.State.AccessLog.Where(a => a.Success && a.vObjectId == id && a.TimeUtc >= from && a.TimeUtc < to)
                             .Select(a => a.CardHolderId).Distinct().Count()
                     });
                 }
@@ -846,8 +846,8 @@ namespace DRATETIX.Api
             if (string.IsNullOrWhiteSpace(req.FirstName) || string.IsNullOrWhiteSpace(req.LastName) || string.IsNullOrWhiteSpace(req.EmailId))
                 throw new Refusal("Please enter the first name, last name and email address.");
             CompanyCommunities(c, s, req.InstId.ToString());
-            req.StaffVendorId = c.S.NextId();
-            c.S.StaffVendors.Add(new StaffVendorRecord { Id = req.StaffVendorId, UserId = s.User.UserId, Request = req, TimeUtc = DateTime.UtcNow });
+            req.StaffVendorId = c.State.NextId();
+            c.State.StaffVendors.Add(new StaffVendorRecord { Id = req.StaffVendorId, UserId = s.User.UserId, Request = req, TimeUtc = DateTime.UtcNow });
             return Done($"{req.Category} saved.");
         }
 
@@ -855,9 +855,9 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var ids = new HashSet<int>(CompanyCommunities(c, s, c.Query("companyId")).Select(x => x.CommunityId));
-            var list = c.S.Cardholders.Where(x => x.ApartmentId > 0 && ids.Contains(x.CommunityId)).Select(x =>
+            var list = c.State.Cardholders.Where(x => x.ApartmentId > 0 && ids.Contains(x.CommunityId)).Select(x =>
             {
-                var user = c.S.User(x.UserId);
+                var user = c.State.User(x.UserId);
                 return new Resident
                 {
                     CardHolderId = x.CardHolderId,
@@ -866,10 +866,10 @@ namespace DRATETIX.Api
                     MobileNumber = user?.Mobile,
                     EmailId = user?.Email,
                     ProfileImageUrl = user?.ProfileImageUrl,
-                    CommunityNumber = c.S.Community(x.CommunityId)?.CommunityNumber,
+                    CommunityNumber = c.State.Community(x.CommunityId)?.CommunityNumber,
                     BuildingId = x.CommunityId,
                     ResidentType = x.ResidentType,
-                    ApartmentName = c.S.Apartment(x.ApartmentId)?.Name
+                    ApartmentName = c.State.Apartment(x.ApartmentId)?.Name
                 };
             }).ToList();
             return Ok(new ResidentListResponse { ResidentList = list });
@@ -879,10 +879,10 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             int.TryParse(c.Query("residentId"), out var id);
-            var card = c.S.Cardholder(id);
+            var card = c.State.Cardholder(id);
             if (card == null || card.ApartmentId == 0 || !s.InCommunity(card.CommunityId))
                 throw new Refusal("This resident was not found.");
-            return Ok(new ResidentDetailsResponse { ResidentDetails = ResidentOf(c.S, card) });
+            return Ok(new ResidentDetailsResponse { ResidentDetails = ResidentOf(c.State, card) });
         }
 
         private static object EnterpriseConfiguration(Call c)
@@ -892,7 +892,7 @@ namespace DRATETIX.Api
             var reachable = s.Communities.Select(x => x.EnterpriseId).Distinct().ToList();
             if (id == 0)
                 id = reachable.FirstOrDefault();
-            var enterprise = reachable.Contains(id) ? c.S.Enterprise(id) : null;
+            var enterprise = reachable.Contains(id) ? c.State.Enterprise(id) : null;
             if (enterprise == null)
                 throw new Refusal("You are not authorized for this enterprise.");
             return Ok(new EnterpriseConfigurationResponse { EnterpriseConfigurations = enterprise.Configurations });
@@ -913,7 +913,7 @@ namespace DRATETIX.Api
                 var kept = s.User.Preferences.FirstOrDefault(p => p.ID == pref.ID);
                 if (kept == null)
                 {
-                    kept = new GetUserPreferences { ID = pref.ID, Name = c.S.DefaultPreferences.FirstOrDefault(p => p.ID == pref.ID)?.Name ?? $"Preference {pref.ID}" };
+                    kept = new GetUserPreferences { ID = pref.ID, Name = c.State.DefaultPreferences.FirstOrDefault(p => p.ID == pref.ID)?.Name ?? $"Preference {pref.ID}" };
                     s.User.Preferences.Add(kept);
                 }
                 kept.Value = pref.Value;
@@ -1009,7 +1009,7 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<UnlockInfoRequest>();
-            var reader = FindLock(c.S, req.LockSerial, req.LockOwnerInstId) ?? throw new Refusal("This lock is not known.");
+            var reader = FindLock(c.State, req.LockSerial, req.LockOwnerInstId) ?? throw new Refusal("This lock is not known.");
             var card = s.Cardholders.FirstOrDefault(x => reader.AssignedCardHolderIds.Contains(x.CardHolderId)
                 && (string.IsNullOrWhiteSpace(req.VirtualCard) || (Guid.TryParse(req.VirtualCard, out var vc) && Guid.TryParse(x.VirtualCard, out var own) && vc == own)));
             if (card == null)
@@ -1033,12 +1033,12 @@ namespace DRATETIX.Api
             var s = c.Auth();
             var req = c.Read<ReportableRequest>();
             var vObjectId = (int)(((uint)req.Major << 16) | req.Minor);
-            var reader = c.S.Readers.FirstOrDefault(r => r.IsOfflineLock && string.Equals(r.SerialNumber, req.LockSerial, StringComparison.OrdinalIgnoreCase))
-                ?? c.S.Readers.FirstOrDefault(r => r.vObjectID == vObjectId);
+            var reader = c.State.Readers.FirstOrDefault(r => r.IsOfflineLock && string.Equals(r.SerialNumber, req.LockSerial, StringComparison.OrdinalIgnoreCase))
+                ?? c.State.Readers.FirstOrDefault(r => r.vObjectID == vObjectId);
             var cardHolderId = req.CardholderDetails?.CardHolderId ?? 0;
             if (!s.Cardholders.Any(x => x.CardHolderId == cardHolderId))
                 cardHolderId = s.Cardholder?.CardHolderId ?? 0;
-            c.S.AccessLog.Add(new AccessLogEntry
+            c.State.AccessLog.Add(new AccessLogEntry
             {
                 Kind = "OfflineAccess",
                 UserId = s.User.UserId,
@@ -1061,7 +1061,7 @@ namespace DRATETIX.Api
             ReaderRecord reader;
             try
             {
-                reader = ManagedLock(c.S, s, req.SerialNumber, req.InstId);
+                reader = ManagedLock(c.State, s, req.SerialNumber, req.InstId);
             }
             catch (Refusal refusal)
             {
@@ -1077,10 +1077,10 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<SyderoLockTourRequest>();
-            var reader = ManagedLock(c.S, s, req.LockSerialNumber, req.InstId);
+            var reader = ManagedLock(c.State, s, req.LockSerialNumber, req.InstId);
             if (reader.TempKey == null)
                 NextKey(reader, 1);
-            var records = reader.AssignedCardHolderIds.Select(c.S.Cardholder).Where(x => x != null).Select(x =>
+            var records = reader.AssignedCardHolderIds.Select(c.State.Cardholder).Where(x => x != null).Select(x =>
             {
                 var from = ParseUtc(x.MoveInDate) ?? DateTime.UtcNow.Date;
                 var to = ParseUtc(x.MoveOutDate) ?? from.AddYears(10);
@@ -1105,9 +1105,9 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<SyderoLockTourAcknowledgmentRequest>();
-            var reader = ManagedLock(c.S, s, req.LockSerialNumber, req.InstId);
+            var reader = ManagedLock(c.State, s, req.LockSerialNumber, req.InstId);
             reader.Configured = true;
-            c.S.TourAcks.Add(new TourAck { LockSerial = reader.SerialNumber, InstId = req.InstId, UserId = s.User.UserId, TimeUtc = DateTime.UtcNow });
+            c.State.TourAcks.Add(new TourAck { LockSerial = reader.SerialNumber, InstId = req.InstId, UserId = s.User.UserId, TimeUtc = DateTime.UtcNow });
             return Ok(true);
         }
 
@@ -1115,10 +1115,10 @@ namespace DRATETIX.Api
         {
             var s = c.Auth();
             var req = c.Read<AuditLockDataRequest>();
-            var reader = c.S.Readers.FirstOrDefault(r => r.IsOfflineLock && string.Equals(r.SerialNumber, req.LockSerial, StringComparison.OrdinalIgnoreCase));
+            var reader = c.State.Readers.FirstOrDefault(r => r.IsOfflineLock && string.Equals(r.SerialNumber, req.LockSerial, StringComparison.OrdinalIgnoreCase));
             if (reader == null || !s.InCommunity(reader.CommunityId))
                 throw new Refusal("This lock is not known.", false);
-            c.S.Audits.Add(new AuditRecord
+            c.State.Audits.Add(new AuditRecord
             {
                 LockSerial = reader.SerialNumber,
                 Major = req.Major,
@@ -1140,10 +1140,10 @@ namespace DRATETIX.Api
             var s = c.Auth();
             var today = DateTime.UtcNow.Date;
             var apartments = new HashSet<int>(s.Cardholders.Where(x => x.ApartmentId > 0).Select(x => x.ApartmentId));
-            var keys = c.S.Cardholders.Where(x => apartments.Contains(x.ApartmentId) && (ParseUtc(x.MoveOutDate) ?? DateTime.MaxValue) >= today)
+            var keys = c.State.Cardholders.Where(x => apartments.Contains(x.ApartmentId) && (ParseUtc(x.MoveOutDate) ?? DateTime.MaxValue) >= today)
                 .Select(x =>
                 {
-                    var user = c.S.User(x.UserId);
+                    var user = c.State.User(x.UserId);
                     return new ApartmentKeys
                     {
                         CardHolderId = x.CardHolderId,
@@ -1156,7 +1156,7 @@ namespace DRATETIX.Api
                         ValidityTo = x.MoveOutDate
                     };
                 }).ToList();
-            keys.AddRange(GuestsOf(c.S, s).Where(g => c.S.Cardholder(g.AddedBy)?.ApartmentId > 0 && IsUpcoming(g)).Select(g => new ApartmentKeys
+            keys.AddRange(GuestsOf(c.State, s).Where(g => c.State.Cardholder(g.AddedBy)?.ApartmentId > 0 && IsUpcoming(g)).Select(g => new ApartmentKeys
             {
                 CardHolderId = g.AddedBy,
                 FirstName = g.FirstName,
