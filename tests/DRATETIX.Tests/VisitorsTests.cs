@@ -375,6 +375,18 @@ namespace DRATETIX.Tests
         }
 
         [Fact]
+        public void FriendsAndFamilyWithNoneSavedSaysThereAreNoRecords()
+        {
+            using (var app = new AppHarness())
+            {
+                var vm = OpenFriends(app, SignInAlice(app));
+
+                Assert.True(app.WaitFor(() => vm.TotalGuest == DRATETIX.Portable.Common.ConstantMessages.NoRecordFound));
+                Assert.False(vm.IsListVisible);
+            }
+        }
+
+        [Fact]
         public void AFriendIsAddedThenEditedAndTheListShowsEachChange()
         {
             using (var app = new AppHarness())
