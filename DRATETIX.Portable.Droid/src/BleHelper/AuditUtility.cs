@@ -53,11 +53,11 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 // The CRC covers only the first 128 bytes, the same span that is sent below. X4
                 // always gives four hex digits.
                 String crcValue = Helper.GenCrc16(authCommandBytes, 128).ToString("X4");
-                var x = crcValue.Substring(0, 2);
-                var y = crcValue.Substring(2, 2);
+                var crcHigh = crcValue.Substring(0, 2);
+                var crcLow = crcValue.Substring(2, 2);
                 // The two CRC bytes are swapped so the low byte is sent first. For example, "1A2B"
                 // becomes "2B1A" and is written as 0x2B, 0x1A.
-                crcValue = y + x;
+                crcValue = crcLow + crcHigh;
                 BluetoothGattCharacteristic lengthCharacteristics = dataService.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1501"));
                 // The length is written without response, while data chunks use Default. That way
                 // each data chunk is acknowledged before the next one is sent.
@@ -194,11 +194,11 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 Helper.Print(configStr);
                 // The plain record bytes and their hex form are used only for the length logs.
                 // What is sent is the output of Encrypt2.
-                byte[] xx1 = System.Text.Encoding.Default.GetBytes(configStr);
-                var yy = BitConverter.ToString(xx1);
-                Helper.Print("length of config record is : " + xx1.Length);
-                yy = yy.Replace("-", "");
-                Helper.Print("length of hexString is : " + yy.Length);
+                byte[] recordBytes = System.Text.Encoding.Default.GetBytes(configStr);
+                var recordHex = BitConverter.ToString(recordBytes);
+                Helper.Print("length of config record is : " + recordBytes.Length);
+                recordHex = recordHex.Replace("-", "");
+                Helper.Print("length of hexString is : " + recordHex.Length);
                 var configData = Helper.Encrypt2(configStr, lockData.TempKey);
                 Helper.Print("Length of encrypted config record is " + configData.Length);
                 var configBytes = Helper.StringToByteArray(configData.ToLower());   
@@ -233,7 +233,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 retryCounter = 0;
                 Helper.Print("WriteConfig", "rxLen chactristic written");
                 /****************** write  ***************/
-                int dataSrc = 20;
+                int chunkSize = 20;
                 int i = 0;
                 while (i < configBytes.Length)
                 {
@@ -241,8 +241,8 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     // The last chunk holds only the remaining bytes, but the whole 20-byte buffer
                     // is still sent, so the tail is zero-padded. For example, 150 bytes gives
                     // seven full chunks and then 10 data bytes followed by 10 zeros.
-                    dataSrc = configBytes.Length > (i + 20) ? 20 : configBytes.Length - i;
-                    Array.Copy(configBytes, i, chunk, 0, dataSrc);                    
+                    chunkSize = configBytes.Length > (i + 20) ? 20 : configBytes.Length - i;
+                    Array.Copy(configBytes, i, chunk, 0, chunkSize);                    
                     b = await gattCallback.IsCharcteristicWritten();
                     gattCallback.IsWroteCharacteristic = false;
 
@@ -274,9 +274,9 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 Helper.Print("WriteConfig", "rxData charactristic wriiten");
                 /****************** calculate CRC ***************/
                 String crcValue = Helper.GenCrc16(configBytes, configBytes.Length).ToString("X4");                
-                var x = crcValue.Substring(0, 2);
-                var y = crcValue.Substring(2, 2);
-                crcValue = y + x;
+                var crcHigh = crcValue.Substring(0, 2);
+                var crcLow = crcValue.Substring(2, 2);
+                crcValue = crcLow + crcHigh;
                 Helper.Print("CRC   " + crcValue);
                 /****************** write CRC  ***************/
 
@@ -325,20 +325,20 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 // which ends at 23:59.
                 var scheduleStr = "{\"db\":[{\"schedules\":[{\"days\": [\"Su\",\"Mo\",\"Tu\",\"We\",\"Th\",\"Fr\",\"Sa\"],\"strtHr\": 0, \"strtMn\": 0, \"lngth\": 1439 }] }] }";
                 Helper.Print(scheduleStr);
-                byte[] scd = System.Text.Encoding.Default.GetBytes(scheduleStr);
-                var yy = BitConverter.ToString(scd);
-                Helper.Print("length of scheduledb record is : " + scd.Length);
-                yy = yy.Replace("-", "");
-                Helper.Print("length of hexString is : " + yy.Length);
+                byte[] recordBytes = System.Text.Encoding.Default.GetBytes(scheduleStr);
+                var recordHex = BitConverter.ToString(recordBytes);
+                Helper.Print("length of scheduledb record is : " + recordBytes.Length);
+                recordHex = recordHex.Replace("-", "");
+                Helper.Print("length of hexString is : " + recordHex.Length);
                 var scheduleData = Helper.Encrypt2(scheduleStr, lockData.TempKey);
                 Helper.Print("Length of encrypted schedule record is " + scheduleData.Length);
-                var configBytes = Helper.StringToByteArray(scheduleData.ToLower());
-                Helper.Print(configBytes.Length.ToString());
+                var scheduleBytes = Helper.StringToByteArray(scheduleData.ToLower());
+                Helper.Print(scheduleBytes.Length.ToString());
                 /****************** First writing length ***************/
                 byte[] scheduleLength = new Byte[20];
                 // Same header layout as the config record: a 16-bit little-endian length, then the
                 // 0x02 and 0x04 tags.
-                Buffer.BlockCopy(BitConverter.GetBytes(configBytes.Length), 0, scheduleLength, 0, 2);
+                Buffer.BlockCopy(BitConverter.GetBytes(scheduleBytes.Length), 0, scheduleLength, 0, 2);
                 scheduleLength[2] = 0x02; //Command Type
                 scheduleLength[0x03] = 0x04; //Data Type
 
@@ -365,15 +365,15 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 retryCounter = 0;
                 Helper.Print("WriteSchedule", "rxLen chactristic written");
                 /****************** write  ***************/
-                int dataSrc = 20;
+                int chunkSize = 20;
                 int i = 0;
-                while (i < configBytes.Length)
+                while (i < scheduleBytes.Length)
                 {
                     byte[] chunk = new byte[20];
                     // Same chunking as WriteConfig: 20 bytes at a time, with the last chunk
                     // zero-padded to 20.
-                    dataSrc = configBytes.Length > (i + 20) ? 20 : configBytes.Length - i;
-                    Array.Copy(configBytes, i, chunk, 0, dataSrc);
+                    chunkSize = scheduleBytes.Length > (i + 20) ? 20 : scheduleBytes.Length - i;
+                    Array.Copy(scheduleBytes, i, chunk, 0, chunkSize);
                     /***********  writing data chacterestics ********/
                     BluetoothGattCharacteristic rxDataCharacteristics = dataService.GetCharacteristic(UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1502"));
                     rxDataCharacteristics.WriteType = GattWriteType.Default;
@@ -405,10 +405,10 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     i = i + 20;
                 }
                 /****************** calculate CRC ***************/
-                String crcValue = Helper.GenCrc16(configBytes, configBytes.Length).ToString("X4");                
-                var x = crcValue.Substring(0, 2);
-                var y = crcValue.Substring(2, 2);
-                crcValue = y + x;
+                String crcValue = Helper.GenCrc16(scheduleBytes, scheduleBytes.Length).ToString("X4");                
+                var crcHigh = crcValue.Substring(0, 2);
+                var crcLow = crcValue.Substring(2, 2);
+                crcValue = crcLow + crcHigh;
                 Helper.Print("CRC   " + crcValue);
                 /****************** write CRC  ***************/
                 b = await gattCallback.IsCharcteristicWritten();
