@@ -228,23 +228,23 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                 };
                             }
                         });
-                        IDeviceScanCallback mD = null;
+                        IDeviceScanCallback scanCallback = null;
                         // Picks the scan callback that matches the platform scan API, so the
                         // device can be looked up from the current scan results.
                         if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
                         {
-                            mD = DeviceScanCallbackL.Current;
+                            scanCallback = DeviceScanCallbackL.Current;
                         }
                         else
                         {
-                            mD = DeviceScanCallback.Current;
+                            scanCallback = DeviceScanCallback.Current;
                         }
 
                         Thread.Sleep(300);
                         // The counter rises before the device lookup. If no device is found, the
                         // method returns without re-arming the timer, and retries stop.
                         reConnectCounter++;
-                        BluetoothDevice device = mD.GetDeviceByMacAddress(auditData.ReaderDetails?.ReaderMacAddress);
+                        BluetoothDevice device = scanCallback.GetDeviceByMacAddress(auditData.ReaderDetails?.ReaderMacAddress);
 
                         if (device == null)
                             return;
@@ -377,23 +377,23 @@ namespace DRATETIX.Portable.Droid.BleHelper
             // The CRC covers only the payload, not the header or the padding.
             var crc = Helper.GenCrc16(configData, configData.Length);
             byte[] crcbyte = System.BitConverter.GetBytes(crc);
-            Byte[] crcb = new Byte[2];
-            // BitConverter gives the ushort in little-endian order on Android, so crcb[0] is the
+            Byte[] crcBytes = new Byte[2];
+            // BitConverter gives the ushort in little-endian order on Android, so crcBytes[0] is the
             // low byte.
-            Array.Copy(crcbyte, crcb, crcbyte.Length);
+            Array.Copy(crcbyte, crcBytes, crcbyte.Length);
 
-            var configBytes = dataLength + 3;
-            var modulus = configBytes % 16;
+            var frameLength = dataLength + 3;
+            var modulus = frameLength % 16;
             // The padding is never 0. A frame that is already a multiple of 16 gets another full
             // block. For example, 13 payload bytes give 16, then 32 in total.
             var padding = 16 - modulus;
-            var final = configBytes + padding;
-            secondCharacteristicCommand = new byte[final];
+            var paddedLength = frameLength + padding;
+            secondCharacteristicCommand = new byte[paddedLength];
             // The length field is the payload plus the 2 CRC bytes, and only its low byte is sent.
             byte[] bytelength = System.BitConverter.GetBytes(dataLength + 2);
             secondCharacteristicCommand[0] = bytelength[0];
-            secondCharacteristicCommand[1] = crcb[0];
-            secondCharacteristicCommand[2] = crcb[1];
+            secondCharacteristicCommand[1] = crcBytes[0];
+            secondCharacteristicCommand[2] = crcBytes[1];
 
 
             Array.Copy(configData, 0, secondCharacteristicCommand, 3, configData.Length);
@@ -418,18 +418,18 @@ namespace DRATETIX.Portable.Droid.BleHelper
 
             var crc = Helper.GenCrc16(configData, configData.Length);
             byte[] crcbyte = System.BitConverter.GetBytes(crc);
-            Byte[] crcb = new Byte[2];
-            Array.Copy(crcbyte, crcb, crcbyte.Length);
+            Byte[] crcBytes = new Byte[2];
+            Array.Copy(crcbyte, crcBytes, crcbyte.Length);
 
-            var configBytes = dataLength + 3;
-            var modulus = configBytes % 16;
+            var frameLength = dataLength + 3;
+            var modulus = frameLength % 16;
             var padding = 16 - modulus;
-            var final = configBytes + padding;
-            secondCharacteristicCommand = new byte[final];
+            var paddedLength = frameLength + padding;
+            secondCharacteristicCommand = new byte[paddedLength];
             byte[] bytelength = System.BitConverter.GetBytes(secondCharacteristicCommand.Length);
             secondCharacteristicCommand[0] = bytelength[0];
-            secondCharacteristicCommand[1] = crcb[0];
-            secondCharacteristicCommand[2] = crcb[1];
+            secondCharacteristicCommand[1] = crcBytes[0];
+            secondCharacteristicCommand[2] = crcBytes[1];
 
             Array.Copy(configData, 0, secondCharacteristicCommand, 3, configData.Length);
 
@@ -456,9 +456,9 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 // offset 8, read little-endian. At least 12 bytes are expected.
                 if (currentReader.SecurityRevision <= 2)
                 {
-                    byte[] bytelength = new Byte[12];
-                    Array.Copy(characteristic.GetValue(), 0, bytelength, 0, 12);
-                    lastTimestamp = System.BitConverter.ToInt32(bytelength, 8);
+                    byte[] valueBytes = new Byte[12];
+                    Array.Copy(characteristic.GetValue(), 0, valueBytes, 0, 12);
+                    lastTimestamp = System.BitConverter.ToInt32(valueBytes, 8);
                 }
                 else
                 {
@@ -762,8 +762,8 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 switch (characteristicUUID)
                 {
                     case "52052C11-E701-4782-99F5-8CE88DBB1505":
-                        String hs = System.BitConverter.ToString(characteristic.GetValue()).Replace("-", "");
-                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - Length - {hs}", logtype: LogType.INFO);
+                        String headerHex = System.BitConverter.ToString(characteristic.GetValue()).Replace("-", "");
+                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - Length - {headerHex}", logtype: LogType.INFO);
                         // A header needs more than 4 bytes: Int16 length at offset 0, encryption
                         // flag at 2, destination at 3. Shorter values keep the last header.
                         if (characteristic.GetValue().Length > 4)
@@ -787,8 +787,8 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         bytesread = 0;
                         break;
                     case "52052C11-E701-4782-99F5-8CE88DBB1506":
-                        Byte[] dataarray1 = characteristic.GetValue();
-                        challengeData = System.BitConverter.ToString(dataarray1).Replace("-", "");
+                        Byte[] dataBytes = characteristic.GetValue();
+                        challengeData = System.BitConverter.ToString(dataBytes).Replace("-", "");
 
 
 
@@ -837,14 +837,14 @@ namespace DRATETIX.Portable.Droid.BleHelper
                             if (crc16 == (ushort)System.BitConverter.ToInt16(dataPartialArray, 0))
                             {
 
-                                BluetoothGattCharacteristic characteristic11 = dataService.GetCharacteristic(Java.Util.UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508".ToLower()));
-                                characteristic11.WriteType = GattWriteType.Default;
+                                BluetoothGattCharacteristic ackCharacteristic = dataService.GetCharacteristic(Java.Util.UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508".ToLower()));
+                                ackCharacteristic.WriteType = GattWriteType.Default;
                                 // 0x01 on 1508 acknowledges a good message. It is written before
                                 // the payload is acted on.
-                                characteristic11.SetValue(Helper.StringToByteArray("01"));
+                                ackCharacteristic.SetValue(Helper.StringToByteArray("01"));
                                 bool prevent = await IsCharcteristicWritten();
                                 IsWroteCharacteristic = false;
-                                var writeResponse = gatt.WriteCharacteristic(characteristic11);
+                                var writeResponse = gatt.WriteCharacteristic(ackCharacteristic);
 
                                 // A framed reply the app asked for is decrypted with the session
                                 // TempKey. When auditsrequested is set it holds JSON with an
@@ -859,14 +859,14 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                         JObject jObject = JObject.Parse(decryptedData);
                                         foreach (JToken audit in jObject.SelectTokens("audits").Children())
                                         {
-                                            var temp = new Audits
+                                            var auditRecord = new Audits
                                             {
                                                 Event = (string)audit["event"],
                                                 Time = (string)audit["time"]
                                             };
 
-                                            m_audits.Add(temp);
-                                            Helper.Print("EVENT: " + temp.Event + " TIME: " + temp.Time);
+                                            m_audits.Add(auditRecord);
+                                            Helper.Print("EVENT: " + auditRecord.Event + " TIME: " + auditRecord.Time);
                                         }
                                         Helper.Print("Requesting Audits");
                                         // After each batch, GetAudits reads the config timestamp
@@ -917,46 +917,46 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                         preliminaryAudit = false;
                                     }
                                 }
-                                characteristic11 = null;
+                                ackCharacteristic = null;
                             }
                             else
                             {
-                                BluetoothGattCharacteristic characteristic11 = dataService.GetCharacteristic(Java.Util.UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508".ToLower()));
-                                characteristic11.WriteType = GattWriteType.NoResponse;
+                                BluetoothGattCharacteristic ackCharacteristic = dataService.GetCharacteristic(Java.Util.UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508".ToLower()));
+                                ackCharacteristic.WriteType = GattWriteType.NoResponse;
                                 // 0x02 on 1508 is sent when the CRC does not match.
-                                characteristic11.SetValue(Helper.StringToByteArray("02"));
+                                ackCharacteristic.SetValue(Helper.StringToByteArray("02"));
                                 bool prevent = await IsCharcteristicWritten();
                                 IsWroteCharacteristic = false;
-                                var writeResponse = gatt.WriteCharacteristic(characteristic11);
-                                characteristic11 = null;
+                                var writeResponse = gatt.WriteCharacteristic(ackCharacteristic);
+                                ackCharacteristic = null;
                             }
                         }
 
                         // 0x04 is sent when more bytes arrived than the header announced.
                         if (bytesread > Rxlength) //This should never happen
                         {
-                            BluetoothGattCharacteristic characteristic11 = dataService.GetCharacteristic(Java.Util.UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508".ToLower()));
-                            characteristic11.WriteType = GattWriteType.NoResponse;
-                            characteristic11.SetValue(Helper.StringToByteArray("04"));
+                            BluetoothGattCharacteristic ackCharacteristic = dataService.GetCharacteristic(Java.Util.UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508".ToLower()));
+                            ackCharacteristic.WriteType = GattWriteType.NoResponse;
+                            ackCharacteristic.SetValue(Helper.StringToByteArray("04"));
                             bool prevent = await IsCharcteristicWritten();
                             IsWroteCharacteristic = false;
-                            var writeResponse = gatt.WriteCharacteristic(characteristic11);
+                            var writeResponse = gatt.WriteCharacteristic(ackCharacteristic);
 
                         }
                         else if (bytesread < Rxlength)
                         {
-                            BluetoothGattCharacteristic characteristic11 = dataService.GetCharacteristic(Java.Util.UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508".ToLower()));
-                            characteristic11.WriteType = GattWriteType.NoResponse;
+                            BluetoothGattCharacteristic ackCharacteristic = dataService.GetCharacteristic(Java.Util.UUID.FromString("52052C11-E701-4782-99F5-8CE88DBB1508".ToLower()));
+                            ackCharacteristic.WriteType = GattWriteType.NoResponse;
                             // 0x03 is sent when the CRC came before all announced bytes arrived.
-                            characteristic11.SetValue(Helper.StringToByteArray("03"));
+                            ackCharacteristic.SetValue(Helper.StringToByteArray("03"));
                             bool prevent = await IsCharcteristicWritten();
                             IsWroteCharacteristic = false;
-                            var writeResponse = gatt.WriteCharacteristic(characteristic11);
+                            var writeResponse = gatt.WriteCharacteristic(ackCharacteristic);
                         }
                         break;
                     case "52052C11-E701-4782-99F5-8CE88DBB1504":
-                        String hs2 = System.BitConverter.ToString(characteristic.GetValue()).Replace("-", "");
-                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - ACK of {hs2}", logtype: LogType.INFO);
+                        String ackHex = System.BitConverter.ToString(characteristic.GetValue()).Replace("-", "");
+                        Helper.Print("OnCharacteristicChanged", $"Lock Sent - ACK of {ackHex}", logtype: LogType.INFO);
                         Byte[] ackdata = new Byte[characteristic.GetValue().Length];
                         Buffer.BlockCopy(characteristic.GetValue(), 0, ackdata, 0, characteristic.GetValue().Length);
                         Helper.Print("Lock Sent - ACK of " + BitConverter.ToString(ackdata));
