@@ -406,18 +406,18 @@ namespace DRATETIX.Portable.Droid.BleHelper
         {
             Helper.Print("In DiscoveredCharacteristic:DataService");
 
-            var notificationCharacteristic1 = service.Characteristics.First(x => x.Uuid.ToString().ToUpper() == "52052C11-E701-4782-99F5-8CE88DBB1505");
-            gatt.SetCharacteristicNotification(notificationCharacteristic1, true);
+            var txLenChar = service.Characteristics.First(x => x.Uuid.ToString().ToUpper() == "52052C11-E701-4782-99F5-8CE88DBB1505");
+            gatt.SetCharacteristicNotification(txLenChar, true);
 
 
-            var notificationCharacteristic2 = service.Characteristics.First(x => x.Uuid.ToString().ToUpper() == "52052C11-E701-4782-99F5-8CE88DBB1506");
-            gatt.SetCharacteristicNotification(notificationCharacteristic2, true);
+            var txDataChar = service.Characteristics.First(x => x.Uuid.ToString().ToUpper() == "52052C11-E701-4782-99F5-8CE88DBB1506");
+            gatt.SetCharacteristicNotification(txDataChar, true);
 
-            var notificationCharacteristic3 = service.Characteristics.First(x => x.Uuid.ToString().ToUpper() == "52052C11-E701-4782-99F5-8CE88DBB1507");
-            gatt.SetCharacteristicNotification(notificationCharacteristic3, true);
+            var txCrcChar = service.Characteristics.First(x => x.Uuid.ToString().ToUpper() == "52052C11-E701-4782-99F5-8CE88DBB1507");
+            gatt.SetCharacteristicNotification(txCrcChar, true);
 
-            var notificationCharacteristic4 = service.Characteristics.First(x => x.Uuid.ToString().ToUpper() == "52052C11-E701-4782-99F5-8CE88DBB1504");
-            gatt.SetCharacteristicNotification(notificationCharacteristic4, true);
+            var rxAckChar = service.Characteristics.First(x => x.Uuid.ToString().ToUpper() == "52052C11-E701-4782-99F5-8CE88DBB1504");
+            gatt.SetCharacteristicNotification(rxAckChar, true);
 
             LogWriter.WriteLog(LogType.Info, "DiscoveredCharacteristic", "Characteristics discovered");
 
@@ -484,16 +484,16 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     Helper.Print(characteristic.Uuid.ToString().ToUpper() + "     " + characteristic.GetValue().ToString());
                     break;
                 case "52052C11-E701-4782-99F5-8CE88DBB1505":
-                    var data2 = characteristic.GetValue().ToArray();
+                    var headerBytes = characteristic.GetValue().ToArray();
                     if (characteristic.GetValue().Length > 4)
                     {
                         // The first two bytes give the expected payload length, read little-endian
                         // and clamped so a negative value becomes 0; byte 2 is the encryption flag
                         // and byte 3 the destination. Frames of 4 bytes or fewer leave the
                         // previous header values in place.
-                        Rxlength = Math.Max(BitConverter.ToInt16(data2, 0), (short)0);
-                        Rxencrypt = data2[2];
-                        RxDest = (Destination)data2[3];
+                        Rxlength = Math.Max(BitConverter.ToInt16(headerBytes, 0), (short)0);
+                        Rxencrypt = headerBytes[2];
+                        RxDest = (Destination)headerBytes[3];
                     }
 
                     // On the first header of a connection the destination is forced to
@@ -517,8 +517,8 @@ namespace DRATETIX.Portable.Droid.BleHelper
 
                     break;
                 case "52052C11-E701-4782-99F5-8CE88DBB1506":
-                    var data1 = characteristic.GetValue();
-                    challengeData = BitConverter.ToString(data1).Replace("-", "");
+                    var dataBytes = characteristic.GetValue();
+                    challengeData = BitConverter.ToString(dataBytes).Replace("-", "");
                     Helper.Print(nameof(OnCharacteristicChanged), "Lock Sent - Data - " + challengeData);
 
                     // Status words such as FAIL, ACED and ACEF end handling of this frame, so they
@@ -580,8 +580,8 @@ namespace DRATETIX.Portable.Droid.BleHelper
 
                     break;
                 case "52052C11-E701-4782-99F5-8CE88DBB1504":
-                    var data = characteristic.GetValue();
-                    var rxackstr = BitConverter.ToString(data).Replace("-", "");
+                    var ackBytes = characteristic.GetValue();
+                    var rxackstr = BitConverter.ToString(ackBytes).Replace("-", "");
                     Helper.Print(nameof(OnCharacteristicChanged), "Lock Sent - ACK of " + rxackstr);
                     break;
 
