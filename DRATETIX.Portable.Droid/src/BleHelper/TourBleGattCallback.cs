@@ -52,7 +52,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
         private int totalAckCount;
         private int reConnectCounter = 1;
         private bool haveConnected;
-        private double per;
+        private double progressPerChunk;
         private bool isServiceDiscoverd;
         public bool IsWroteCharacteristic { get; set; } = true;
 
@@ -84,7 +84,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
             // This is the progress step added per tour chunk, so all chunks together advance the
             // bar by 0.30. With 3 chunks each step is 0.10. If TouringCommand is empty, chunks is
             // 0 and this double division gives infinity rather than throwing.
-            per = 0.30 / chunks;
+            progressPerChunk = 0.30 / chunks;
             // This is a one-shot timer (period -1). It first fires checkConnectionTime ms after
             // construction, and each tick re-arms it only while retries remain.
             ReconnectTimer = new System.Threading.Timer(ReconnectTimerTick, null, checkConnectionTime, -1);
@@ -648,7 +648,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                                     await TourUtility.WriteTouringData(this, dataService, gatt, touringData);
                                     // Progress is shown as the current percent plus one chunk
                                     // step.
-                                    await Task.Run(() => BleScanUtil.DeviceScanner.SetDoorUnlockState(currentReader, TourUtility.Percent + per));
+                                    await Task.Run(() => BleScanUtil.DeviceScanner.SetDoorUnlockState(currentReader, TourUtility.Percent + progressPerChunk));
                                     await Task.Delay(200);
                                     if (touringData.LastTourIndex < touringData.TouringCommand.Count)
                                     {
