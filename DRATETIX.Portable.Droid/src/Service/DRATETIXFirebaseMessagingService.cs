@@ -69,18 +69,18 @@ namespace DRATETIX.Portable.Droid.Service
                     Payload = message.Data["default"];
                 }
                 
-                GCM object1 = null;
+                GCM gcmPayload = null;
                 //Send Notifications:  APNS     
                 if (!string.IsNullOrWhiteSpace(Payload))
                 {
-                    object1 = JsonConvert.DeserializeObject<GCM>(Payload);
-                    Title = object1?.Title;
-                    Alert = object1?.Alert;
-                    Badge = object1?.Badge.ToString();
-                    Sound = object1?.Sound;
+                    gcmPayload = JsonConvert.DeserializeObject<GCM>(Payload);
+                    Title = gcmPayload?.Title;
+                    Alert = gcmPayload?.Alert;
+                    Badge = gcmPayload?.Badge.ToString();
+                    Sound = gcmPayload?.Sound;
                     // Throws if the JSON has no "data" object or no "Pin" key there. The outer
                     // catch then drops the message.
-                    Community = object1?.Data["Pin"];
+                    Community = gcmPayload?.Data["Pin"];
 
                 }
                 else
