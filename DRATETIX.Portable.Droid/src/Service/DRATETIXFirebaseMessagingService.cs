@@ -191,9 +191,9 @@ namespace DRATETIX.Portable.Droid.Service
         }
         int CreateNotificationId()
         {
-            var r = new System.Random();
+            var random = new System.Random();
             // Result is in the range 1000 to 9998.
-            int v = r.Next(8999) + 1000;
+            int v = random.Next(8999) + 1000;
             return v;
         }
         void UpdateActivityData(string message)

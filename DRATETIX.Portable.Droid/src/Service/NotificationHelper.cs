@@ -31,8 +31,8 @@ namespace DRATETIX.Portable.Droid.Service
             {
                 // A new Random is created on every read, so values are in 1000 to 9998. Collisions
                 // replace an earlier notification.
-                var r = new System.Random();
-                int v = r.Next(8999) + 1000;
+                var random = new System.Random();
+                int v = random.Next(8999) + 1000;
                 return v;
             }
         }
