@@ -141,16 +141,16 @@ namespace DRATETIX.Portable.Droid.Renderers
 			int height = bitmap.Height;
 			int radius = Math.Min(height / 2, width / 2);
 			Bitmap output = Bitmap.CreateBitmap(width + 8, height + 8, Bitmap.Config.Argb8888);
-			Paint p = new Paint();
-			p.AntiAlias = true;
-			Canvas c = new Canvas(output);
-			c.DrawARGB(0, 0, 0, 0);
-			p.SetStyle(Paint.Style.Fill);
-			c.DrawCircle((width / 2) + 4, (height / 2) + 4, radius, p);
+			Paint paint = new Paint();
+			paint.AntiAlias = true;
+			Canvas canvas = new Canvas(output);
+			canvas.DrawARGB(0, 0, 0, 0);
+			paint.SetStyle(Paint.Style.Fill);
+			canvas.DrawCircle((width / 2) + 4, (height / 2) + 4, radius, paint);
 			// SrcIn keeps bitmap pixels only where the circle was drawn.
-			p.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
-			c.DrawBitmap(bitmap, 4, 4, p);
-			p.SetXfermode(null);
+			paint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
+			canvas.DrawBitmap(bitmap, 4, 4, paint);
+			paint.SetXfermode(null);
 			return output;
 		}
 	}
