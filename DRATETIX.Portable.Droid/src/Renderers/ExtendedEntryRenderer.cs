@@ -39,8 +39,8 @@ namespace DRATETIX.Portable.Droid.Renderers
             // existing layout stays in place.
             if (e.OldElement == null)
             {
-                var nv = CreateNativeControl();
-                SetNativeControl(nv);
+                var nativeControl = CreateNativeControl();
+                SetNativeControl(nativeControl);
 
 
                 SetText();
