@@ -38,10 +38,10 @@ namespace DRATETIX.Portable.Droid.Service
                         return;
                     // Only the first triggering geofence is used. Its RequestId is what gets sent
                     // to the server.
-                    var result = geofencingEvent.TriggeringGeofences.FirstOrDefault();
+                    var triggeringGeofence = geofencingEvent.TriggeringGeofences.FirstOrDefault();
                     if (transition == Geofence.GeofenceTransitionEnter)
                     {
-                        await BuildingEntryExit(result.RequestId);
+                        await BuildingEntryExit(triggeringGeofence.RequestId);
                     }
                     else if (transition == Geofence.GeofenceTransitionExit)
                     {
@@ -49,10 +49,10 @@ namespace DRATETIX.Portable.Droid.Service
                         // Fixed request code 1234 with UpdateCurrent: a second exit within the
                         // window replaces the pending alarm instead of adding another.
                         var pendingIntent = PendingIntent.GetBroadcast(Android.App.Application.Context, 1234, triggerIntent, PendingIntentFlags.UpdateCurrent);
-                        var am = GetSystemService(Context.AlarmService) as Android.App.AlarmManager;
+                        var alarmManager = GetSystemService(Context.AlarmService) as Android.App.AlarmManager;
                         // Fires ExitReceiver five minutes later (1000 * 60 * 5 = 300000 ms), even
                         // if the device is in Doze.
-                        am.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, Java.Lang.JavaSystem.CurrentTimeMillis() + (long)(1000 * 60 * 5), pendingIntent);
+                        alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, Java.Lang.JavaSystem.CurrentTimeMillis() + (long)(1000 * 60 * 5), pendingIntent);
                     }
                 }
                 catch (Exception ex)
