@@ -129,27 +129,7 @@ namespace DRATETIX.Portable.Services.Concrete
                     {
                         // With an empty or missing cache the server list becomes the whole cache,
                         // with deleted requests left out.
-                        var serviceHistoryExList = new List<RequestServiceEx>();
-                        foreach (var item in data.Data.RequestServiceList)
-                        {
-                            if (item.ServiceRequestStatus != "Deleted")
-                            {
-
-                                serviceHistoryExList.Add(new RequestServiceEx()
-                                {
-                                    Title = item.Title,
-                                    DateTime = item.DateTime,
-                                    RequestId = item.RequestId,
-                                    Description = item.Description,
-                                    ImageUrl = item.ImageUrl,
-                                    RaisedBy = item.RaisedBy,
-                                    IsToUpdate = false,
-                                    ServiceRequestStatus = item.ServiceRequestStatus
-                                });
-                            }
-                        }
-
-                        App.appData.ServiceHistoryList = serviceHistoryExList;
+                        App.appData.ServiceHistoryList = NotDeletedEntries(data.Data.RequestServiceList);
                     }
 
                     // The cache is saved only when the server returned at least one request; an
@@ -196,52 +176,15 @@ namespace DRATETIX.Portable.Services.Concrete
                    App.appData.SecurityToken);
                 if (data.IsSuccess && data.Data.RequestServiceList != null && data.Data.RequestServiceList.Count != 0)
                 {
+                    var serviceHistoryExList = NotDeletedEntries(data.Data.RequestServiceList);
                     if (App.appData.ServiceHistoryList != null && App.appData.ServiceHistoryList.Count != 0)
                     {
-                        var serviceHistoryExList = new List<RequestServiceEx>();
-                        foreach (var item in data.Data.RequestServiceList)
-                        {
-                            if (item.ServiceRequestStatus != "Deleted")
-                            {
-                                serviceHistoryExList.Add(new RequestServiceEx()
-                                {
-                                    Title = item.Title,
-                                    DateTime = item.DateTime,
-                                    RequestId = item.RequestId,
-                                    Description = item.Description,
-                                    ImageUrl = item.ImageUrl,
-                                    RaisedBy = item.RaisedBy,
-                                    IsToUpdate = false,
-                                    ServiceRequestStatus = item.ServiceRequestStatus
-                                });
-                            }
-                        }
-
                         // Returned items are appended without a check for duplicates, so this
                         // relies on the server leaving out ids that were sent.
                         App.appData.ServiceHistoryList.AddRange(serviceHistoryExList);
                     }
                     else
                     {
-                        var serviceHistoryExList = new List<RequestServiceEx>();
-                        foreach (var item in data.Data.RequestServiceList)
-                        {
-                            if (item.ServiceRequestStatus != "Deleted")
-                            {
-                                serviceHistoryExList.Add(new RequestServiceEx()
-                                {
-                                    Title = item.Title,
-                                    DateTime = item.DateTime,
-                                    RequestId = item.RequestId,
-                                    Description = item.Description,
-                                    ImageUrl = item.ImageUrl,
-                                    RaisedBy = item.RaisedBy,
-                                    IsToUpdate = false,
-                                    ServiceRequestStatus = item.ServiceRequestStatus
-                                });
-                            }
-                        }
-
                         App.appData.ServiceHistoryList = serviceHistoryExList;
                     }
 
@@ -296,6 +239,32 @@ namespace DRATETIX.Portable.Services.Concrete
         }
 
         #endregion PUBLIC METHODS
+
+        /// <summary>
+        /// The server's requests as cache entries, with deleted requests left out.
+        /// </summary>
+        private static List<RequestServiceEx> NotDeletedEntries(List<RequestService> requests)
+        {
+            var serviceHistoryExList = new List<RequestServiceEx>();
+            foreach (var item in requests)
+            {
+                if (item.ServiceRequestStatus != "Deleted")
+                {
+                    serviceHistoryExList.Add(new RequestServiceEx()
+                    {
+                        Title = item.Title,
+                        DateTime = item.DateTime,
+                        RequestId = item.RequestId,
+                        Description = item.Description,
+                        ImageUrl = item.ImageUrl,
+                        RaisedBy = item.RaisedBy,
+                        IsToUpdate = false,
+                        ServiceRequestStatus = item.ServiceRequestStatus
+                    });
+                }
+            }
+            return serviceHistoryExList;
+        }
     }
 
     #endregion INHERITED CLASSES
