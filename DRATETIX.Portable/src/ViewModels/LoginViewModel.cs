@@ -183,18 +183,13 @@ namespace DRATETIX.Portable.ViewModels
                         UserDialogs.Instance.ShowLoading(string.Empty);
                     });
                     var result = await LoginManager.IsLogin(new ValidateUserRequest { EmailId = email, MobileNumber = phoneNo });
-                    // A missing response shows an error, hides the loading dialog and returns early.
+                    // A missing response shows an error; the loading dialog is hidden below.
                     if (result.Item3 == null)
                     {
                         ErrorText = string.IsNullOrEmpty(result.Item2) ? ConstantMessages.ExceptionMsg : result.Item2;
                         ErrorHeight = -1;
-                        Device.BeginInvokeOnMainThread(() =>
-                        {
-                            UserDialogs.Instance.HideLoading();
-                        });
-                        return;
                     }
-                    if (result.Item1)
+                    else if (result.Item1)
                     {                        
                         // A fresh session is stored before the PIN page opens, with 3 attempts
                         // remaining and the temporary PIN time started now.

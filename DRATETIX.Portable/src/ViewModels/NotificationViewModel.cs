@@ -98,10 +98,6 @@ namespace DRATETIX.Portable.ViewModels
                         NotificationList = new ObservableCollection<NotificationHistory>(App.NotificationHistoryList?.OrderByDescending(x => x.NotificationDate).ToList());
                     }
                 }
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    UserDialogs.Instance.HideLoading();
-                });
                 // The badge is cleared only after a successful, valid reply, even when the list
                 // was empty.
                 App.appData.NotificationCount = 0;
