@@ -146,12 +146,16 @@ namespace DRATETIX.Portable.ViewModels
         {
             get
             {
-                if (App.appData.AttemptsRemaing == 0 && App.appData.AccountLock > DateTime.Now)
+                if (IsAttemptsLockActive)
                     return true;
                 int minutes = (int)DateTime.Now.Subtract(App.appData.TemporaryPinTime).TotalMinutes;
                 return minutes + 0 >= 0 && minutes <= 15;
             }
         }
+        /// <summary>
+        /// True while the attempts are used up and the stored AccountLock time has not passed.
+        /// </summary>
+        bool IsAttemptsLockActive => App.appData.AttemptsRemaing == 0 && App.appData.AccountLock > DateTime.Now;
         DateTime pinTime;
         SetPinPage setPinPage;
         DateTime backTime;
@@ -360,7 +364,7 @@ namespace DRATETIX.Portable.ViewModels
                         // Minutes left of the 15 minute window from TemporaryPinTime, or of the
                         // AccountLock time while the attempts are used up.
                         var minutes = 15 - (int)(DateTime.Now).Subtract(App.appData.TemporaryPinTime).TotalMinutes;
-                        if (App.appData.AttemptsRemaing == 0 && App.appData.AccountLock > DateTime.Now)
+                        if (IsAttemptsLockActive)
                             minutes = (int)App.appData.AccountLock.Subtract(DateTime.Now).TotalMinutes;
                         if (Message.Contains(ConstantMessages.AccountLockMsg))
                         {
