@@ -396,7 +396,7 @@ namespace DRATETIX.Portable.ViewModels
                 {
                     dateTimeControl = new DateTimeControl(System.Convert.ToString(StartDateTime), this, true, IsPastVisitor);
                 }
-                else if (EndDateTime > StartDateTime)
+                else
                 {
                     dateTimeControl = new DateTimeControl(System.Convert.ToString(EndDateTime), this, true, IsPastVisitor);
                 }

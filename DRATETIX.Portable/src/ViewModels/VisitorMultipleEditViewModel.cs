@@ -346,7 +346,7 @@ namespace DRATETIX.Portable.ViewModels
                 {
                     dateTimeControl = new DateTimeControl(Convert.ToString(StartDateTime), null, true, false, this);
                 }
-                else if (EndDateTime > StartDateTime)
+                else
                 {
                     dateTimeControl = new DateTimeControl(Convert.ToString(EndDateTime), null, true, false, this);
                 }
