@@ -9,8 +9,10 @@ using Android.App;
 using DRATETIX.Api;
 using DRATETIX.Portable;
 using DRATETIX.Portable.Droid;
+using DRATETIX.Portable.Models;
 using DRATETIX.Portable.ViewModels;
 using DRATETIX.Portable.Views;
+using Newtonsoft.Json;
 using Xamarin.Forms;
 
 // The app keeps static state, so tests run one at a time.
@@ -52,6 +54,9 @@ namespace DRATETIX.Tests
         /// <summary>Starts the app as the launcher does and waits until it settles.</summary>
         public Page Launch()
         {
+            // A restart begins once a write the app left running in the background is whole, as a
+            // new process would find the file.
+            WaitFor(() => !File.Exists(StoredPath) || Stored() != null);
             AndroidHost.Launch<SplashScreen>();
             AndroidHost.WaitIdle();
             return Page;
@@ -136,6 +141,24 @@ namespace DRATETIX.Tests
                     Do(() => vm.SelectApartment.Execute(vm.ApartmentList.First(x => pick == null || x.ApartmentName == pick)));
             }
             return WaitForPage<HomePage>();
+        }
+
+        string StoredPath => Path.Combine(Storage, "DRATETIX", "T");
+
+        /// <summary>
+        /// The app data as stored, read as the next start would; null while a write the app left
+        /// running in the background has the file half-written.
+        /// </summary>
+        public AppProperties Stored()
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<AppProperties>(File.ReadAllText(StoredPath));
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
         }
 
         /// <summary>The messages dialogs showed since the given count.</summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Android.App;
@@ -11,7 +10,6 @@ using DRATETIX.Portable.Droid;
 using DRATETIX.Portable.Models;
 using DRATETIX.Portable.ViewModels;
 using DRATETIX.Portable.Views;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace DRATETIX.Tests
@@ -26,8 +24,6 @@ namespace DRATETIX.Tests
         const string Mobile = "5550100001";
 
         static int AliceId => AppHarness.State.UserByEmail(Email).UserId;
-
-        static AppProperties Stored(AppHarness app) => JsonConvert.DeserializeObject<AppProperties>(File.ReadAllText(Path.Combine(app.Storage, "DRATETIX", "T")));
 
         static T View<T>(int id) where T : Android.Views.View => AndroidHost.CurrentActivity.FindViewById<T>(id);
 
@@ -70,7 +66,7 @@ namespace DRATETIX.Tests
                 var list = (NotificationViewModel)page.BindingContext;
                 Assert.True(app.WaitFor(() => list.InfoText == "Notifications ( 3 )"));
                 Assert.Equal("Pool closed", list.NotificationList.First().Subject);
-                Assert.Equal(0, Stored(app).NotificationCount);
+                Assert.Equal(0, app.Stored().NotificationCount);
 
                 app.Do(() => ((Xamarin.Forms.ListView)page.FindByName("listNotification")).SelectedItem = list.NotificationList[0]);
 
@@ -92,7 +88,7 @@ namespace DRATETIX.Tests
 
                 string renewed = Firebase.Iid.FirebaseInstanceId.Instance.Token;
                 Assert.True(app.WaitFor(() => AppHarness.State.DeviceRegistrations.Any(d => d.UserId == AliceId && d.RegistrationId == renewed)));
-                Assert.Equal(renewed, Stored(app).DeviceRegistrationId);
+                Assert.Equal(renewed, app.Stored().DeviceRegistrationId);
             }
         }
 
@@ -109,7 +105,7 @@ namespace DRATETIX.Tests
                 Assert.Equal("Visitor arrived", AndroidHost.Notifications.Skip(shown).Single().ContentTitle);
                 Assert.True(app.WaitFor(() => View<TextView>(Resource.Id.txt_badge).Text == "1"));
                 Assert.Equal(Android.Views.ViewStates.Visible, app.Run(() => View<TextView>(Resource.Id.txt_badge).Visibility));
-                Assert.True(app.WaitFor(() => Stored(app).NotificationCount == 1));
+                Assert.True(app.WaitFor(() => app.Stored()?.NotificationCount == 1));
             }
         }
 
@@ -146,7 +142,7 @@ namespace DRATETIX.Tests
                 app.Do(() => App.appData.WhiteListUpdateDate = DateTime.Now.AddDays(-2));
                 Push(code);
                 Assert.True(app.WaitFor(() => App.appData.WhiteListUpdateDate > recent));
-                Assert.True(app.WaitFor(() => Stored(app).WhiteListUpdateDate > recent));
+                Assert.True(app.WaitFor(() => app.Stored()?.WhiteListUpdateDate > recent));
             }
         }
 
@@ -159,7 +155,7 @@ namespace DRATETIX.Tests
 
                 Push(((int)MessageCode.NewPinReceived).ToString(), pin: "4321");
 
-                Assert.True(app.WaitFor(() => Stored(app).UserData.UserPIN == "4321"));
+                Assert.True(app.WaitFor(() => app.Stored()?.UserData.UserPIN == "4321"));
                 Assert.Equal("4321", App.appData.UserData.UserPIN);
             }
         }

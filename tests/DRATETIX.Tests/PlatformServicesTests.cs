@@ -60,7 +60,7 @@ namespace DRATETIX.Tests
 
                 Assert.NotNull(App.DeviceScanner);
                 Assert.Contains(AndroidHost.PermissionRequests.Skip(asked), p => p.SequenceEqual(new[] { Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.WriteExternalStorage }));
-                var stored = JsonConvert.DeserializeObject<AppProperties>(File.ReadAllText(Path.Combine(app.Storage, "DRATETIX", "T")));
+                var stored = app.Stored();
                 Assert.Equal("1.0", stored.DeviceInfo.AppVersion);
                 Assert.Equal("Google", stored.DeviceInfo.Manufacturer);
             }
