@@ -98,11 +98,11 @@ namespace DRATETIX.Tests
             using (var app = new AppHarness())
             {
                 SignedInAndRegistered(app);
-                int shown = AndroidHost.Notifications.Count;
+                var shown = AndroidHost.Notifications;
 
                 Push(((int)NotificationType.Vistor).ToString());
 
-                Assert.Equal("Visitor arrived", AndroidHost.Notifications.Skip(shown).Single().ContentTitle);
+                Assert.Equal("Visitor arrived", AndroidHost.Notifications.Except(shown).Single().ContentTitle);
                 Assert.True(app.WaitFor(() => View<TextView>(Resource.Id.txt_badge).Text == "1"));
                 Assert.Equal(Android.Views.ViewStates.Visible, app.Run(() => View<TextView>(Resource.Id.txt_badge).Visibility));
                 Assert.True(app.WaitFor(() => app.Stored()?.NotificationCount == 1));
@@ -115,12 +115,12 @@ namespace DRATETIX.Tests
             using (var app = new AppHarness())
             {
                 SignedInAndRegistered(app);
-                int shown = AndroidHost.Notifications.Count;
+                var shown = AndroidHost.Notifications;
 
                 Push(((int)MessageCode.SiteAnnouncement).ToString(), "Fire drill", "Drill at noon.");
                 Push("5", "Other", "Not for this app.");
 
-                Assert.Equal(new[] { "Fire drill" }, AndroidHost.Notifications.Skip(shown).Select(n => n.ContentTitle));
+                Assert.Equal(new[] { "Fire drill" }, AndroidHost.Notifications.Except(shown).Select(n => n.ContentTitle));
                 Assert.Equal(0, App.appData.NotificationCount);
             }
         }
