@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using DRATETIX.Portable.Interfaces;
 using Newtonsoft.Json;
@@ -23,12 +24,19 @@ namespace DRATETIX.Portable.Helpers
 
         #region Write support method
         /// <summary>
+        /// One write at a time: a write left running in the background (such as the push token's)
+        /// and one from the pages would otherwise interleave in the same file and leave it unreadable.
+        /// </summary>
+        static readonly SemaphoreSlim writeGate = new SemaphoreSlim(1, 1);
+
+        /// <summary>
         /// Saves prop as indented JSON in the DRATETIX folder of local storage. A blank key uses the
         /// file name "T". All failures are swallowed, so the caller cannot tell whether the write
         /// succeeded.
         /// </summary>
         public static async Task Write<T>(T prop, string key = "")
         {
+            await writeGate.WaitAsync().ConfigureAwait(false);
             try
             {
                 string fileName = string.IsNullOrWhiteSpace(key) ? "T" : key;
@@ -59,6 +67,10 @@ namespace DRATETIX.Portable.Helpers
                 await file.WriteAllTextAsync(json);
             }
             catch (Exception) { }
+            finally
+            {
+                writeGate.Release();
+            }
         }
         #endregion
 
