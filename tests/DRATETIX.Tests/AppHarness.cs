@@ -63,14 +63,7 @@ namespace DRATETIX.Tests
         }
 
         /// <summary>The page the app shows: the top popup, else the top of the navigation stack.</summary>
-        public Page Page => AndroidHost.Run(() =>
-        {
-            var popup = Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.LastOrDefault();
-            if (popup != null)
-                return popup;
-            var main = Xamarin.Forms.Application.Current?.MainPage;
-            return (Page)(main as NavigationPage)?.CurrentPage ?? main;
-        });
+        public Page Page => AndroidHost.Run(PageNow);
 
         public T Run<T>(Func<T> func) => AndroidHost.Run(func);
 
