@@ -451,6 +451,13 @@ namespace DRATETIX.Portable.Droid.BleHelper
             string sUUID = characteristic.Uuid.ToString().ToUpper();
             if (sUUID == "52052C11-E701-4782-99F7-8CE88DBB1502")
             {
+                // A failed read, or one too short for the timestamp, ends the session as a failed
+                // service discovery does.
+                if (status != GattStatus.Success || characteristic.GetValue() == null || characteristic.GetValue().Length < 12)
+                {
+                    DisconnectGatt(gatt);
+                    return;
+                }
                 int lastTimestamp;
                 // Revision 2 and below send the value in clear. The timestamp is an Int32 at
                 // offset 8, read little-endian. At least 12 bytes are expected.
@@ -496,8 +503,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                     var writeResponse = gatt.WriteCharacteristic(configCharacteristic);
 
                     // The write is retried up to 6 more times while WriteCharacteristic reports it
-                    // could not start. Each retry sends the plain 0x02 value whatever the
-                    // revision.
+                    // could not start. Each retry sends the same form as the first write.
                     while (!writeResponse && retryCounter <= 5)
                     {
                         retryCounter++;
@@ -505,7 +511,7 @@ namespace DRATETIX.Portable.Droid.BleHelper
                         IsWroteCharacteristic = false;
                         configCharacteristic = generalService.GetCharacteristic(Java.Util.UUID.FromString("52052C11-E701-4782-99F7-8CE88DBB1502"));
                         configCharacteristic.WriteType = GattWriteType.Default;
-                        configCharacteristic.SetValue(Helper.StringToByteArray("02"));
+                        configCharacteristic.SetValue(currentReader.SecurityRevision <= 2 ? Helper.StringToByteArray("02") : GetConfigBytes("02"));
                         writeResponse = gatt.WriteCharacteristic(configCharacteristic);
                     }
                     retryCounter = 0;
@@ -1081,9 +1087,10 @@ namespace DRATETIX.Portable.Droid.BleHelper
                 {
                     try
                     {
-                        // Disconnect and close happen only while IsConnected is true. The 200 ms
-                        // gap lets the disconnect start before Close releases the client.
-                        if (gatt != null && IsConnected)
+                        // Disconnect and close happen while IsConnected is true, or after a
+                        // failed connection attempt. The 200 ms gap lets the disconnect start
+                        // before Close releases the client.
+                        if (gatt != null && (IsConnected || isError))
                         {
                             Helper.Print("TourBleGattCallback-DisconnectGatt", "Calling Gatt Disconnect", logtype: LogType.INFO);
                             gatt?.Disconnect();
