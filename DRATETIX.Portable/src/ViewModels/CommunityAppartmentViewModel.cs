@@ -70,19 +70,26 @@ namespace DRATETIX.Portable.ViewModels
             if (!App.appData.IsCommuniytyOrApartmentRegistered)
             {
                 // The loading mask stays up across the awaited selection or navigation and is
-                // hidden only after it completes, so an exception thrown inside leaves it showing.
+                // hidden once it completes; an exception inside is logged and hides it too.
                 UserDialogs.Instance.ShowLoading(string.Empty, MaskType.Black);
-                if (isCommunity && App.appData.CommunityList.Count == 1)
+                try
                 {
-                    await SetCommunity();
+                    if (isCommunity && App.appData.CommunityList.Count == 1)
+                    {
+                        await SetCommunity();
+                    }
+                    else if (!isCommunity && App.appData.ApartmentList.Count == 1)
+                    {
+                        await SetApartment();
+                    }
+                    else
+                    {
+                        await Application.Current.MainPage.Navigation.PushAsync(new SelectCommunitiesPage(isCommunity));
+                    }
                 }
-                else if (!isCommunity && App.appData.ApartmentList.Count == 1)
+                catch (Exception ex)
                 {
-                    await SetApartment();
-                }
-                else
-                {
-                    await Application.Current.MainPage.Navigation.PushAsync(new SelectCommunitiesPage(isCommunity));
+                    LogWriter.WriteLog(LogType.Error, nameof(NavigateToHome), "Error while selecting the community or apartment", ex);
                 }
                 UserDialogs.Instance.HideLoading();
             }
