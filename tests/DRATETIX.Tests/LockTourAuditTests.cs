@@ -177,7 +177,7 @@ namespace DRATETIX.Tests
             }
         }
 
-        static int ClosedPort()
+        internal static int ClosedPort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -67,6 +67,15 @@ namespace DRATETIX.Tests
             PickDateTime(app, departure);
         }
 
+        static void ChooseRecurringDay(AppHarness app, ManageVisitorModel vm, DayOfWeek day)
+        {
+            app.Do(() => vm.OpenRecurringPopup.Execute(null));
+            Assert.True(app.WaitFor(() => Top() is SelectMultipleBasePage<RecurringDays>));
+            var days = (SelectMultipleBasePage<RecurringDays>)app.Page;
+            app.Do(() => days.WrappedItems.First(d => d.Item.Name == day.ToString()).IsSelected = true);
+            app.Do(() => Click((StackLayout)days.Content));
+        }
+
         /// <summary>The visitors' tabs the app shows after a save, with the upcoming list loaded.</summary>
         static VisitorsLandingViewModel ShownAfterSave(AppHarness app, Page before)
         {
@@ -156,11 +165,7 @@ namespace DRATETIX.Tests
                 var vm = NewVisitors(app, tabs, "Dana", "Eli");
                 var arrival = DateTime.Today.AddDays(1).AddHours(10);
                 Schedule(app, vm, arrival, arrival.AddDays(2));
-                app.Do(() => vm.OpenRecurringPopup.Execute(null));
-                Assert.True(app.WaitFor(() => Top() is SelectMultipleBasePage<RecurringDays>));
-                var days = (SelectMultipleBasePage<RecurringDays>)app.Page;
-                app.Do(() => days.WrappedItems.First(d => d.Item.Name == arrival.DayOfWeek.ToString()).IsSelected = true);
-                app.Do(() => Click((StackLayout)days.Content));
+                ChooseRecurringDay(app, vm, arrival.DayOfWeek);
                 app.Do(() => vm.RadioButtonClicked.Execute("n"));
                 int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
 
@@ -175,6 +180,24 @@ namespace DRATETIX.Tests
                 Assert.Equal(arrival.ToString("yyyy-MM-ddTHH:mm"), stored.ArrivalDate);
                 Assert.Equal(arrival.AddDays(2).ToString("yyyy-MM-ddTHH:mm"), stored.DepartureDate);
                 Assert.Equal(new[] { (Days)Enum.Parse(typeof(Days), arrival.DayOfWeek.ToString()) }, stored.Recurring);
+            }
+        }
+
+        [Fact]
+        public void ARecurringDayOutsideTheVisitIsStoredAsTheOnlyDayChosen()
+        {
+            using (var app = new AppHarness())
+            {
+                var tabs = OpenVisitors(app, SignInAlice(app));
+                var vm = NewVisitors(app, tabs, "Pia");
+                var arrival = DateTime.Today.AddDays(1).AddHours(10);
+                Schedule(app, vm, arrival, arrival.AddHours(2));
+                ChooseRecurringDay(app, vm, arrival.AddDays(3).DayOfWeek);
+
+                app.Do(() => vm.Save.Execute(null));
+
+                ShownAfterSave(app, tabs);
+                Assert.Equal(new[] { (Days)Enum.Parse(typeof(Days), arrival.AddDays(3).DayOfWeek.ToString()) }, AppHarness.State.Guests.Single().Recurring);
             }
         }
 
@@ -346,6 +369,12 @@ namespace DRATETIX.Tests
                 PickDateTime(app, arrival);
                 app.Do(() => vm.ShowDatePicker.Execute(null));
                 PickDateTime(app, arrival.AddHours(8));
+                // A save the backend does not answer can be tapped again once it does.
+                Environment.SetEnvironmentVariable("DRATETIX_API_URL", "http://127.0.0.1:" + LockTourAuditTests.ClosedPort());
+                shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+                app.Do(() => vm.OnSaveChanges.Execute(null));
+                Assert.True(app.WaitFor(() => AppHarness.ShownSince(shown).Contains("Error while updating visitors.")));
+                Environment.SetEnvironmentVariable("DRATETIX_API_URL", app.Backend.Url);
                 app.Do(() => vm.OnSaveChanges.Execute(null));
 
                 upcoming = ShownAfterSave(app, tabs);

@@ -630,7 +630,7 @@ namespace DRATETIX.Portable.ViewModels
                                     }
                             }
                             else
-                                foreach (var item in RecurringDays)
+                                foreach (var item in RecurringDays.Where(a => a.IsSelected))
                                 {
                                     recurringDays.Add((DRATETIX.Entities.Days)Enum.Parse(typeof(DRATETIX.Entities.Days), item.Name));
                                 }

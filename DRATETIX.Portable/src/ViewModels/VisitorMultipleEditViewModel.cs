@@ -228,7 +228,8 @@ namespace DRATETIX.Portable.ViewModels
                     return;
                 }
                 // Setting the flag to true here means a second tap on save returns at the first
-                // check, so only one request is sent per valid selection.
+                // check while the request is out; it is cleared once the save ends, so a failed
+                // save can be tapped again.
                 IsDateInCorrectMessageShow = true;
                 ErrorMessageForDate = string.Empty;
                 if (CrossConnectivity.Current.IsConnected)
@@ -317,6 +318,7 @@ namespace DRATETIX.Portable.ViewModels
                 {
                     await Application.Current.MainPage.DisplayAlert(ConstantMessages.GaldarixResident, ConstantMessages.NoNetwork, ConstantMessages.Ok);
                 }
+                IsDateInCorrectMessageShow = false;
             }
             catch (Exception exception)
             {
