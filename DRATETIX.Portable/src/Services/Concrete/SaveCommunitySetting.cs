@@ -35,7 +35,7 @@ namespace DRATETIX.Portable.Services.Concrete
         /// <summary>
         /// Method to send the selected community to the community settings
         /// </summary>
-        /// <returns>Always true</returns>
+        /// <returns>True when the server accepted the setting</returns>
         public async Task<bool> SelectCommunity(Views.SelectCommunitiesPage SelectCommunitiesPage)
         {
             try
@@ -43,15 +43,15 @@ namespace DRATETIX.Portable.Services.Concrete
                 var request = new SoloRequest<int>();
                 request.RequestData = App.appData.UserData.CommunityId;
 
-                await _restClient.PostAsync<SoloRequest<int>, ServiceResponse<bool>>("CommunitySettings",
+                var response = await _restClient.PostAsync<SoloRequest<int>, ServiceResponse<bool>>("CommunitySettings",
                      request, App.appData.SecurityToken);
+                return response != null && response.IsSuccess;
             }
             catch (Exception)
             {
             }
-            // Failures are swallowed, so true says nothing about whether the server accepted the
-            // setting.
-            return true;
+            // A post that throws returns false.
+            return false;
         }
 
         #endregion PUBLIC METHODS
