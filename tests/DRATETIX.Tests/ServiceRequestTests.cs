@@ -111,6 +111,34 @@ namespace DRATETIX.Tests
         }
 
         [Fact]
+        public void AHistoryWhoseNewestRequestIsOverAMonthOldShowsTheMonthUpToIt()
+        {
+            using (var app = new AppHarness())
+            {
+                OpenRequestForm(app);
+                var formPage = app.Page;
+                lock (AppHarness.State.Sync)
+                {
+                    foreach (int days in new[] { 40, 50, 80 })
+                    {
+                        AppHarness.State.ServiceRequests.Add(new ServiceRequestRecord
+                        {
+                            OwnerCardHolderId = App.appData.UserData.CardHolderId,
+                            UpdatedUtc = DateTime.UtcNow,
+                            Request = new DRATETIX.Entities.RequestService { RequestId = AppHarness.State.NextId(), Title = days + " days ago", Description = "Old.", ServiceRequestStatus = "Open",
+                                DateTime = DateTime.Now.AddDays(-days).ToString("yyyy-MM-ddTHH:mm:ss"), ImageUrl = new System.Collections.Generic.List<string>() }
+                        });
+                    }
+                }
+                app.Do(() => formPage.ToolbarItems.Single(t => t.Text == "History").Command.Execute(null));
+                var history = (ServiceHistoryViewModel)app.WaitForPage<ServiceHistoryPage>().BindingContext;
+                Assert.True(app.WaitFor(() => history.InfoText != null));
+
+                Assert.Equal(new[] { "40 days ago", "50 days ago" }, history.ServiceList.Select(r => r.Title));
+            }
+        }
+
+        [Fact]
         public void AnEditSendsThePhotoDownloadedAgainAndTheHistoryShowsTheNewText()
         {
             using (var app = new AppHarness())

@@ -257,10 +257,10 @@ namespace DRATETIX.Portable.ViewModels
 
                         // This branch runs only with 200 or fewer entries and a newest record at
                         // least 30 days old. For example, with the newest on 1 January, it runs
-                        // from 31 January onward. It keeps entries dated strictly before that
-                        // newest one.
+                        // from 31 January onward. It keeps the entries of the 30 days up to that
+                        // newest one, as the notification list does.
                         ServiceList = new ObservableCollection<RequestServiceEx>((from x in ServiceList
-                                                                                   orderby x.DateTime descending select x).ToList().Where(s => DateTime.Parse(s.DateTime) < StartDate));
+                                                                                   orderby x.DateTime descending select x).ToList().Where(s => DateTime.Parse(s.DateTime) >= StartDate.AddDays(-30)));
                     }
                     // Changing the visibility of UI components
                     InfoText = "All Service Requests ( " + ServiceList.Count + " )";
