@@ -231,6 +231,8 @@ namespace DRATETIX.Tests
                 app.Do(() => select.SearchedText = "10");
                 app.Do(() => select.SearchedText = "102");
                 Assert.Equal("A-102", select.ApartmentList.Single().ApartmentName);
+                app.Do(() => select.SearchedText = "10");
+                Assert.Equal(2, select.ApartmentList.Count);
                 app.Do(() => select.SearchedText = "");
                 Assert.Equal(2, select.ApartmentList.Count);
 

@@ -42,15 +42,13 @@ namespace DRATETIX.Portable.ViewModels
             // list keeps its contents.
             if (isCommunity)
             {
-                // Filtering narrows the current list, not the cached one, so each keystroke
-                // filters the previous result; typing "ab" after "a" searches within the "a"
-                // matches. Deleting characters does not widen the list again until the text is
-                // empty.
-                CommunityList = CommunityList.Where(x => x.CommunityAddress != null && x.CommunityAddress.ToUpper().Contains(SearchedText.ToUpper())).ToList();
+                // Filtering starts from the cached list each time, so deleting characters widens
+                // the list again.
+                CommunityList = App.appData.CommunityList.Where(x => x.CommunityAddress != null && x.CommunityAddress.ToUpper().Contains(SearchedText.ToUpper())).ToList();
             }
             else if (isApartment)
             {
-                ApartmentList = ApartmentList.Where(x => x.ApartmentName != null && x.ApartmentName.ToUpper().Contains(SearchedText.ToUpper())).ToList();
+                ApartmentList = App.appData.ApartmentList.Where(x => x.ApartmentName != null && x.ApartmentName.ToUpper().Contains(SearchedText.ToUpper())).ToList();
             }
         }
 
