@@ -486,16 +486,17 @@ namespace DRATETIX.Portable.Droid.BleHelper
         public void RetryAudits()
         {
             // Re-sends every stored audit file from the app's personal folder; the tile reflects
-            // the overall result.
+            // the overall result. ReaderToDisplay fires UI events, so the update is sent to the
+            // main thread.
             var isSuccess = new AuditHelper(Environment.GetFolderPath(Environment.SpecialFolder.Personal)).PushAllAuditFilesToServer();
 
             if (isSuccess)
             {
-                ReaderToDisplay = new DoorDetails { Description = currentReader.Description, Id = currentReader.ReaderId, Status = ActionType.AuditUploaded, IsBluetoothOn = true };
+                Device.BeginInvokeOnMainThread(() => ReaderToDisplay = new DoorDetails { Description = currentReader.Description, Id = currentReader.ReaderId, Status = ActionType.AuditUploaded, IsBluetoothOn = true });
             }
             else
             {
-                ReaderToDisplay = new DoorDetails { Description = currentReader.Description, Id = currentReader.ReaderId, Status = ActionType.AuditUploadFail, IsBluetoothOn = true };
+                Device.BeginInvokeOnMainThread(() => ReaderToDisplay = new DoorDetails { Description = currentReader.Description, Id = currentReader.ReaderId, Status = ActionType.AuditUploadFail, IsBluetoothOn = true });
             }
         }
         #endregion
