@@ -192,12 +192,13 @@ namespace DRATETIX.Tests
                 var vm = NewVisitors(app, tabs, "Pia");
                 var arrival = DateTime.Today.AddDays(1).AddHours(10);
                 Schedule(app, vm, arrival, arrival.AddHours(2));
-                ChooseRecurringDay(app, vm, arrival.AddDays(3).DayOfWeek);
+                var outside = arrival.AddDays(3).DayOfWeek;
+                ChooseRecurringDay(app, vm, outside);
 
                 app.Do(() => vm.Save.Execute(null));
 
                 ShownAfterSave(app, tabs);
-                Assert.Equal(new[] { (Days)Enum.Parse(typeof(Days), arrival.AddDays(3).DayOfWeek.ToString()) }, AppHarness.State.Guests.Single().Recurring);
+                Assert.Equal(new[] { (Days)Enum.Parse(typeof(Days), outside.ToString()) }, AppHarness.State.Guests.Single().Recurring);
             }
         }
 
